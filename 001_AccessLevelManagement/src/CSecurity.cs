@@ -1,0 +1,290 @@
+namespace AccessLevelManagement
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Windows.Forms;
+    using System.Reflection;
+    using System.Data;
+    using System.Net;
+
+    using System.Data.SqlClient;
+    using System.Resources;
+
+    using LayoutDesigner;
+    using LicenseManager;
+
+    using DatabaseManager;
+    using General;
+
+    internal class CSecurity
+    {
+        private string sProduct;
+        private string sConnectionString;
+        private GroupBox grpGroup;
+        private TextBox txtUserName;
+        private TextBox txtPassword;
+        private Button btnLogin;
+        private Button btnCancel;
+
+        public string ConnectionString
+        {
+            set
+            {
+                sConnectionString = value;
+            }
+        }
+
+        public delegate void DSecurityEventDelegate(object sender, CSecurityEventArgs e);
+        public event DSecurityEventDelegate SecurityCallback;
+        
+        public CSecurity(string sProductName, GroupBox grpGroupRef)
+        {
+            Application.DoEvents();
+            sProduct = sProductName;
+            grpGroup = grpGroupRef;
+
+            txtUserName = (TextBox)CGeneral.FindControl(grpGroup, "txtUserName");
+            txtUserName.KeyPress += new KeyPressEventHandler(txtUserName_KeyPress);
+            txtPassword = (TextBox)CGeneral.FindControl(grpGroup, "txtPassword");
+            txtPassword.KeyPress += new KeyPressEventHandler(txtPassword_KeyPress);
+            btnLogin = (Button)CGeneral.FindControl(grpGroup, "btnLogin");
+            btnLogin.Click += new EventHandler(btnLogin_Click);
+            btnCancel = (Button)CGeneral.FindControl(grpGroup, "btnCancel");
+            btnCancel.Click += new EventHandler(btnCancel_Click);
+
+            txtUserName.Focus();
+        }
+
+        private void txtUserName_KeyPress(object sender, KeyPressEventArgs e)
+        {
+            if (e.KeyChar == (char)13) { btnLogin_Click(sender, e); }
+        }
+
+        private void txtPassword_KeyPress(object sender, KeyPressEventArgs e)
+        {
+            if (e.KeyChar == (char)13) { btnLogin_Click(sender, e); }
+        }
+
+        public class CSecurityEventArgs
+        {
+            #region CSecurityEventArgs Property & Constructors
+            
+            private bool bCancel = false;
+            public bool Cancel
+            {
+                get { return bCancel; }
+                set { bCancel = value; }
+            }
+
+            private DataSet dsSecurityData;
+            public DataSet SecurityData
+            {
+                get
+                {
+                    return dsSecurityData;
+                }
+                set
+                {
+                    dsSecurityData = value;
+                }
+            }   
+
+
+            public CSecurityEventArgs()
+            {
+                bCancel = false;
+            }
+
+            #endregion CSecurityEvnetArgs Property & Constructors
+        }
+
+        #region btnCancel_Click & btbLogin_Click Events
+
+        public void btnCancel_Click(object sender, EventArgs e)
+        {
+            CSecurityEventArgs eventArgs = new CSecurityEventArgs();
+            eventArgs.Cancel = true;
+            SecurityCallback(this, eventArgs);
+        }
+
+        public void btnLogin_Click(object sender, EventArgs e)
+        {
+            bool bSuccess = true;
+            ResourceManager LanguageData = new ResourceManager("AccessLevelManagement.Properties.AccessLevelManagement", System.Reflection.Assembly.GetExecutingAssembly());
+            LanguageData.IgnoreCase = false;
+
+            try
+            {
+                DataSet dsTemp = new DataSet();
+                SqlHelper.FillDataset(sConnectionString, CommandType.StoredProcedure, "sp_selectSoftwareTypeData;1", dsTemp, new String[] { "SoftwareTypeTable" });
+
+                short nSoftwareCode = -1;
+
+                foreach (DataRow drTemp in dsTemp.Tables["SoftwareTypeTable"].Rows)
+                {
+                    Application.DoEvents();
+
+                    if (drTemp["SoftwareName"].ToString().Trim().Equals(sProduct))
+                    {
+                        nSoftwareCode = (short)drTemp["SoftwareCode"];
+                        break;
+                    }
+                }
+
+                dsTemp.Tables.Remove("SoftwareTypeTable");
+
+                if (nSoftwareCode <= 0)
+                {
+                    bSuccess = false;
+                    MessageBox.Show(LanguageData.GetObject("message_product_id_not_found").ToString().Trim(), grpGroup.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return;
+                }
+
+                SqlHelper.FillDataset(sConnectionString, CommandType.StoredProcedure, "sp_selectSecurityData;1", dsTemp, new String[] { "SecurityDataTable" }, new SqlParameter("@SoftwareCode", nSoftwareCode));
+                bool bFlag = false;
+                bool bIPProtected = false;
+                string sIP = "";
+
+                foreach (DataRow drTemp in dsTemp.Tables["SecurityDataTable"].Rows)
+                {
+                    Application.DoEvents();
+
+                    if (drTemp["UserName"].ToString().Trim().Equals(txtUserName.Text.Trim()) && drTemp["Password"].ToString().Trim().Equals(txtPassword.Text.Trim()))
+                    {
+                        bFlag = true;
+                        bIPProtected = (bool)drTemp["IPProtected"];
+                        sIP = drTemp["IP"].ToString().Trim();
+                        break;
+                    }
+                }
+
+                dsTemp.Tables.Remove("SecurityDataTable");
+
+                if (!bFlag)
+                {
+                    MessageBox.Show(LanguageData.GetObject("message_invalid_user_name_or_password").ToString().Trim(), grpGroup.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return;
+                }
+
+                bool bIPAccessPermission = true;
+
+                if (bIPProtected)
+                {
+                    bIPAccessPermission = false;
+                    IPAddress[] IPAddresses = Dns.GetHostAddresses(Dns.GetHostName());
+
+                    foreach (IPAddress IPAddress in IPAddresses)
+                    {
+                        Application.DoEvents();
+
+                        try
+                        {
+                            if (System.Net.IPAddress.Parse(sIP).Equals(IPAddress))
+                            {
+                                bIPAccessPermission = true;
+                                break;
+                            }
+                        }
+                        catch
+                        { }
+                    }
+                }
+
+                if (!bIPAccessPermission)
+                {
+                    MessageBox.Show(LanguageData.GetObject("message_invalid_ip_address_permission").ToString().Trim(), grpGroup.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return;
+                }
+
+                SqlHelper.FillDataset(sConnectionString, CommandType.StoredProcedure, "sp_selectSecurityData;3", dsTemp, new String[] { "SecurityAccessLevelTable" },
+                    new SqlParameter("@SoftwareCode", nSoftwareCode), new SqlParameter("@UserName", txtUserName.Text.Trim()), new SqlParameter("@Password", txtPassword.Text.Trim()));
+
+                foreach (DataRow drTemp in dsTemp.Tables["SecurityAccessLevelTable"].Rows)
+                {
+                    Application.DoEvents();
+                    SqlHelper.FillDataset(sConnectionString, CommandType.StoredProcedure, "sp_selectAccessLevelData;1", dsTemp, new String[] { "AccessLevelTable" }, 
+                        new SqlParameter("@SoftwareCode", nSoftwareCode), new SqlParameter("@AccessLevelCode", (int)drTemp["AccessLevelCode"]));
+                }
+
+                dsTemp.Tables.Remove("SecurityAccessLevelTable");
+
+                SqlHelper.FillDataset(sConnectionString, CommandType.StoredProcedure, "sp_selectIdentityData;1", dsTemp, new String[] { "IdentityTable" }, new SqlParameter("@SoftwareCode", nSoftwareCode));
+
+                DataTable Product = new DataTable("ProductDataTable");
+
+                DataColumn SoftwareCode = new DataColumn("SoftwareCode", typeof(System.Int16));
+                Product.Columns.Add(SoftwareCode);
+
+                DataColumn SoftwareName = new DataColumn("Product", typeof(System.String));
+                Product.Columns.Add(SoftwareName);
+
+                DataColumn UserName = new DataColumn("UserName", typeof(System.String));
+                Product.Columns.Add(UserName);
+
+                DataRow drSoftware = Product.NewRow();
+                drSoftware["SoftwareCode"] = nSoftwareCode;
+                drSoftware["Product"] = sProduct;
+                drSoftware["UserName"] = txtUserName.Text.Trim();
+                Product.Rows.Add(drSoftware);
+
+                dsTemp.Tables.Add(Product);
+
+                CSecurityEventArgs eventArgs = new CSecurityEventArgs();
+                eventArgs.Cancel = false;
+                eventArgs.SecurityData = dsTemp;
+
+                SecurityCallback(this, eventArgs);
+
+            }
+
+            catch
+            {
+                bSuccess = false;
+
+                MessageBox.Show(LanguageData.GetObject("message_unexpected_error_during_access_to_security_database").ToString().Trim(),
+                    grpGroup.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+
+            finally
+            {
+                if (!bSuccess)
+                {
+                    CSecurityEventArgs eventArgs = new CSecurityEventArgs();
+                    eventArgs.Cancel = true;
+                    SecurityCallback(this, eventArgs);
+                }
+            }
+        }
+
+        public void CheckSecurityDatabaseExist()
+        {
+            bool bSuccess = true;
+            ResourceManager LanguageData = new ResourceManager("AccessLevelManagement.Properties.AccessLevelManagement", System.Reflection.Assembly.GetExecutingAssembly());
+            LanguageData.IgnoreCase = false;
+
+            try
+            {
+                sConnectionString = sConnectionString.Replace("master", "dbSecurityData");
+                SqlConnection oConnection = new SqlConnection(sConnectionString);
+                oConnection.Open();
+                oConnection.Close();
+                txtUserName.Focus();
+            }
+            catch
+            {
+                bSuccess = false;
+                MessageBox.Show(LanguageData.GetObject("message_can_not_find_security_database").ToString().Trim(), grpGroup.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            finally
+            {
+                if (!bSuccess)
+                {
+                    CSecurityEventArgs ea = new CSecurityEventArgs();
+                    ea.Cancel = true;
+                    SecurityCallback(this, ea);
+                }
+            }
+        }
+        #endregion btnCancel_Click & btbLogin_Click Events
+    }
+}

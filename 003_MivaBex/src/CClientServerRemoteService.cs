@@ -1,0 +1,147 @@
+using System;
+using System.Runtime.CompilerServices;
+
+namespace MivaBex
+{
+    /// <summary>
+    /// Host-side remoting object. Client calls to the three request methods are forwarded to
+    /// whatever handlers are attached to the matching events. Replies go back through
+    /// RaiseHostToClient.
+    /// </summary>
+    public class CClientServerRemoteService :  MarshalByRefObject
+    {
+        public delegate void RunSynchronizationItemEventDelegate(string sSynchronizationName,byte[] byData);
+        public delegate void GetSynchronizationStatusEventDelegate(string sSynchronizationName);
+        public delegate void GetServiceStatusEventDelegate();
+        private class ClientWrap
+        {
+            private CommunicationsInfoDelegate   _HostToClient;
+            private EHostToClientDelegateType                  _DelegateType;
+            public ClientWrap(CommunicationsInfoDelegate HostToClient,EHostToClientDelegateType DelegateType)
+            {
+                _HostToClient = HostToClient;
+                _DelegateType = DelegateType;
+            }
+            public CommunicationsInfoDelegate HostToClient
+            {get{return _HostToClient;}}
+            public EHostToClientDelegateType DelegateType
+            {get{return _DelegateType;}}
+        }
+        private RunSynchronizationItemEventDelegate     RunSynchronizationItemEventPrivate = null;
+        private GetSynchronizationStatusEventDelegate   GetSynchronizationStatusEventPrivate = null;
+        private GetServiceStatusEventDelegate           GetServiceStatusEventPrivate = null;
+        private CommunicationsInfoDelegate              _ClientToHost = null;
+        private System.Collections.Generic.List <CClientServerRemoteService.ClientWrap> _list = new System.Collections.Generic.List<CClientServerRemoteService.ClientWrap>();
+
+        public CClientServerRemoteService()
+        {
+        }
+        ~CClientServerRemoteService()
+        {
+        }
+        /// <summary>
+        /// Returning null gives an infinite lease, so remoting never disconnects this object for
+        /// being idle.
+        /// </summary>
+        public override object InitializeLifetimeService()
+        {
+            return null;
+        }
+        /// <summary>
+        /// Add and remove lock on this instance. With no handler attached, the matching request
+        /// method does nothing.
+        /// </summary>
+        public event CClientServerRemoteService.RunSynchronizationItemEventDelegate RunSynchronizationItemEvent
+        {[MethodImpl(MethodImplOptions.Synchronized)]add{RunSynchronizationItemEventPrivate += value;}[MethodImpl(MethodImplOptions.Synchronized)]remove{RunSynchronizationItemEventPrivate -= value;}}
+        //ON REMOTE PC (via Remoting) 
+        public void RunSynchronizationItem(string sSynchronizationName, byte[] byData)
+        {if(RunSynchronizationItemEventPrivate != null)RunSynchronizationItemEventPrivate(sSynchronizationName, byData);}
+        
+        public event CClientServerRemoteService.GetSynchronizationStatusEventDelegate GetSynchronizationStatusEvent
+        {[MethodImpl(MethodImplOptions.Synchronized)]add{GetSynchronizationStatusEventPrivate += value;}[MethodImpl(MethodImplOptions.Synchronized)]remove{GetSynchronizationStatusEventPrivate -= value;}}
+        //ON REMOTE PC (via Remoting) 
+        public void GetSynchronizationStatus(string sSynchronizationName)
+        {if (GetSynchronizationStatusEventPrivate != null)GetSynchronizationStatusEventPrivate(sSynchronizationName);}
+        
+        public event CClientServerRemoteService.GetServiceStatusEventDelegate GetServiceStatusEvent
+        {[MethodImpl(MethodImplOptions.Synchronized)]add{GetServiceStatusEventPrivate += value;}[MethodImpl(MethodImplOptions.Synchronized)]remove{GetServiceStatusEventPrivate -= value;}}
+        //ON REMOTE PC (via Remoting) 
+        public void GetServiceStatus()
+        {if (GetServiceStatusEventPrivate != null)GetServiceStatusEventPrivate();}
+
+
+        /// <summary>
+        /// Each matching entry receives one CommunicationsInfo per delegate in its invocation list.
+        /// For CommandResponse, a two-element Message carries task type and state, and a
+        /// three-element one adds CDataCenterData. Any other length sends None/Pending. For
+        /// ServiceStatus, Message[0] must be an int.
+        /// </summary>
+        public void RaiseHostToClient(object[] Message,EHostToClientDelegateType DelegateType)
+        {
+            // Walking backwards keeps RemoveAt in the catch from shifting entries not yet visited.
+            for (int iIndex = _list.Count - 1; iIndex >= 0; iIndex--)
+        	{
+                if (_list[iIndex].DelegateType == DelegateType && _list[iIndex].HostToClient != null)
+                {
+                    try
+                    {
+                        foreach (Delegate obj in _list[iIndex].HostToClient.GetInvocationList())
+                        {
+                            switch (_list[iIndex].DelegateType)
+                            {
+                                case EHostToClientDelegateType.CommandResponse:
+                                    if (Message.Length == 2)
+                                        ((CommunicationsInfoDelegate)obj).Invoke(new CommunicationsInfo((ETaskType)Message[0],(ETaskState)Message[1], DelegateType));
+                                    else if (Message.Length == 3)
+                                        ((CommunicationsInfoDelegate)obj).Invoke(new CommunicationsInfo((ETaskType)Message[0], (ETaskState)Message[1], (CDataCenterData)Message[2], DelegateType));
+                                    else
+                                        ((CommunicationsInfoDelegate)obj).Invoke(new CommunicationsInfo(ETaskType.None, ETaskState.Pending, DelegateType));
+                                    break;
+                                case EHostToClientDelegateType.ServiceStatus:
+                                    ((CommunicationsInfoDelegate)obj).Invoke(new CommunicationsInfo((int)Message[0],DelegateType));
+                                    break;
+                                default:
+                                    throw new NotSupportedException();
+                            }
+                        }
+                    }
+                    catch
+                    {
+                        // Any exception drops the whole entry, and its remaining delegates are not
+                        // called. This covers a failing callback, a null or mis-typed Message, and
+                        // the default case.
+                        _list.RemoveAt(iIndex);
+                    }
+                }
+	        }
+        }
+        public CommunicationsInfoDelegate ClientToHost
+        {
+            get
+            {
+                return _ClientToHost;
+            }
+            set
+            {
+                _ClientToHost = value;
+            }
+        }
+        /// <summary>
+        /// Keeps at most one non-null callback per type, so a new registration replaces the old
+        /// one. Registering null removes the current one and adds an entry that is never invoked.
+        /// </summary>
+        public void RegisterHostToClient(CommunicationsInfoDelegate htc,EHostToClientDelegateType delegatetype)
+        {
+            for (int i = _list.Count-1; i >= 0; i--)
+            {
+                if (_list[i].DelegateType == delegatetype && _list[i].HostToClient != null)
+                {
+                    _list.RemoveAt(i);
+                }
+            }
+            _list.Add(new ClientWrap(htc, delegatetype));
+        }
+
+
+    }// end of class CClientServerRemoteService
+}

@@ -10,7 +10,6 @@ namespace AccessLevelManagement
     using System.Data.SqlClient;
     using System.Resources;
 
-    using LayoutDesigner;
     using LicenseManager;
 
     using DatabaseManager;

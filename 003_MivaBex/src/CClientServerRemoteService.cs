@@ -95,7 +95,7 @@ namespace MivaBex
                                     else if (Message.Length == 3)
                                         ((CommunicationsInfoDelegate)obj).Invoke(new CommunicationsInfo((ETaskType)Message[0], (ETaskState)Message[1], (CDataCenterData)Message[2], DelegateType));
                                     else
-                                        ((CommunicationsInfoDelegate)obj).Invoke(new CommunicationsInfo(ETaskType.None, ETaskState.Pending, DelegateType));
+                                        ((CommunicationsInfoDelegate)obj).Invoke(new CommunicationsInfo(ETaskType.Unknown, ETaskState.Pending, DelegateType));
                                     break;
                                 case EHostToClientDelegateType.ServiceStatus:
                                     ((CommunicationsInfoDelegate)obj).Invoke(new CommunicationsInfo((int)Message[0],DelegateType));

@@ -5,7 +5,7 @@ using System.Data.SqlClient;
 using System.IO;
 using DatabaseManager;
 using General;
-using RalroVel;
+using PADeviceClient;
 
 namespace MivaBex
 {

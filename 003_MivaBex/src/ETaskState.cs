@@ -7,6 +7,7 @@ namespace MivaBex
     {
         Done = 0,
         Failed = 1,
-        Timeout =2
+        Timeout =2,
+        Pending = 3
     }
 }

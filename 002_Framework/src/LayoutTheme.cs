@@ -1,0 +1,14 @@
+namespace Framework
+{
+    /// <summary>
+    /// How CLayoutBuilder lays out the main window.
+    /// </summary>
+    public enum LayoutTheme
+    {
+        StandardWithMenuTool,
+
+        ExpandWorkspace,
+
+        DockedWindow
+    }
+}

@@ -5,10 +5,20 @@ set -euo pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
 
+dotnet build stubs/SqlServer -c Release -nologo -v q
 dotnet build tests -nologo -v q
 
+export SQLSERVER_PORT=${SQLSERVER_PORT:-14331}
 sData=$(mktemp -d)
-trap 'rm -rf "$sData"' EXIT
+dotnet stubs/SqlServer/bin/Release/net10.0/SqlServer.dll --port "$SQLSERVER_PORT" --data "$sData" \
+    001_AccessLevelManagement/sql/dbSecurityData.sql 003_MivaBex/sql/dbDataCenter.sql > "$sData/server.log" 2>&1 &
+nServerPid=$!
+trap 'kill $nServerPid 2>/dev/null; rm -rf "$sData"' EXIT
+for i in $(seq 1 60); do
+    grep -q "listening" "$sData/server.log" && break
+    kill -0 $nServerPid 2>/dev/null || { cat "$sData/server.log"; exit 1; }
+    sleep 1
+done
 
 sPackages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages: *//')
 nStatus=0

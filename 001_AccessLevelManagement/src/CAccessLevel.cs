@@ -1593,7 +1593,7 @@ namespace AccessLevelManagement
         private void UpdateAccessLevelIdentityRelation()
         {
             Application.DoEvents();
-            if (grdAccessLevelAccessLevels.SelectedRows.Count == 1)
+            if (grdAccessLevelAccessLevels.SelectedRows.Count == 1 && dsAccessLevel.Tables.Contains("IdentityDataTable"))
             {
                 String sAccessLevelName = grdAccessLevelAccessLevels.SelectedRows[0].Cells[1].Value.ToString().Trim();
 
@@ -2438,7 +2438,7 @@ namespace AccessLevelManagement
         private void UpdateIdentityRelation()
         {
             Application.DoEvents();
-            if (grdIdentityItems.SelectedRows.Count == 1)
+            if (grdIdentityItems.SelectedRows.Count == 1 && cmbParentName.Items.Count > 0)
             {
                 Int16 nSoftwareCode = CGeneral.GetSoftwareTypeCode(dsAccessLevel);
                 String sIdentityName = grdIdentityItems.SelectedRows[0].Cells[1].Value.ToString().Trim();

@@ -1129,10 +1129,11 @@ namespace MivaBex
                                         }
                                         catch (SqlException exp)
                                         {
-                                            // A SqlException with this error code is reported as a
-                                            // duplicate record and the import continues with the
-                                            // next row. Any other SqlException stops the import.
-                                            if (exp.ErrorCode == -2146232060)
+                                            // A SqlException with number 2627 (primary key
+                                            // violation) is reported as a duplicate record and the
+                                            // import continues with the next row. Any other
+                                            // SqlException stops the import.
+                                            if (exp.Number == 2627)
                                             {
                                                 LogWarning("message_this_record_already_exist");
                                                 LogMessage(sRow);

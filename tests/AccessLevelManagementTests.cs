@@ -30,43 +30,6 @@ namespace Security.Tests
             return rmLanguage.GetString(sKey);
         }
 
-        /// <summary>
-        /// Runs the action and answers every message box it shows with enAnswer. Returns the
-        /// messages shown, each as "caption|text". Mono's message box is a form of its own, which
-        /// a timer finds among the open forms.
-        /// </summary>
-        private static List<string> Answer(Action actAction, DialogResult enAnswer = DialogResult.OK)
-        {
-            List<string> lstMessages = new List<string>();
-            Timer tmrAnswer = new Timer();
-            tmrAnswer.Interval = 50;
-            tmrAnswer.Tick += delegate
-            {
-                foreach (Form frmOpen in Application.OpenForms)
-                {
-                    FieldInfo fiText = frmOpen.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
-                    if (fiText != null && frmOpen.Visible && !lstMessages.Contains(frmOpen.Text + "|" + fiText.GetValue(frmOpen) + "|" + frmOpen.GetHashCode()))
-                    {
-                        lstMessages.Add(frmOpen.Text + "|" + fiText.GetValue(frmOpen) + "|" + frmOpen.GetHashCode());
-                        frmOpen.DialogResult = enAnswer;
-                        break;
-                    }
-                }
-            };
-            tmrAnswer.Start();
-            try
-            {
-                actAction();
-                Application.DoEvents();
-            }
-            finally
-            {
-                tmrAnswer.Stop();
-                tmrAnswer.Dispose();
-            }
-            return lstMessages.ConvertAll(s => s.Substring(0, s.LastIndexOf('|')));
-        }
-
         private static T Find<T>(Control conRoot, string sName) where T : Control
         {
             return (T)CGeneral.FindControl(conRoot, sName);
@@ -91,7 +54,7 @@ namespace Security.Tests
         private static frmMain Start(out List<string> lstMessages)
         {
             frmMain frmProgram = new frmMain(TestDatabase.ConnectionString("master"));
-            lstMessages = Answer(() => { frmProgram.Show(); Application.DoEvents(); });
+            lstMessages = CMessageBoxAnswer.Answer(() => { frmProgram.Show(); Application.DoEvents(); });
             return frmProgram;
         }
 
@@ -99,7 +62,7 @@ namespace Security.Tests
         {
             Find<TextBox>(frmProgram, "txtUserName").Text = sUserName;
             Find<TextBox>(frmProgram, "txtPassword").Text = sPassword;
-            return Answer(() => Click(frmProgram, "btnLogin"));
+            return CMessageBoxAnswer.Answer(() => Click(frmProgram, "btnLogin"));
         }
 
         private static frmMain StartAndLogin(string sUserName, string sPassword)
@@ -158,7 +121,7 @@ namespace Security.Tests
             {
                 TickRow(Find<DataGridView>(frmProgram, "grdUsersAccessLevel"), "AccessLevelName", sAccessLevelName, "Selected");
             }
-            return Answer(() => Click(frmProgram, "btnUsersSave"));
+            return CMessageBoxAnswer.Answer(() => Click(frmProgram, "btnUsersSave"));
         }
 
         /// <summary>
@@ -176,7 +139,7 @@ namespace Security.Tests
                 treItems.SelectedNode = RightNode(treItems, sRight);
                 ChooseTreeMenu(treItems, "cmnAccessLevelTreeItemsToggleSelection");
             }
-            return Answer(() => Click(frmProgram, "btnAccessLevelSave"));
+            return CMessageBoxAnswer.Answer(() => Click(frmProgram, "btnAccessLevelSave"));
         }
 
         /// <summary>
@@ -219,7 +182,7 @@ namespace Security.Tests
             Assert.Equal('*', Find<TextBox>(frmProgram, "txtPassword").PasswordChar);
             Assert.False(Find<Panel>(frmProgram, "pnlUsers").Visible);
 
-            Answer(() => Click(frmProgram, "btnCancel"));
+            CMessageBoxAnswer.Answer(() => Click(frmProgram, "btnCancel"));
             Assert.True(frmProgram.IsDisposed);
         }
 
@@ -228,7 +191,7 @@ namespace Security.Tests
         {
             // Nothing listens on port 1, so CheckSecurityDatabaseExist cannot open dbSecurityData.
             frmMain frmProgram = new frmMain("Data Source=127.0.0.1,1;Initial Catalog=master;User ID=sa;Password=sa;Connect Timeout=2;");
-            List<string> lstMessages = Answer(() => { frmProgram.Show(); Application.DoEvents(); });
+            List<string> lstMessages = CMessageBoxAnswer.Answer(() => { frmProgram.Show(); Application.DoEvents(); });
 
             Assert.Equal(new[] { Text("grpGroup") + "|" + Text("message_can_not_find_security_database") }, lstMessages);
             Assert.True(frmProgram.IsDisposed);
@@ -284,7 +247,7 @@ namespace Security.Tests
             txtPassword.Text = "wrong";
 
             // Enter in the password box logs in as the button does.
-            lstMessages = Answer(() => typeof(Control).GetMethod("OnKeyPress", BindingFlags.Instance | BindingFlags.NonPublic)
+            lstMessages = CMessageBoxAnswer.Answer(() => typeof(Control).GetMethod("OnKeyPress", BindingFlags.Instance | BindingFlags.NonPublic)
                 .Invoke(txtPassword, new object[] { new KeyPressEventArgs((char)13) }));
 
             Assert.Equal(new[] { Text("grpGroup") + "|" + Text("message_invalid_user_name_or_password") }, lstMessages);
@@ -314,7 +277,7 @@ namespace Security.Tests
             Find<TextBox>(grpLogin, "txtUserName").Text = sAdminUser;
             Find<TextBox>(grpLogin, "txtPassword").Text = sAdminPassword;
 
-            List<string> lstMessages = Answer(() => oSecurity.btnLogin_Click(null, EventArgs.Empty));
+            List<string> lstMessages = CMessageBoxAnswer.Answer(() => oSecurity.btnLogin_Click(null, EventArgs.Empty));
 
             Assert.Equal(new[] { "Login|" + Text("message_product_id_not_found") }, lstMessages);
             Assert.Single(lstAnswers);
@@ -372,7 +335,7 @@ namespace Security.Tests
 
             Click(frmProgram, "btnUsersEdit");
             Find<TextBox>(frmProgram, "txtUsersUserName").Text = sRenamed;
-            Assert.Empty(Answer(() => Click(frmProgram, "btnUsersSave")));
+            Assert.Empty(CMessageBoxAnswer.Answer(() => Click(frmProgram, "btnUsersSave")));
 
             Assert.Contains(sRenamed, CellValues(grdUsers, "UserName"));
             Assert.DoesNotContain(sUser, CellValues(grdUsers, "UserName"));
@@ -391,7 +354,7 @@ namespace Security.Tests
             Click(frmProgram, "btnUsersSetPassword");
             Find<TextBox>(frmProgram, "txtUsersPassword").Text = "new";
             Find<TextBox>(frmProgram, "txtUsersConfirmPassword").Text = "new";
-            Assert.Empty(Answer(() => Click(frmProgram, "btnUsersSave")));
+            Assert.Empty(CMessageBoxAnswer.Answer(() => Click(frmProgram, "btnUsersSave")));
             frmProgram.Close();
 
             StartAndLogin(sUser, "new").Close();
@@ -410,12 +373,12 @@ namespace Security.Tests
             DataGridView grdUsers = Find<DataGridView>(frmProgram, "grdUsersUsers");
 
             SelectRow(grdUsers, "UserName", sUser);
-            Assert.Single(Answer(() => Click(frmProgram, "btnUsersDelete"), DialogResult.No));
+            Assert.Single(CMessageBoxAnswer.Answer(() => Click(frmProgram, "btnUsersDelete"), DialogResult.No));
             Assert.Contains(sUser, CellValues(grdUsers, "UserName"));
 
             SelectRow(grdUsers, "UserName", sUser);
             Assert.Equal(new[] { Text("message_delete_user") + "|" + Text("message_confirm_user_delete") + "\n" + sUser },
-                Answer(() => Click(frmProgram, "btnUsersDelete"), DialogResult.Yes));
+                CMessageBoxAnswer.Answer(() => Click(frmProgram, "btnUsersDelete"), DialogResult.Yes));
             Assert.DoesNotContain(sUser, CellValues(grdUsers, "UserName"));
             frmProgram.Close();
         }
@@ -430,7 +393,7 @@ namespace Security.Tests
             Find<CheckBox>(frmProgram, "chkUsersIPProtected").Checked = true;
             Find<MaskedTextBox>(frmProgram, "mtxUsersIPAddress").Text = "203.0.113.7";
             TickRow(Find<DataGridView>(frmProgram, "grdUsersAccessLevel"), "AccessLevelName", "Administrator (Every right)", "Selected");
-            Assert.Empty(Answer(() => Click(frmProgram, "btnUsersSave")));
+            Assert.Empty(CMessageBoxAnswer.Answer(() => Click(frmProgram, "btnUsersSave")));
             frmProgram.Close();
 
             List<string> lstMessages;
@@ -477,13 +440,13 @@ namespace Security.Tests
             Find<MaskedTextBox>(frmProgram, "mtxAccessLevelCode").Text = (nCodeBase + 42).ToString();
             Find<TextBox>(frmProgram, "txtAccessLevelName").Text = sLevel;
             ChooseTreeMenu(treItems, "cmnAccessLevelTreeItemsSelectAll");
-            Assert.Empty(Answer(() => Click(frmProgram, "btnAccessLevelSave")));
+            Assert.Empty(CMessageBoxAnswer.Answer(() => Click(frmProgram, "btnAccessLevelSave")));
             SelectRow(grdLevels, "AccessLevelName", sLevel);
             Assert.Equal(0, RightNode(treItems, "Identity Items Management/Export").StateImageIndex);
 
             Click(frmProgram, "btnAccessLevelEdit");
             ChooseTreeMenu(treItems, "cmnAccessLevelTreeItemsDeselectAll");
-            Assert.Empty(Answer(() => Click(frmProgram, "btnAccessLevelSave")));
+            Assert.Empty(CMessageBoxAnswer.Answer(() => Click(frmProgram, "btnAccessLevelSave")));
             SelectRow(grdLevels, "AccessLevelName", sLevel);
             Assert.Equal(1, RightNode(treItems, "Identity Items Management/Export").StateImageIndex);
             frmProgram.Close();
@@ -511,19 +474,19 @@ namespace Security.Tests
             SelectRow(grdLevels, "AccessLevelName", "Administrator");
             Assert.Equal(new[] { Text("message_delete_access_level") + "|" + Text("message_confirm_access_level_delete") + "\nAdministrator",
                 Text("message_delete_access_level") + "|" + Text("message_access_level_assigned_to_user") },
-                Answer(() => Click(frmProgram, "btnAccessLevelDelete"), DialogResult.Yes));
+                CMessageBoxAnswer.Answer(() => Click(frmProgram, "btnAccessLevelDelete"), DialogResult.Yes));
 
             Click(frmProgram, "btnAccessLevelEdit");
             Find<MaskedTextBox>(frmProgram, "mtxAccessLevelCode").Text = (nCodeBase + 44).ToString();
             Assert.Equal(new[] { Text("message_edit_access_level") + "|" + Text("message_access_level_code_assigned_to_user") },
-                Answer(() => Click(frmProgram, "btnAccessLevelSave")));
+                CMessageBoxAnswer.Answer(() => Click(frmProgram, "btnAccessLevelSave")));
             Click(frmProgram, "btnAccessLevelCancel");
             Assert.Contains("1", CellValues(grdLevels, "AccessLevelCode"));
 
             // A level no user holds is deleted.
             Assert.Empty(AddAccessLevel(frmProgram, nCodeBase + 45, sLevel));
             SelectRow(grdLevels, "AccessLevelName", sLevel);
-            Assert.Single(Answer(() => Click(frmProgram, "btnAccessLevelDelete"), DialogResult.Yes));
+            Assert.Single(CMessageBoxAnswer.Answer(() => Click(frmProgram, "btnAccessLevelDelete"), DialogResult.Yes));
             Assert.DoesNotContain(sLevel, CellValues(grdLevels, "AccessLevelName"));
             frmProgram.Close();
         }
@@ -538,7 +501,7 @@ namespace Security.Tests
             Find<CheckBox>(frmProgram, "chkAccessLevelCanSelect").Checked = true;
             Find<CheckBox>(frmProgram, "chkIsParent").Checked = bIsParent;
             Find<ComboBox>(frmProgram, "cmbParentName").SelectedItem = sParent;
-            return Answer(() => Click(frmProgram, "btnIdentitySave"));
+            return CMessageBoxAnswer.Answer(() => Click(frmProgram, "btnIdentitySave"));
         }
 
         [Fact]
@@ -574,7 +537,7 @@ namespace Security.Tests
             Assert.Equal((nCodeBase + 53).ToString(), Find<MaskedTextBox>(frmProgram, "mtxIdentityCode").Text.Trim());
             Find<MaskedTextBox>(frmProgram, "mtxIdentityCode").Text = (nCodeBase + 54).ToString();
             Find<TextBox>(frmProgram, "txtIdentityName").Text = sRenamed;
-            Assert.Empty(Answer(() => Click(frmProgram, "btnIdentitySave")));
+            Assert.Empty(CMessageBoxAnswer.Answer(() => Click(frmProgram, "btnIdentitySave")));
 
             int nItem = CellValues(grdItems, "IdentityName").IndexOf(sRenamed);
             Assert.Equal(100000000 + nCodeBase + 54, grdItems.Rows[nItem].Cells["IdentityCode"].Value);
@@ -592,7 +555,7 @@ namespace Security.Tests
             SelectRow(grdItems, "IdentityName", "User Management");
             Assert.Equal(new[] { Text("message_delete_identity") + "|" + Text("message_confirm_identity_delete") + "\nUser Management",
                 Text("message_delete_identity") + "|" + Text("message_identity_assigned_to_access_level") },
-                Answer(() => Click(frmProgram, "btnIdentityDelete"), DialogResult.Yes));
+                CMessageBoxAnswer.Answer(() => Click(frmProgram, "btnIdentityDelete"), DialogResult.Yes));
 
             Assert.Equal(new[] { Text("message_add_identity") + "|" + Text("message_exist_identity_code") },
                 AddIdentityItem(frmProgram, 1, sItem, false, Text("message_main_root")));
@@ -601,7 +564,7 @@ namespace Security.Tests
             // An item no access level uses is deleted.
             Assert.Empty(AddIdentityItem(frmProgram, nCodeBase + 55, sItem, false, Text("message_main_root")));
             SelectRow(grdItems, "IdentityName", sItem);
-            Assert.Single(Answer(() => Click(frmProgram, "btnIdentityDelete"), DialogResult.Yes));
+            Assert.Single(CMessageBoxAnswer.Answer(() => Click(frmProgram, "btnIdentityDelete"), DialogResult.Yes));
             Assert.DoesNotContain(sItem, CellValues(grdItems, "IdentityName"));
             frmProgram.Close();
         }

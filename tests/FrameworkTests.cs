@@ -43,41 +43,14 @@ namespace Security.Tests
         }
 
         /// <summary>
-        /// Runs aShow, which opens a modal MessageBox, and answers the box with enAnswer from a
-        /// timer on the same thread. Returns the box's text: Mono's MessageBoxForm keeps it in
-        /// msgbox_text.
+        /// Runs aShow, which opens one modal MessageBox, answers it with enAnswer and returns its
+        /// text.
         /// </summary>
         private static string AnswerMessageBox(Action aShow, DialogResult enAnswer)
         {
-            string sMessage = null;
+            string sMessage = Assert.Single(CMessageBoxAnswer.Answer(aShow, enAnswer));
 
-            Timer tmrAnswer = new Timer();
-            tmrAnswer.Interval = 100;
-            tmrAnswer.Tick += delegate
-            {
-                foreach (Form frmOpen in Application.OpenForms)
-                {
-                    if (frmOpen.GetType().Name == "MessageBoxForm")
-                    {
-                        tmrAnswer.Stop();
-                        sMessage = (string)frmOpen.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(frmOpen);
-                        frmOpen.DialogResult = enAnswer;
-                        break;
-                    }
-                }
-            };
-
-            tmrAnswer.Start();
-            try
-            {
-                aShow();
-            }
-            finally
-            {
-                tmrAnswer.Dispose();
-            }
-
-            return sMessage;
+            return sMessage.Substring(sMessage.IndexOf('|') + 1);
         }
 
         private static ToolStripMenuItem FindMenuItem(frmMain frmShell, string sPadName, string sItemName)

@@ -570,6 +570,25 @@ namespace Security.Tests
         }
         #endregion
 
+        #region A6 Product dependencies
+        [Fact]
+        public void AddProductDependency_AddsTheNamedProductsIdentityItemsToTheTree()
+        {
+            frmMain frmProgram = StartAndLogin(sAdminUser, sAdminPassword);
+            CAccessLevel oAccessLevel = (CAccessLevel)typeof(frmMain).GetField("oAccessLevel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(frmProgram);
+            TreeView treItems = Find<TreeView>(frmProgram, "treAccessLevelIdentityItems");
+            int nItems = treItems.Nodes.Count;
+
+            Assert.False(oAccessLevel.AddProductDependency(Unique("NoSuchProduct")));
+            Assert.Equal(nItems, treItems.Nodes.Count);
+
+            // The product itself, as a dependency, brings its own items a second time.
+            Assert.True(oAccessLevel.AddProductDependency(new CProductProperty().Product));
+            Assert.Equal(2 * nItems, treItems.Nodes.Count);
+            frmProgram.Close();
+        }
+        #endregion
+
         #region A7 CProductProperty
         [Fact]
         public void ProductProperty_RoundTripsThroughBinaryFormatter()

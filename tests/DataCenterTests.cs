@@ -22,8 +22,8 @@ namespace Security.Tests
 
         public DataCenterTests()
         {
-            // No '.' in the folder: the step log name is cut at the path's first '.'.
-            sFolder = Path.Combine(Path.GetTempPath(), "DataCenterTests" + Guid.NewGuid().ToString("N"));
+            // A '.' in the folder: the step log name is cut at the file name's first '.' alone.
+            sFolder = Path.Combine(Path.GetTempPath(), "DataCenterTests." + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(sFolder);
         }
 
@@ -192,7 +192,7 @@ namespace Security.Tests
             CImportDataTemplate oTemplate = ImportTemplate(EDataType.InOutData,
                 "CardID,Date,Time,InOutType,ReaderType,DeviceName\r\n" +
                 "710001,2024/03/20,08:01:15,IN,1, Gate A \r\n" +
-                "710002,2024/03/20,17:30:02,out,3,Gate B\r\n",
+                "710002,2024/03/20,17:30:02,out,3,Gate B",
                 "Comma", "{CR}{LF}", "CardID", "Date", "Time", "InOutType", "ReaderType", "DeviceName");
             oTemplate.bFirstRowHasColumnNames = true;
             oTemplate.bTextFileReadOptionsLogTaskSteps = true;
@@ -289,9 +289,12 @@ namespace Security.Tests
         {
             AddCredit(730001, 10, 0);
             CImportDataTemplate oTemplate = ImportTemplate(EDataType.ElectronicPurseData,
-                "730001;2024/03/20;10:00:00;5.25;2;Shop\r\n" +
-                "730001;2024/03/20;11:00:00;-3.50;2;Shop\r\n",
+                "730001;2024-03-20;10:00:00;5.25;2;Shop\r\n" +
+                "730001;2024-03-20;11:00:00;-3.50;2;Shop\r\n",
                 "Semicolon", "{CR}{LF}", "CardID", "Date", "Time", "Change", "Decimal", "ReaderType", "DeviceName");
+            // The '-' of the date is no sign of the amount.
+            oTemplate.sDateFormat = "YYYY-MM-DD";
+            oTemplate.sDateSeparator = "-";
 
             CEventLog oLog = Import(oTemplate);
 

@@ -18,6 +18,8 @@ namespace Security.Tests
         {
             CMessageConvert oConvert = new CMessageConvert();
             Assert.Equal("12ab", oConvert.ConvertWinMessageToDosMessage("12ab"));
+            // A one-letter word at the end is written too.
+            Assert.Equal("12 A", oConvert.ConvertWinMessageToDosMessage("12 A"));
             Assert.Equal("", oConvert.ConvertWinMessageToDosMessage(""));
         }
 
@@ -31,6 +33,8 @@ namespace Security.Tests
             Assert.Equal(new char[] { (char)146, (char)147 }, sResult.ToCharArray());
             // Lam followed by alef merges into the one code 242.
             Assert.Equal(new char[] { (char)242 }, oConvert.ConvertWinMessageToDosMessage("\u0644\u0627").ToCharArray());
+            // A one-letter word at the end keeps its letter, in its final form.
+            Assert.Equal("Gate " + (char)146, oConvert.ConvertWinMessageToDosMessage("Gate \u0628"));
         }
         #endregion
 

@@ -73,7 +73,7 @@ namespace MivaBex
         /// <summary>
         /// Each matching entry receives one CommunicationsInfo per delegate in its invocation list.
         /// For CommandResponse, a two-element Message carries task type and state, and a
-        /// three-element one adds CDataCenterData. Any other length sends None/Pending. For
+        /// three-element one adds CDataCenterData. Any other length sends Unknown/Pending. For
         /// ServiceStatus, Message[0] must be an int.
         /// </summary>
         public void RaiseHostToClient(object[] Message,EHostToClientDelegateType DelegateType)

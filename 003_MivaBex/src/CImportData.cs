@@ -114,10 +114,9 @@ namespace MivaBex
                 try
                 {
                     // The log file name is the source name with "__Task__Steps" inserted after the
-                    // part before the first '.'. For example, "C:\in\data.txt" becomes
-                    // "C:\in\data__Task__Steps.txt". A dot earlier in the path moves the insertion
-                    // point.
-                    string[] strSourceFileNameArray = _CImportDataTemplate.sSourceFileName.Split('.');
+                    // part of the file name before its first '.'. For example, "C:\in\data.txt"
+                    // becomes "C:\in\data__Task__Steps.txt". A dot in the folder is kept as it is.
+                    string[] strSourceFileNameArray = Path.GetFileName(_CImportDataTemplate.sSourceFileName).Split('.');
                     string sLogTaskStepFileName = "";
                     bool bFirst = false;
                     for (int i = 0; i < strSourceFileNameArray.Length; i++)
@@ -136,7 +135,7 @@ namespace MivaBex
                     }
                     // AppendText creates the file if needed and adds each run to the end. If the
                     // log cannot be opened, the whole import is abandoned.
-                    bFile = File.AppendText(sLogTaskStepFileName);
+                    bFile = File.AppendText(Path.Combine(Path.GetDirectoryName(_CImportDataTemplate.sSourceFileName), sLogTaskStepFileName));
 
                     bFile.WriteLine("*****************************************************************");
                     bFile.WriteLine("Task started at: " + DateTime.Now.ToLongDateString() + " " + DateTime.Now.ToLongTimeString());
@@ -237,8 +236,6 @@ namespace MivaBex
                         // row.
                         if (bNextRow == true)
                         {
-                            // The text after the last row delimiter is never added when the stream
-                            // ends. A file without a trailing row delimiter loses its final row.
                             arListRows.Add(sRow);
                             sRow = "";
                             bNextRow = false;
@@ -291,10 +288,11 @@ namespace MivaBex
                                 // delimiter.
                                 sRow += ",,";
                                bNextColumn = false;
+                                bFound = false;
                             }
                             else
                             {
-                                // Only the first '+' or '-' since the last row break or
+                                // Only the first '+' or '-' since the last row or column break or
                                 // carried-over sign is remembered. The sign character itself is
                                 // still appended to the field by the normal path below.
                                 if (bFound == false)
@@ -309,7 +307,7 @@ namespace MivaBex
                                 {
                                     // A '.' outside a delimiter is itself turned into a column
                                     // break, so a value such as 12.50 arrives as two fields. If a
-                                    // '+' or '-' was seen earlier in the row, that sign is written
+                                    // '+' or '-' was seen earlier in the field, that sign is written
                                     // at the start of the new field and then consumed, so only one
                                     // sign per '.' is carried over.
                                     sRow += ",,";
@@ -354,6 +352,11 @@ namespace MivaBex
                                 }
                             }
                         }
+                    }
+                    // The text after the last row delimiter is the final row.
+                    if (sRow.Length > 0)
+                    {
+                        arListRows.Add(sRow);
                     }
                     // The reader is not closed when an exception is thrown inside the loop.
                     StreamR.Close();

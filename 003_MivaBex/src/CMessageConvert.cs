@@ -384,9 +384,9 @@ namespace MivaBex
                 }
                 byByte = 0x00;
             }
-            // A held character from a mode-2 run is the last letter of its word. It takes the last
-            // form, or the first form if the character before it did not join.
-            if (byBuffIndex > 0)
+            // A held character from a mode-2 run, even its only one, is the last letter of its word.
+            // It takes the last form, or the first form if the character before it did not join.
+            if (byCurrLang == 2)
             {
                 if (blnUniform)
                 {
@@ -399,9 +399,9 @@ namespace MivaBex
                 msg = msg.Insert(intCurr, chSyntax.ToString());
                 byBuffIndex = 0x00;
             }
-            // A held character from a mode-1 run is written as is. byBuffIndex and byLocation are
-            // each cleared when the other mode starts, so at most one of these two blocks writes.
-            if (byLocation > 0)
+            // A held character from a mode-1 run, even its only one, is written as is. Only one of
+            // these two blocks writes, the one of the run that is still open.
+            if (byCurrLang == 1)
             {
                 msg = msg.Insert(intCurr, chCurr.ToString());
                 byLocation = 0x00;

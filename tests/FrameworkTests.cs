@@ -200,6 +200,15 @@ namespace Security.Tests
                 Assert.StartsWith("Can not find Class AccessLevelManagement.CNoSuchProperty", sMessage);
                 Assert.Equal(new[] { "mnuMainView", "mnuMainTools", "mnuMainHelp" }, MenuPadNames(frmShell));
                 Assert.Equal(0, FindTabControl(frmShell, "tabNavigatorMain").TabCount);
+
+                // A product named without its keys is reported too, and the others load.
+                nvcSettings = ReadFrameworkSettings();
+                nvcSettings["Products"] = "AccessLevelManagement, AccessLevelManagment";
+
+                sMessage = AnswerMessageBox(delegate { frmShell.LoadProducts(nvcSettings, sBinPath); }, DialogResult.OK);
+
+                Assert.NotEqual("", sMessage);
+                Assert.Equal(1, FindTabControl(frmShell, "tabNavigatorMain").TabCount);
             }
         }
         #endregion

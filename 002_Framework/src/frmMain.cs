@@ -114,8 +114,9 @@ namespace Framework
 
                 _AssemblySite.sProductName = sProductName.Trim();
 
-                // LoadFile rejects relative paths, so the path is made absolute here.
-                _AssemblySite.sAssemblyPath = Path.GetFullPath(Path.Combine(sStartupPath, nvcSettings[_AssemblySite.sProductName + ".AssemblyPath"]));
+                // LoadFile rejects relative paths, so the path is made absolute here. A product
+                // without its keys is left to CLoader, which reports it.
+                _AssemblySite.sAssemblyPath = Path.GetFullPath(Path.Combine(sStartupPath, nvcSettings[_AssemblySite.sProductName + ".AssemblyPath"] ?? ""));
 
                 _AssemblySite.sAssemblyName = nvcSettings[_AssemblySite.sProductName + ".AssemblyName"];
 

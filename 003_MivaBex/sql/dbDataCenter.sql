@@ -82,7 +82,7 @@ GO
 -- Stores one electronic-purse transaction and applies its amount to the card's credit.
 -- @Response: 0 stored, 1 card not in tblElectronicPurseCredit, 8 the credit cannot take the
 -- amount (it would fall below zero), 10 the transaction is already stored.
--- @JustStore = 0 only reports the card's credit and checks without storing anything.
+-- @JustStore is always 1 (CImportData passes nothing else): the transaction is stored.
 CREATE PROCEDURE [dbo].[sp_InsertElectronicPurseCardData];1
     @CardID bigint,
     @Year tinyint,
@@ -125,13 +125,6 @@ END
 SELECT @Total = [Credit] * 100 + [CreditDecimal], @PasswordNeeded = [PasswordNeeded],
     @FingerPrintNeeded = [FingerPrintNeeded]
     FROM tblElectronicPurseCredit WHERE [CardID] = @CardID
-IF @JustStore = 0
-BEGIN
-    SET @ExistCredit = @Total / 100
-    SET @ExistCreditDecimal = @Total - @ExistCredit * 100
-    SET @Response = 0
-    RETURN 0
-END
 SET @Total = @Total + @Change * 100 + @Decimal
 IF @Total < 0
 BEGIN

@@ -35,7 +35,6 @@ namespace SqlServerStandIn
         public string Name;
         public SqliteConnection Conn;
         public Dictionary<string, Proc> Procs = new Dictionary<string, Proc>();
-        public Dictionary<string, string> Identity = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         public readonly object Lock = new object();
 
         /// <summary>SQL Server's default collation: case-insensitive, trailing spaces ignored.</summary>
@@ -55,9 +54,6 @@ namespace SqlServerStandIn
                 c.CommandText = "SELECT name, src FROM __procs";
                 using (var r = c.ExecuteReader())
                     while (r.Read()) db.Procs[r.GetString(0)] = Parser.ParseProc(Lexer.Lex(r.GetString(1)));
-                c.CommandText = "SELECT tbl, col FROM __identity";
-                using (var r = c.ExecuteReader())
-                    while (r.Read()) db.Identity[r.GetString(0)] = r.GetString(1);
             }
             return db;
         }
@@ -81,7 +77,7 @@ namespace SqlServerStandIn
 
         /// <summary>CREATE TABLE in T-SQL → CREATE TABLE in SQLite, keeping each column's T-SQL type
         /// as its declared type; IDENTITY columns are numbered by a trigger.</summary>
-        public void CreateTable(List<Tok> t, Exec ex)
+        public void CreateTable(List<Tok> t)
         {
             int i = 0;
             var nameToks = new List<Tok> { t[i++] };
@@ -96,21 +92,18 @@ namespace SqlServerStandIn
                 int k = 0;
                 if (item.Count == 0) continue;
                 if (item[0].Is("CONSTRAINT")) k = 2;
-                if (item[k].Is("PRIMARY") || item[k].Is("UNIQUE"))
+                if (item[k].Is("PRIMARY"))
                 {
-                    bool pk = item[k].Is("PRIMARY");
                     int open = item.FindIndex(x => x.IsOp("("));
                     var cols = Translator.SplitCommas(item, open + 1, Translator.Match(item, open))
                         .Select(c => "\"" + c[0].S + "\"");
-                    defs.Add((pk ? "PRIMARY KEY (" : "UNIQUE (") + string.Join(", ", cols) + ")");
+                    defs.Add("PRIMARY KEY (" + string.Join(", ", cols) + ")");
                     continue;
                 }
-                if (item[k].Is("FOREIGN") || item[k].Is("CHECK")) continue;
                 string col = item[0].S;
-                var ps = new Parser(item.GetRange(1, item.Count - 1));
                 int typeEnd = 2;
                 if (item.Count > 2 && item[2].IsOp("(")) typeEnd = Translator.Match(item, 2) + 1;
-                var ty = new Parser(item.GetRange(1, typeEnd - 1)).ParseType(false);
+                var ty = new Parser(item.GetRange(1, typeEnd - 1)).ParseType();
                 var sb = new StringBuilder("\"" + col + "\" " + ty.Decl);
                 if (ty.Kind == Kind.Text) sb.Append(" COLLATE SQLCI");
                 bool isIdent = false;
@@ -131,26 +124,13 @@ namespace SqlServerStandIn
                     }
                     else if (x.Is("NOT") && k + 1 < item.Count && item[k + 1].Is("NULL")) { if (!isIdent) sb.Append(" NOT NULL"); k++; }
                     else if (x.Is("NULL")) { }
-                    else if (x.Is("CONSTRAINT")) k++;
                     else if (x.Is("PRIMARY")) { sb.Append(" PRIMARY KEY"); k++; }
-                    else if (x.Is("UNIQUE")) sb.Append(" UNIQUE");
-                    else if (x.Is("CLUSTERED") || x.Is("NONCLUSTERED") || x.Is("ROWGUIDCOL")) { }
-                    else if (x.Is("COLLATE")) k++;
-                    else if (x.Is("DEFAULT"))
+                    else if (x.Is("DEFAULT") && k + 1 < item.Count && item[k + 1].IsOp("("))
                     {
-                        List<Tok> e;
-                        if (item[k + 1].IsOp("(")) { int c = Translator.Match(item, k + 1); e = item.GetRange(k + 1, c - k); k = c; }
-                        else if (item[k + 1].IsOp("-")) { e = item.GetRange(k + 1, 2); k += 2; }
-                        else { e = item.GetRange(k + 1, 1); k++; }
-                        sb.Append(" DEFAULT (").Append(Translator.Tr(e, new HashSet<string>(), false)).Append(')');
+                        int c = Translator.Match(item, k + 1);
+                        sb.Append(" DEFAULT (").Append(Translator.Tr(item.GetRange(k + 1, c - k), new HashSet<string>(), false)).Append(')');
+                        k = c;
                     }
-                    else if (x.Is("REFERENCES"))
-                    {
-                        k++;
-                        while (k + 1 < item.Count && item[k + 1].IsOp(".")) k += 2;
-                        if (k + 1 < item.Count && item[k + 1].IsOp("(")) k = Translator.Match(item, k + 1);
-                    }
-                    else if (x.Is("CHECK")) k = Translator.Match(item, k + 1);
                     else throw new SqlError("CREATE TABLE " + table + ": '" + x + "' is not carried by the SQL Server stand-in.", 102, 15);
                 }
                 defs.Add(sb.ToString());
@@ -164,7 +144,6 @@ namespace SqlServerStandIn
                 NonQuery("CREATE TRIGGER \"" + table + "__identity\" AFTER INSERT ON " + q + " BEGIN " +
                     "UPDATE __identity SET last = CASE WHEN NEW." + c + " IS NULL THEN last + incr ELSE MAX(last, NEW." + c + ") END WHERE tbl = " + tl + "; " +
                     "UPDATE " + q + " SET " + c + " = (SELECT last FROM __identity WHERE tbl = " + tl + ") WHERE rowid = NEW.rowid AND NEW." + c + " IS NULL; END");
-                Identity[table.ToLowerInvariant()] = identCol;
             }
         }
     }
@@ -182,7 +161,6 @@ namespace SqlServerStandIn
         public Func<string, Db> FindDb;
         bool nocount, returned;
         long rowcount;
-        object identity;
         public int ReturnValue;
         public bool Failed;
 
@@ -223,10 +201,10 @@ namespace SqlServerStandIn
                     else if (i.Else != null) Do(i.Else);
                     break;
                 case DeclareStmt d:
-                    foreach (var (name, type, init) in d.Vars)
+                    foreach (var (name, type) in d.Vars)
                     {
                         if (Vars.ContainsKey(name)) throw new SqlError("The variable name '" + name + "' has already been declared.", 134, 15);
-                        Vars[name] = new Var { Type = type, Value = init == null ? null : Coerce(Eval(init), type) };
+                        Vars[name] = new Var { Type = type };
                     }
                     break;
                 case SetVarStmt sv:
@@ -244,7 +222,6 @@ namespace SqlServerStandIn
                     ReturnValue = r.Expr == null ? 0 : (int)(Coerce(Eval(r.Expr), SqlType.Int) is long l ? l : 0);
                     returned = true;
                     break;
-                case RaiseStmt r: Raise(r); break;
                 case NoCountStmt n: nocount = n.On; break;
                 case UseStmt u:
                     {
@@ -252,8 +229,7 @@ namespace SqlServerStandIn
                         sink.DatabaseChanged(Db.Name, db.Name); Db = db;
                         break;
                     }
-                case CreateTableStmt ct: Db.CreateTable(ct.Toks, this); break;
-                case NoOpStmt _: break;
+                case CreateTableStmt ct: Db.CreateTable(ct.Toks); break;
                 default: throw new SqlError("Statement not carried: " + s.GetType().Name);
             }
         }
@@ -268,7 +244,6 @@ namespace SqlServerStandIn
             foreach (var v in used)
             {
                 if (v == "@@rowcount") c.Parameters.AddWithValue("@__rowcount", rowcount);
-                else if (v == "@@identity") c.Parameters.AddWithValue("@__identity", identity ?? DBNull.Value);
                 else c.Parameters.AddWithValue(v, GetVar(v).Value ?? DBNull.Value);
             }
             return c;
@@ -312,7 +287,6 @@ namespace SqlServerStandIn
         {
             var used = new HashSet<string>();
             string sql = "SELECT " + Translator.Tr(q.Toks, used);
-            var items = Translator.SelectItems(q.Toks);
             var rows = new List<object[]>();
             var cols = new List<Column>();
             string[] decls = null;
@@ -338,16 +312,7 @@ namespace SqlServerStandIn
                 {
                     string name = r.GetName(i);
                     if (name.IndexOfAny("()'+-*/=<>,|@\"".ToCharArray()) >= 0 || name.Length == 0 || char.IsDigit(name[0])) name = "";
-                    var type = SqlType.FromDecl(decls[i]);
-                    if (type == null && items != null && items.Count == n)
-                    {
-                        var (item, hint) = items[i];
-                        type = hint;
-                        if (type == null && item[0].K == TK.Var && !item[0].S.StartsWith("@@") && (item.Count == 1 || (item.Count <= 3 && item[item.Count - 2].Is("AS")) || item.Count == 2))
-                            type = GetVar(item[0].S.ToLowerInvariant()).Type;
-                    }
-                    if (type == null) type = FromValues(rows, i);
-                    cols.Add(new Column { Name = name, Type = type });
+                    cols.Add(new Column { Name = name, Type = SqlType.FromDecl(decls[i]) ?? FromValues(rows, i) });
                 }
             }
             rowcount = rows.Count;
@@ -362,8 +327,7 @@ namespace SqlServerStandIn
             {
                 var v = row[i];
                 if (v is string) return SqlType.NVarChar;
-                if (v is double) t = SqlType.Float;
-                else if (v is long l && t != SqlType.Float && t != SqlType.BigInt) t = l > int.MaxValue || l < int.MinValue ? SqlType.BigInt : SqlType.Int;
+                if (v is long l && t != SqlType.BigInt) t = l > int.MaxValue || l < int.MinValue ? SqlType.BigInt : SqlType.Int;
             }
             return t ?? SqlType.Int;
         }
@@ -378,56 +342,13 @@ namespace SqlServerStandIn
             long n;
             using (var c = Cmd(sql, used)) n = c.ExecuteNonQuery();
             rowcount = n;
-            if (q.Verb == "INSERT" && n > 0 && Db.Identity.ContainsKey(q.Table))
-                using (var c = Db.Conn.CreateCommand())
-                {
-                    c.CommandText = "SELECT last FROM __identity WHERE tbl = @t";
-                    c.Parameters.AddWithValue("@t", q.Table.ToLowerInvariant());
-                    identity = c.ExecuteScalar();
-                }
             if (!nocount) sink.Done(InProc, true, n, q.Verb);
-        }
-
-        void Raise(RaiseStmt r)
-        {
-            if (r.Args.Count < 3) throw new SqlError("Incorrect syntax near 'RAISERROR'.", 102, 15);
-            string fmt = Convert.ToString(Eval(r.Args[0]), CultureInfo.InvariantCulture) ?? "";
-            int sev = (int)Convert.ToInt64(Eval(r.Args[1])), state = (int)Convert.ToInt64(Eval(r.Args[2]));
-            var args = r.Args.Skip(3).Select(a => Convert.ToString(Eval(a), CultureInfo.InvariantCulture) ?? "(null)").ToList();
-            var sb = new StringBuilder(); int ai = 0;
-            for (int i = 0; i < fmt.Length; i++)
-            {
-                if (fmt[i] == '%' && i + 1 < fmt.Length)
-                {
-                    int j = i + 1;
-                    while (j < fmt.Length && "-+ #0123456789.".IndexOf(fmt[j]) >= 0) j++;
-                    if (j < fmt.Length && "sdiuxXo".IndexOf(fmt[j]) >= 0) { sb.Append(ai < args.Count ? args[ai++] : ""); i = j; continue; }
-                    if (fmt[i + 1] == '%') { sb.Append('%'); i++; continue; }
-                }
-                sb.Append(fmt[i]);
-            }
-            rowcount = 0;
-            if (sev > 10) sink.Error(new SqlError(sb.ToString(), 50000, Math.Min(sev, 18), Math.Max(state, 1)), ProcName);
         }
 
         // ------------------------------------------------------------ values
 
-        public static string FormatDate(DateTime d) => d.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
-
-        static readonly string[] DateFormats = { "yyyy-MM-dd HH:mm:ss.FFFFFFF", "yyyy-MM-dd HH:mm:ss", "yyyy-MM-dd HH:mm", "yyyy-MM-dd",
-            "yyyy-MM-ddTHH:mm:ss.FFFFFFF", "yyyy-MM-ddTHH:mm:ss", "yyyyMMdd", "yyyyMMdd HH:mm:ss", "yyyy/MM/dd", "yyyy/MM/dd HH:mm:ss" };
-
-        public static DateTime ParseDate(object v)
-        {
-            if (v is DateTime dt) return dt;
-            string s = Convert.ToString(v, CultureInfo.InvariantCulture).Trim();
-            if (DateTime.TryParseExact(s, DateFormats, CultureInfo.InvariantCulture, DateTimeStyles.None, out dt)) return dt;
-            if (DateTime.TryParse(s, CultureInfo.InvariantCulture, DateTimeStyles.None, out dt)) return dt;
-            throw new SqlError("Conversion failed when converting date and/or time from character string '" + s + "'.", 241);
-        }
-
         /// <summary>A value converted to a declared type, as SQL Server converts on assignment.
-        /// Values are kept as SQLite holds them: long, double, string (datetime as text), or null.</summary>
+        /// Values are kept as SQLite holds them: long, string, or null.</summary>
         public static object Coerce(object v, SqlType t)
         {
             if (v == null || v is DBNull) return null;
@@ -435,33 +356,17 @@ namespace SqlServerStandIn
             {
                 case Kind.Int:
                     {
-                        long l = v is long x ? x : v is bool b ? (b ? 1 : 0) : v is double d ? (long)Math.Truncate(d)
-                               : v is decimal m ? (long)Math.Truncate(m) : v is int i ? i : v is short sh ? sh : v is byte by ? by
-                               : ParseLong(v);
+                        long l = v is long x ? x : v is double d ? (long)Math.Truncate(d) : ParseLong(v);
                         long min = t.IntSize == 1 ? 0 : t.IntSize == 2 ? short.MinValue : t.IntSize == 4 ? int.MinValue : long.MinValue;
                         long max = t.IntSize == 1 ? 255 : t.IntSize == 2 ? short.MaxValue : t.IntSize == 4 ? int.MaxValue : long.MaxValue;
                         if (l < min || l > max) throw new SqlError("Arithmetic overflow error converting expression to data type " + t.Name + ".", 8115);
                         return l;
                     }
                 case Kind.Bit:
-                    {
-                        if (v is bool b) return b ? 1L : 0L;
-                        if (v is string s)
-                        {
-                            s = s.Trim();
-                            if (s.Equals("true", StringComparison.OrdinalIgnoreCase)) return 1L;
-                            if (s.Equals("false", StringComparison.OrdinalIgnoreCase)) return 0L;
-                        }
-                        return Convert.ToDouble(v is string s2 ? double.Parse(s2, CultureInfo.InvariantCulture) : v, CultureInfo.InvariantCulture) != 0 ? 1L : 0L;
-                    }
-                case Kind.Float:
-                    return v is string fs ? double.Parse(fs.Trim(), CultureInfo.InvariantCulture) : Convert.ToDouble(v, CultureInfo.InvariantCulture);
-                case Kind.Date:
-                    return FormatDate(ParseDate(v));
+                    return (v is long b ? b : ParseLong(v)) != 0 ? 1L : 0L;
                 default:
                     {
-                        string s = v is string str ? str : v is double d ? d.ToString("R", CultureInfo.InvariantCulture)
-                                 : v is DateTime dt ? FormatDate(dt) : Convert.ToString(v, CultureInfo.InvariantCulture);
+                        string s = v as string ?? Convert.ToString(v, CultureInfo.InvariantCulture);
                         if (t.Len > 0 && s.Length > t.Len) s = s.Substring(0, t.Len);
                         return s;
                     }
@@ -477,7 +382,7 @@ namespace SqlServerStandIn
 
         // ------------------------------------------------------------ procedures
 
-        public sealed class Arg { public string Name; public bool ByRef; public bool Default; public object Value; public SqlType Type; }
+        public sealed class Arg { public string Name; public bool ByRef; public bool Default; public object Value; }
 
         /// <summary>Binds the caller's arguments to the procedure's parameters (by name, or by
         /// position when unnamed) and runs its body. Returns each by-ref argument's final value.</summary>
@@ -504,7 +409,6 @@ namespace SqlServerStandIn
                 {
                     object val;
                     if (bound.TryGetValue(p.Name, out var a) && !a.Default) val = Coerce(a.Value, p.Type);
-                    else if (p.Default != null) val = Coerce(Eval(p.Default), p.Type);
                     else if (a != null && a.ByRef) val = null;
                     else throw new SqlError("Procedure or function '" + displayName + "' expects parameter '" + p.Name + "', which was not supplied.", 201);
                     Vars[p.Name] = new Var { Type = p.Type, Value = val };

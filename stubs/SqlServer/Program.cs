@@ -1,25 +1,25 @@
 // A stand-in for Microsoft SQL Server, for this project only ("Security": AccessLevelManagement
 // and MivaBex talk to SQL Server through System.Data.SqlClient, and no SQL Server can be had here).
 //
-// What it carries:
+// What it carries: only what the two scripts, the three parts' calls and the tests use.
 //  - TDS 7.4 on 127.0.0.1 (no TLS, no MARS): PRELOGIN, LOGIN7 (any user and password; a login to a
 //    database it does not hold is refused with error 4060), SQL batches, RPC calls of stored
-//    procedures by name ("sp_x;1": each numbered procedure is its own) and sp_executesql;
-//    typed result columns, output parameters, return status, row counts, and errors that reach
-//    the client as SqlException. Transaction-manager requests are acknowledged only.
+//    procedures by name ("sp_x;1": each numbered procedure is its own) and sp_executesql, with
+//    parameters of the types the callers send (bigint, int, smallint, tinyint, bit, nvarchar and
+//    nchar); result columns of those types, output parameters, return status, row counts, and
+//    errors that reach the client as SqlException.
 //  - Each database in one SQLite file (Microsoft.Data.Sqlite), DIR/<name>.sqlite, made once by
 //    running the database's T-SQL script (split into batches at GO lines) and kept across restarts.
-//  - The T-SQL these scripts use: CREATE DATABASE, USE, CREATE TABLE (IDENTITY, NOT NULL, DEFAULT,
-//    PRIMARY KEY), CREATE PROCEDURE name;N with parameters (defaults, OUTPUT), and in bodies and
-//    batches: SET NOCOUNT, DECLARE, SET @v, assignment SELECT, IF/ELSE, BEGIN/END, INSERT, UPDATE,
-//    DELETE, SELECT (joins, WHERE, ORDER BY), RETURN, RAISERROR, and the functions GETDATE, ISNULL,
-//    LTRIM, RTRIM, UPPER, LOWER, LEN, CAST/CONVERT, @@ROWCOUNT, SCOPE_IDENTITY. Control flow and
+//  - The T-SQL these use: CREATE DATABASE, USE, CREATE TABLE (those types and datetime, which is
+//    kept as text; IDENTITY, NOT NULL, DEFAULT (...), PRIMARY KEY), CREATE PROCEDURE name;N with
+//    parameters (defaults, OUTPUT), and in bodies and batches: SET NOCOUNT, DECLARE, SET @v,
+//    assignment SELECT, IF/ELSE, BEGIN/END, INSERT ... VALUES, UPDATE, DELETE, SELECT (joins,
+//    WHERE, ORDER BY), RETURN, and GETDATE, ISNULL, LTRIM, RTRIM, @@ROWCOUNT. Control flow and
 //    variables are run here; each data statement runs in SQLite after a small translation.
 //    Text compares as SQL Server's default collation does (case-insensitive, trailing spaces ignored).
 //
-// What it does not: TLS, MARS, real transactions, locking beyond one request at a time per
-// database, cursors, temp tables, WHILE, TRY/CATCH, dynamic SQL, string concatenation with +,
-// TOP, views, triggers, functions, security, other system procedures or catalog views.
+// What it does not: anything else, e.g. TLS, MARS, transactions, other types, other constraints,
+// CAST, CASE, UNION, RAISERROR, WHILE, TRY/CATCH, temp tables, other system procedures.
 //
 // Usage: dotnet SqlServer.dll --port N --data DIR SCRIPT.sql [SCRIPT.sql ...]
 using System;

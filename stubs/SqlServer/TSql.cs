@@ -1,6 +1,6 @@
 // T-SQL text: the lexer, the declared types, the statement parser and the translation of
 // expressions and data statements into SQLite's dialect. Only the subset that this project's
-// scripts use (see Program.cs).
+// scripts, its callers and its tests use (see Program.cs).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -40,11 +40,6 @@ namespace SqlServerStandIn
                 char c = s[i];
                 if (char.IsWhiteSpace(c)) { i++; continue; }
                 if (c == '-' && i + 1 < n && s[i + 1] == '-') { while (i < n && s[i] != '\n') i++; continue; }
-                if (c == '/' && i + 1 < n && s[i + 1] == '*')
-                {
-                    int e = s.IndexOf("*/", i + 2, StringComparison.Ordinal);
-                    i = e < 0 ? n : e + 2; continue;
-                }
                 if (c == '\'' || ((c == 'N' || c == 'n') && i + 1 < n && s[i + 1] == '\''))
                 {
                     if (c != '\'') i++;
@@ -57,10 +52,9 @@ namespace SqlServerStandIn
                     }
                     r.Add(new Tok(TK.Str, sb.ToString())); continue;
                 }
-                if (c == '[' || c == '"')
+                if (c == '[')
                 {
-                    char close = c == '[' ? ']' : '"';
-                    int e = s.IndexOf(close, i + 1);
+                    int e = s.IndexOf(']', i + 1);
                     if (e < 0) throw new SqlError("Unclosed identifier.", 105, 15);
                     r.Add(new Tok(TK.QIdent, s.Substring(i + 1, e - i - 1))); i = e + 1; continue;
                 }
@@ -68,21 +62,19 @@ namespace SqlServerStandIn
                 {
                     int b = i;
                     while (i < n && (char.IsDigit(s[i]) || s[i] == '.')) i++;
-                    if (i < n && (s[i] == 'e' || s[i] == 'E') && i + 1 < n && (char.IsDigit(s[i + 1]) || s[i + 1] == '-' || s[i + 1] == '+'))
-                    { i += 2; while (i < n && char.IsDigit(s[i])) i++; }
                     r.Add(new Tok(TK.Num, s.Substring(b, i - b))); continue;
                 }
-                if (char.IsLetter(c) || c == '_' || c == '@' || c == '#')
+                if (char.IsLetter(c) || c == '_' || c == '@')
                 {
                     int b = i; i++;
-                    while (i < n && (char.IsLetterOrDigit(s[i]) || s[i] == '_' || s[i] == '@' || s[i] == '#' || s[i] == '$')) i++;
+                    while (i < n && (char.IsLetterOrDigit(s[i]) || s[i] == '_' || s[i] == '@')) i++;
                     string w = s.Substring(b, i - b);
                     r.Add(new Tok(c == '@' ? TK.Var : TK.Ident, w)); continue;
                 }
                 if (i + 1 < n)
                 {
                     string two = s.Substring(i, 2);
-                    if (two == "<>" || two == "!=" || two == ">=" || two == "<=" || two == "!<" || two == "!>" || two == "||")
+                    if (two == "<>" || two == ">=" || two == "<=")
                     { r.Add(new Tok(TK.Op, two)); i += 2; continue; }
                 }
                 r.Add(new Tok(TK.Op, c.ToString())); i++;
@@ -105,13 +97,13 @@ namespace SqlServerStandIn
         }
     }
 
-    enum Kind { Int, Bit, Float, Date, Text }
+    enum Kind { Int, Bit, Text }
 
     /// <summary>A T-SQL type as declared: its name and length.</summary>
     sealed class SqlType
     {
         public string Name;   // lower case T-SQL name
-        public int Len;       // characters for text types; -1 for MAX or none
+        public int Len;       // characters for text types; -1 for none
         public Kind Kind;
 
         public SqlType(string name, int len)
@@ -121,57 +113,37 @@ namespace SqlServerStandIn
             {
                 case "tinyint": case "smallint": case "int": case "bigint": Kind = Kind.Int; break;
                 case "bit": Kind = Kind.Bit; break;
-                case "float": case "real": case "decimal": case "numeric": case "money": case "smallmoney": Kind = Kind.Float; break;
-                case "datetime": case "smalldatetime": case "date": case "datetime2": Kind = Kind.Date; break;
-                case "nvarchar": case "nchar": case "varchar": case "char": case "ntext": case "text":
-                case "uniqueidentifier": case "sysname": Kind = Kind.Text; break;
+                case "nvarchar": case "nchar": case "datetime": Kind = Kind.Text; break;
                 default: throw new SqlError("Column, parameter, or variable: cannot find data type " + name + ".", 2715);
             }
-            if (Name == "sysname") { Name = "nvarchar"; Len = 128; }
-            if (Name == "uniqueidentifier") { Name = "nvarchar"; Len = 36; }
-            if (Name == "ntext" || Name == "text") { Name = "nvarchar"; Len = -1; }
+            // tblConsole's LogTime: kept as the text GETDATE gives; nothing reads it back
+            if (Name == "datetime") { Name = "nvarchar"; Len = 23; }
         }
 
         public static readonly SqlType Int = new SqlType("int", -1), BigInt = new SqlType("bigint", -1),
-            Float = new SqlType("float", -1), NVarChar = new SqlType("nvarchar", -1), DateTime = new SqlType("datetime", -1),
-            Bit = new SqlType("bit", -1);
+            NVarChar = new SqlType("nvarchar", -1), Bit = new SqlType("bit", -1);
 
-        public bool FixedChar => Name == "nchar" || Name == "char";
+        public bool FixedChar => Name == "nchar";
         public int IntSize => Name == "tinyint" ? 1 : Name == "smallint" ? 2 : Name == "bigint" ? 8 : 4;
 
         /// <summary>The declared type stored in SQLite: keeps the name and length, gives the right affinity.</summary>
-        public string Decl
-        {
-            get
-            {
-                string b = Name == "real" ? "REAL4" : Name.ToUpperInvariant();
-                if (Kind == Kind.Text) b += Len > 0 ? "_" + Len : "_MAX";
-                return b;
-            }
-        }
+        public string Decl => Name.ToUpperInvariant() + (Kind == Kind.Text ? "_" + Len : "");
 
         public static SqlType FromDecl(string decl)
         {
             if (string.IsNullOrEmpty(decl)) return null;
             string d = decl.ToLowerInvariant();
-            if (d == "real4") return new SqlType("real", -1);
             int us = d.IndexOf('_');
             string name = us < 0 ? d : d.Substring(0, us);
             int len = -1;
             if (us >= 0 && !int.TryParse(d.Substring(us + 1), out len)) len = -1;
             switch (name)
             {
-                case "tinyint": case "smallint": case "int": case "bigint": case "bit": case "float": case "decimal": case "numeric":
-                case "money": case "smallmoney": case "datetime": case "smalldatetime": case "date": case "datetime2":
-                case "nvarchar": case "nchar": case "varchar": case "char":
+                case "tinyint": case "smallint": case "int": case "bigint": case "bit": case "nvarchar": case "nchar":
                     return new SqlType(name, len);
                 default: return null; // SQLite's own names (INTEGER, REAL, TEXT, BLOB): no declared type
             }
         }
-
-        /// <summary>SQLite's type for CAST.</summary>
-        public string SqliteCast => Kind == Kind.Int || Kind == Kind.Bit ? "INTEGER" : Kind == Kind.Float ? "REAL" : "TEXT";
-        public override string ToString() => Name + (Len > 0 ? "(" + Len + ")" : Len == -1 && Kind == Kind.Text ? "(max)" : "");
     }
 
     // ---------------------------------------------------------------- statements
@@ -179,19 +151,17 @@ namespace SqlServerStandIn
     abstract class Stmt { }
     sealed class Block : Stmt { public List<Stmt> Body = new List<Stmt>(); }
     sealed class IfStmt : Stmt { public List<Tok> Cond; public Stmt Then, Else; }
-    sealed class DeclareStmt : Stmt { public List<(string Name, SqlType Type, List<Tok> Init)> Vars = new List<(string, SqlType, List<Tok>)>(); }
+    sealed class DeclareStmt : Stmt { public List<(string Name, SqlType Type)> Vars = new List<(string, SqlType)>(); }
     sealed class SetVarStmt : Stmt { public string Var; public List<Tok> Expr; }
     sealed class AssignSelectStmt : Stmt { public List<string> Vars = new List<string>(); public List<List<Tok>> Exprs = new List<List<Tok>>(); public List<Tok> Rest; }
     /// <summary>SELECT returning rows, INSERT, UPDATE, DELETE: run in SQLite after translation.</summary>
     sealed class DataStmt : Stmt { public string Verb; public string Table; public List<Tok> Head = new List<Tok>(); public List<Tok> Toks; }
     sealed class ReturnStmt : Stmt { public List<Tok> Expr; }
-    sealed class RaiseStmt : Stmt { public List<List<Tok>> Args; }
     sealed class NoCountStmt : Stmt { public bool On; }
     sealed class UseStmt : Stmt { public string Db; }
     sealed class CreateTableStmt : Stmt { public List<Tok> Toks; }
-    sealed class NoOpStmt : Stmt { }
 
-    sealed class ProcParam { public string Name; public SqlType Type; public List<Tok> Default; public bool Output; }
+    sealed class ProcParam { public string Name; public SqlType Type; }
     sealed class Proc { public string Name; public List<ProcParam> Params = new List<ProcParam>(); public Block Body; }
 
     sealed class Parser
@@ -200,8 +170,7 @@ namespace SqlServerStandIn
         public Parser(List<Tok> toks) { t = toks; }
 
         static readonly HashSet<string> StmtWords = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
-        { "SELECT", "INSERT", "UPDATE", "DELETE", "SET", "DECLARE", "IF", "ELSE", "BEGIN", "END", "RETURN", "RAISERROR",
-          "PRINT", "CREATE", "USE", "WHILE", "EXEC", "EXECUTE", "COMMIT", "ROLLBACK", "DROP", "ALTER", "GRANT" };
+        { "SELECT", "INSERT", "UPDATE", "DELETE", "SET", "DECLARE", "IF", "ELSE", "BEGIN", "END", "RETURN", "CREATE", "USE" };
 
         bool AtEnd => p >= t.Count;
         Tok Peek(int k = 0) => p + k < t.Count ? t[p + k] : null;
@@ -224,20 +193,13 @@ namespace SqlServerStandIn
         /// <summary>Tokens from here up to the next statement at paren depth 0.</summary>
         List<Tok> Scan()
         {
-            var r = new List<Tok>(); int depth = 0, cases = 0;
+            var r = new List<Tok>(); int depth = 0;
             while (!AtEnd)
             {
                 var x = t[p];
-                if (depth == 0 && x.IsOp(";")) break;
-                if (depth == 0 && cases == 0 && x.K == TK.Ident && StmtWords.Contains(x.S))
-                {
-                    bool union = x.Is("SELECT") && r.Count > 0 && (r[r.Count - 1].Is("UNION") || r[r.Count - 1].Is("ALL") || r[r.Count - 1].Is("EXCEPT") || r[r.Count - 1].Is("INTERSECT"));
-                    if (!union) break;
-                }
+                if (depth == 0 && (x.IsOp(";") || (x.K == TK.Ident && StmtWords.Contains(x.S)))) break;
                 if (x.IsOp("(")) depth++;
                 else if (x.IsOp(")")) depth--;
-                else if (x.Is("CASE")) cases++;
-                else if (x.Is("END") && cases > 0) cases--;
                 r.Add(x); p++;
             }
             return r;
@@ -259,14 +221,10 @@ namespace SqlServerStandIn
             switch (x.S.ToUpperInvariant())
             {
                 case "BEGIN":
-                    if (PeekIs("TRAN") || PeekIs("TRANSACTION")) { p++; return new NoOpStmt(); }
                     var b = new Block();
                     while (!PeekIs("END")) { if (AtEnd) throw new SqlError("Incorrect syntax: BEGIN without END.", 102, 15); var s = Statement(); if (s != null) b.Body.Add(s); }
                     p++;
                     return b;
-                case "COMMIT": case "ROLLBACK":
-                    if (PeekIs("TRAN") || PeekIs("TRANSACTION")) p++;
-                    return new NoOpStmt();
                 case "IF":
                     {
                         var st = new IfStmt { Cond = Scan() };
@@ -283,11 +241,7 @@ namespace SqlServerStandIn
                         {
                             var v = Next();
                             if (v.K != TK.Var) throw new SqlError("Incorrect syntax near '" + v + "' in DECLARE.", 102, 15);
-                            if (PeekIs("AS")) p++;
-                            var ty = ParseType(false);
-                            List<Tok> init = null;
-                            if (Peek() != null && Peek().IsOp("=")) { p++; init = ScanItem(); }
-                            d.Vars.Add((v.S.ToLowerInvariant(), ty, init));
+                            d.Vars.Add((v.S.ToLowerInvariant(), ParseType()));
                         } while (Peek() != null && Peek().IsOp(",") && p++ >= 0);
                         return d;
                     }
@@ -299,13 +253,12 @@ namespace SqlServerStandIn
                             Expect("=");
                             return new SetVarStmt { Var = v.S.ToLowerInvariant(), Expr = Scan() };
                         }
+                        if (!v.Is("NOCOUNT")) throw new SqlError("SET " + v + " is not carried by the SQL Server stand-in.", 102, 15);
                         var rest = Scan();
-                        if (v.Is("NOCOUNT")) return new NoCountStmt { On = rest.Count > 0 && rest[0].Is("ON") };
-                        return new NoOpStmt(); // SET ANSI_NULLS, QUOTED_IDENTIFIER, IDENTITY_INSERT ...: nothing to do here
+                        return new NoCountStmt { On = rest.Count > 0 && rest[0].Is("ON") };
                     }
                 case "SELECT":
                     {
-                        int at = p;
                         if (Peek() != null && Peek().K == TK.Var && Peek(1) != null && Peek(1).IsOp("=") && !Peek().S.StartsWith("@@"))
                             return AssignSelect();
                         return new DataStmt { Verb = "SELECT", Toks = Scan() };
@@ -321,8 +274,7 @@ namespace SqlServerStandIn
                             int depth = 0;
                             do { var y = Next(); if (y.IsOp("(")) depth++; else if (y.IsOp(")")) depth--; rest.Add(y); } while (depth > 0);
                         }
-                        if (PeekIs("SELECT")) rest.Add(Next());
-                        else if (!PeekIs("VALUES") && !PeekIs("DEFAULT")) throw new SqlError("Incorrect syntax near '" + Peek() + "' in INSERT.", 102, 15);
+                        if (!PeekIs("VALUES")) throw new SqlError("Incorrect syntax near '" + Peek() + "' in INSERT.", 102, 15);
                         rest.AddRange(Scan());
                         st.Toks = rest;
                         return st;
@@ -331,7 +283,6 @@ namespace SqlServerStandIn
                     {
                         var st = new DataStmt { Verb = "UPDATE" };
                         st.Head = QualifiedName(out st.Table);
-                        if (PeekIs("WITH")) { p++; Scan(); } // table hint
                         Expect("SET");
                         st.Toks = Scan();
                         return st;
@@ -349,14 +300,6 @@ namespace SqlServerStandIn
                         var e = Scan();
                         return new ReturnStmt { Expr = e.Count == 0 ? null : e };
                     }
-                case "RAISERROR":
-                    {
-                        var all = Scan();
-                        if (all.Count < 2 || !all[0].IsOp("(")) throw new SqlError("Incorrect syntax near 'RAISERROR'.", 102, 15);
-                        int close = Translator.Match(all, 0);
-                        return new RaiseStmt { Args = Translator.SplitCommas(all, 1, close) };
-                    }
-                case "PRINT": Scan(); return new NoOpStmt();
                 case "USE": { var d = Next(); Scan(); return new UseStmt { Db = d.S }; }
                 case "CREATE":
                     {
@@ -374,13 +317,12 @@ namespace SqlServerStandIn
             while (true)
             {
                 var v = Next(); Expect("=");
-                var e = new List<Tok>(); int depth = 0, cases = 0;
+                var e = new List<Tok>(); int depth = 0;
                 while (!AtEnd)
                 {
                     var x = t[p];
-                    if (depth == 0 && cases == 0 && (x.IsOp(",") || x.IsOp(";") || x.Is("FROM") || (x.K == TK.Ident && StmtWords.Contains(x.S)))) break;
+                    if (depth == 0 && (x.IsOp(",") || x.IsOp(";") || x.Is("FROM") || (x.K == TK.Ident && StmtWords.Contains(x.S)))) break;
                     if (x.IsOp("(")) depth++; else if (x.IsOp(")")) depth--;
-                    else if (x.Is("CASE")) cases++; else if (x.Is("END") && cases > 0) cases--;
                     e.Add(x); p++;
                 }
                 st.Vars.Add(v.S.ToLowerInvariant()); st.Exprs.Add(e);
@@ -391,37 +333,19 @@ namespace SqlServerStandIn
             return st;
         }
 
-        /// <summary>An expression up to a comma at depth 0 or the next statement.</summary>
-        List<Tok> ScanItem()
-        {
-            var e = new List<Tok>(); int depth = 0;
-            while (!AtEnd)
-            {
-                var x = t[p];
-                if (depth == 0 && (x.IsOp(",") || x.IsOp(";") || x.IsOp(")") || (x.K == TK.Ident && (StmtWords.Contains(x.S) || x.Is("OUTPUT") || x.Is("OUT") || x.Is("AS") || x.Is("READONLY"))))) break;
-                if (x.IsOp("(")) depth++; else if (x.IsOp(")")) depth--;
-                e.Add(x); p++;
-            }
-            return e;
-        }
-
-        public SqlType ParseType(bool inCast)
+        public SqlType ParseType()
         {
             var n = Next();
             if (n.K != TK.Ident && n.K != TK.QIdent) throw new SqlError("Incorrect syntax near '" + n + "': expected a type.", 102, 15);
-            string name = n.S;
-            if (name.Equals("dbo", StringComparison.OrdinalIgnoreCase) && Peek() != null && Peek().IsOp(".")) { p++; name = Next().S; }
             int len = -2;
             if (Peek() != null && Peek().IsOp("("))
             {
                 p++;
-                var a = Next();
-                len = a.Is("MAX") ? -1 : int.Parse(a.S, CultureInfo.InvariantCulture);
-                if (Peek() != null && Peek().IsOp(",")) { p++; Next(); }
+                len = int.Parse(Next().S, CultureInfo.InvariantCulture);
                 Expect(")");
             }
-            var ty = new SqlType(name, len);
-            if (len == -2) ty.Len = ty.Kind == Kind.Text ? (inCast ? 30 : 1) : -1;
+            var ty = new SqlType(n.S, len);
+            if (ty.Len == -2) ty.Len = ty.Kind == Kind.Text ? 1 : -1;
             return ty;
         }
 
@@ -436,39 +360,30 @@ namespace SqlServerStandIn
             int group = 1;
             if (ps.Peek() != null && ps.Peek().IsOp(";")) { ps.p++; group = int.Parse(ps.Next().S, CultureInfo.InvariantCulture); }
             var proc = new Proc { Name = NormalizeProcName(name + ";" + group) };
-            proc.Params = ps.ParamList(true);
-            if (ps.PeekIs("WITH")) { while (!ps.PeekIs("AS")) ps.Next(); }
+            proc.Params = ps.ParamList();
             ps.Expect("AS");
             proc.Body = new Block();
             while (!ps.AtEnd) { var s = ps.Statement(); if (s != null) proc.Body.Body.Add(s); }
             return proc;
         }
 
-        /// <summary>@p type [= default] [OUTPUT], ... (optionally in parentheses).</summary>
-        public List<ProcParam> ParamList(bool allowParen)
+        /// <summary>@p type [OUTPUT], ...</summary>
+        public List<ProcParam> ParamList()
         {
             var r = new List<ProcParam>();
-            bool paren = allowParen && Peek() != null && Peek().IsOp("(") && Peek(1) != null && Peek(1).K == TK.Var;
-            if (paren) p++;
             while (Peek() != null && Peek().K == TK.Var)
             {
-                var pp = new ProcParam { Name = Next().S.ToLowerInvariant() };
-                if (PeekIs("AS")) p++;
-                pp.Type = ParseType(false);
-                if (Peek() != null && Peek().IsOp("=")) { p++; pp.Default = ScanItem(); }
-                if (PeekIs("OUTPUT") || PeekIs("OUT")) { p++; pp.Output = true; }
-                if (PeekIs("READONLY")) p++;
-                r.Add(pp);
+                r.Add(new ProcParam { Name = Next().S.ToLowerInvariant(), Type = ParseType() });
+                if (PeekIs("OUTPUT")) p++;
                 if (Peek() != null && Peek().IsOp(",")) p++; else break;
             }
-            if (paren) Expect(")");
             return r;
         }
 
         public static List<ProcParam> ParseParamDecl(string text)
         {
             var ps = new Parser(Lexer.Lex(text ?? ""));
-            var r = ps.ParamList(false);
+            var r = ps.ParamList();
             if (!ps.AtEnd) throw new SqlError("Incorrect syntax in the parameter declarations of sp_executesql.", 102, 15);
             return r;
         }
@@ -517,19 +432,17 @@ namespace SqlServerStandIn
             return r;
         }
 
-        public static string Tr(List<Tok> t, ISet<string> vars, bool ci = true) => Tr(t, 0, t.Count, vars, ci);
-
-        /// <summary>T-SQL tokens t[a..b) as SQLite text; the variables used are added to vars.
+        /// <summary>T-SQL tokens as SQLite text; the variables used are added to vars.
         /// With ci, string literals and variables carry SQL Server's collation (case-insensitive,
         /// trailing spaces ignored) into comparisons, as columns do.</summary>
-        public static string Tr(List<Tok> t, int a, int b, ISet<string> vars, bool ci = true)
+        public static string Tr(List<Tok> t, ISet<string> vars, bool ci = true)
         {
             string coll = ci ? " COLLATE SQLCI" : "";
             var sb = new StringBuilder();
-            for (int i = a; i < b; i++)
+            for (int i = 0; i < t.Count; i++)
             {
                 var x = t[i];
-                Tok nx = i + 1 < b ? t[i + 1] : null;
+                Tok nx = i + 1 < t.Count ? t[i + 1] : null;
                 bool call = nx != null && nx.IsOp("(");
                 sb.Append(' ');
                 if ((x.K == TK.Ident || x.K == TK.QIdent) && x.S.Equals("dbo", StringComparison.OrdinalIgnoreCase) && nx != null && nx.IsOp("."))
@@ -538,14 +451,11 @@ namespace SqlServerStandIn
                 {
                     case TK.QIdent: sb.Append('"').Append(x.S.Replace("\"", "\"\"")).Append('"'); break;
                     case TK.Str: sb.Append('\'').Append(x.S.Replace("'", "''")).Append('\'').Append(coll); break;
-                    case TK.Num: sb.Append(x.S); break;
-                    case TK.Op: sb.Append(x.S == "!<" ? ">=" : x.S == "!>" ? "<=" : x.S); break;
+                    case TK.Num: case TK.Op: sb.Append(x.S); break;
                     case TK.Var:
                         {
                             string v = x.S.ToLowerInvariant();
                             if (v == "@@rowcount") { sb.Append("@__rowcount"); vars.Add(v); }
-                            else if (v == "@@identity") { sb.Append("@__identity"); vars.Add(v); }
-                            else if (v == "@@error") sb.Append('0');
                             else if (v.StartsWith("@@")) throw new SqlError(x.S + " is not carried by the SQL Server stand-in.", 137);
                             else { sb.Append(v).Append(coll); vars.Add(v); }
                             break;
@@ -553,89 +463,14 @@ namespace SqlServerStandIn
                     default:
                         {
                             string u = x.S.ToUpperInvariant();
-                            if (call && (u == "GETDATE" || u == "SYSDATETIME" || u == "GETUTCDATE"))
-                            {
-                                int c = Match(t, i + 1); i = c;
-                                sb.Append(u == "GETUTCDATE" ? Now.Replace(",'localtime'", "") : Now);
-                            }
-                            else if (u == "CURRENT_TIMESTAMP") sb.Append(Now);
-                            else if (call && u == "SCOPE_IDENTITY") { i = Match(t, i + 1); sb.Append("@__identity"); vars.Add("@@identity"); }
+                            if (call && u == "GETDATE") { i = Match(t, i + 1); sb.Append(Now); }
                             else if (call && u == "ISNULL") sb.Append("IFNULL");
-                            else if (call && u == "LEN")
-                            {
-                                int c = Match(t, i + 1);
-                                sb.Append("LENGTH(RTRIM(").Append(Tr(t, i + 2, c, vars, ci)).Append("))"); i = c;
-                            }
-                            else if (call && (u == "CAST" || u == "CONVERT"))
-                            {
-                                int c = Match(t, i + 1);
-                                List<Tok> expr, type;
-                                if (u == "CAST")
-                                {
-                                    int asAt = -1, depth = 0;
-                                    for (int k = i + 2; k < c; k++)
-                                    {
-                                        if (t[k].IsOp("(")) depth++; else if (t[k].IsOp(")")) depth--;
-                                        else if (depth == 0 && t[k].Is("AS")) asAt = k;
-                                    }
-                                    if (asAt < 0) throw new SqlError("Incorrect syntax near 'CAST'.", 102, 15);
-                                    expr = t.GetRange(i + 2, asAt - i - 2); type = t.GetRange(asAt + 1, c - asAt - 1);
-                                }
-                                else
-                                {
-                                    var parts = SplitCommas(t, i + 2, c);
-                                    type = parts[0]; expr = parts[1];
-                                }
-                                var ty = new Parser(type).ParseType(true);
-                                sb.Append("CAST(").Append(Tr(expr, vars, ci)).Append(" AS ").Append(ty.SqliteCast).Append(')');
-                                i = c;
-                            }
-                            else if (u == "WITH" && call && i + 2 < b && t[i + 2].Is("NOLOCK")) { i = Match(t, i + 1); sb.Length--; }
                             else sb.Append(x.S);
                             break;
                         }
                 }
             }
             return sb.ToString();
-        }
-
-        /// <summary>For each item of a select list (when it holds no *), the declared type it carries
-        /// when it is CAST(... AS type) or a variable, so that the result column keeps it.</summary>
-        public static List<(List<Tok> Item, SqlType Hint)> SelectItems(List<Tok> t)
-        {
-            int start = 0;
-            if (start < t.Count && (t[start].Is("DISTINCT") || t[start].Is("ALL"))) start++;
-            int end = t.Count, depth = 0;
-            for (int i = start; i < t.Count; i++)
-            {
-                if (t[i].IsOp("(")) depth++; else if (t[i].IsOp(")")) depth--;
-                else if (depth == 0 && t[i].Is("FROM")) { end = i; break; }
-            }
-            var r = new List<(List<Tok>, SqlType)>();
-            foreach (var item in SplitCommas(t, start, end))
-            {
-                if (item.Count == 0) continue;
-                if (item[item.Count - 1].IsOp("*")) return null;
-                SqlType hint = null;
-                try
-                {
-                    if (item.Count >= 2 && item[0].Is("CAST") && item[1].IsOp("("))
-                    {
-                        int c = Match(item, 1);
-                        int asAt = -1, d = 0;
-                        for (int k = 2; k < c; k++)
-                        {
-                            if (item[k].IsOp("(")) d++; else if (item[k].IsOp(")")) d--;
-                            else if (d == 0 && item[k].Is("AS")) asAt = k;
-                        }
-                        if (asAt > 0 && (c == item.Count - 1 || c == item.Count - 2 || (c == item.Count - 3 && item[c + 1].Is("AS"))))
-                            hint = new Parser(item.GetRange(asAt + 1, c - asAt - 1)).ParseType(true);
-                    }
-                }
-                catch (SqlError) { hint = null; }
-                r.Add((item, hint));
-            }
-            return r;
         }
     }
 }

@@ -1,6 +1,6 @@
 // TDS 7.4 ([MS-TDS]) as far as Mono's System.Data.SqlClient uses it here: PRELOGIN without
-// encryption, LOGIN7, SQLBatch, RPC (stored procedures by name, sp_executesql), attention and
-// transaction-manager requests answered; replies as tabular-result token streams.
+// encryption, LOGIN7, SQLBatch, RPC (stored procedures by name, sp_executesql) and attention
+// answered; replies as tabular-result token streams.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -20,7 +20,6 @@ namespace SqlServerStandIn
         public byte U8() => b[P++];
         public ushort U16() { var v = BitConverter.ToUInt16(b, P); P += 2; return v; }
         public uint U32() { var v = BitConverter.ToUInt32(b, P); P += 4; return v; }
-        public ulong U64() { var v = BitConverter.ToUInt64(b, P); P += 8; return v; }
         public byte[] Bytes(int n) { var r = new byte[n]; Array.Copy(b, P, r, 0, n); P += n; return r; }
         public string Uni(int chars) { var s = Encoding.Unicode.GetString(b, P, chars * 2); P += chars * 2; return s; }
         public byte Peek() => b[P];
@@ -120,7 +119,6 @@ namespace SqlServerStandIn
                         case 0x01: Batch(data); break;
                         case 0x03: Rpc(data); break;
                         case 0x06: Done(0xFD, 0x20, 0); Flush(); break;
-                        case 0x0E: TransactionManager(data); break;
                         default:
                             Error(new SqlError("TDS packet type " + type + " is not carried by the SQL Server stand-in.", 4002), "");
                             Done(0xFD, 0x02, 0); Flush(); break;
@@ -201,8 +199,6 @@ namespace SqlServerStandIn
             {
                 case Kind.Int: w.U8(0x26); w.U8(t.IntSize); break;
                 case Kind.Bit: w.U8(0x68); w.U8(1); break;
-                case Kind.Float: w.U8(0x6D); w.U8(t.Name == "real" ? 4 : 8); break;
-                case Kind.Date: w.U8(0x6F); w.U8(8); break;
                 default: w.U8(0xE7); w.U16(t.Len > 0 && t.Len <= 4000 ? t.Len * 2 : 8000); w.Bytes(Collation); break;
             }
         }
@@ -230,19 +226,6 @@ namespace SqlServerStandIn
                         break;
                     }
                 case Kind.Bit: w.U8(1); w.U8((long)v != 0 ? 1 : 0); break;
-                case Kind.Float:
-                    if (t.Name == "real") { w.U8(4); w.Bytes(BitConverter.GetBytes((float)(double)v)); }
-                    else { w.U8(8); w.Bytes(BitConverter.GetBytes((double)v)); }
-                    break;
-                case Kind.Date:
-                    {
-                        var dt = Exec.ParseDate(v);
-                        int days = (int)(dt.Date - new DateTime(1900, 1, 1)).TotalDays;
-                        long ticks = (long)Math.Round(dt.TimeOfDay.Ticks * 300.0 / TimeSpan.TicksPerSecond);
-                        if (ticks >= 300L * 86400) { days++; ticks = 0; }
-                        w.U8(8); w.I32(days); w.U32((uint)ticks);
-                        break;
-                    }
             }
         }
 
@@ -310,7 +293,7 @@ namespace SqlServerStandIn
                     var a = new Exec.Arg { Name = r.Uni(r.U8()) };
                     byte status = r.U8();
                     a.ByRef = (status & 0x01) != 0; a.Default = (status & 0x02) != 0;
-                    (a.Type, a.Value) = ParamValue(r);
+                    a.Value = ParamValue(r);
                     args.Add(a);
                 }
                 if (!r.AtEnd) r.U8(); // batch separator
@@ -354,115 +337,37 @@ namespace SqlServerStandIn
             Done(0xFE, failed ? 0x02 : 0, 0);
         }
 
-        /// <summary>An RPC parameter's TYPE_INFO and value, as the engine holds values.</summary>
-        static (SqlType, object) ParamValue(Reader r)
+        /// <summary>An RPC parameter's value as the engine holds values, read past its TYPE_INFO; the
+        /// procedure's declared types apply. Only the types the client sends for this project's
+        /// parameters: bigint, int, smallint, tinyint, bit, and nvarchar and nchar up to 4000 characters.</summary>
+        static object ParamValue(Reader r)
         {
             byte tt = r.U8();
             switch (tt)
             {
-                case 0x26: case 0x30: case 0x34: case 0x38: case 0x7F: // INTN, INT1, INT2, INT4, INT8
+                case 0x26: // INTN
                     {
-                        int size = tt == 0x26 ? r.U8() : tt == 0x30 ? 1 : tt == 0x34 ? 2 : tt == 0x38 ? 4 : 8;
-                        var ty = new SqlType(size == 1 ? "tinyint" : size == 2 ? "smallint" : size == 4 ? "int" : "bigint", -1);
-                        int len = tt == 0x26 ? r.U8() : size;
-                        if (len == 0) return (ty, null);
-                        var b = r.Bytes(len);
-                        long v = len == 1 ? b[0] : len == 2 ? BitConverter.ToInt16(b, 0) : len == 4 ? BitConverter.ToInt32(b, 0) : BitConverter.ToInt64(b, 0);
-                        return (ty, v);
-                    }
-                case 0x68: case 0x32: // BITN, BIT
-                    {
-                        if (tt == 0x68) r.U8();
-                        int len = tt == 0x68 ? r.U8() : 1;
-                        return (SqlType.Bit, len == 0 ? null : (object)(r.U8() != 0 ? 1L : 0L));
-                    }
-                case 0x6D: case 0x3B: case 0x3E: // FLTN, FLT4, FLT8
-                    {
-                        if (tt == 0x6D) r.U8();
-                        int len = tt == 0x6D ? r.U8() : tt == 0x3B ? 4 : 8;
-                        if (len == 0) return (SqlType.Float, null);
-                        var b = r.Bytes(len);
-                        return (SqlType.Float, len == 4 ? (double)BitConverter.ToSingle(b, 0) : BitConverter.ToDouble(b, 0));
-                    }
-                case 0x6E: // MONEYN
-                    {
-                        r.U8(); int len = r.U8();
-                        if (len == 0) return (SqlType.Float, null);
-                        if (len == 4) return (SqlType.Float, (int)r.U32() / 10000.0);
-                        long hi = (int)r.U32(), lo = r.U32();
-                        return (SqlType.Float, ((hi << 32) | lo) / 10000.0);
-                    }
-                case 0x6F: case 0x3D: case 0x3A: // DATETIMN, DATETIME, SMALLDATETIME
-                    {
-                        if (tt == 0x6F) r.U8();
-                        int len = tt == 0x6F ? r.U8() : tt == 0x3D ? 8 : 4;
-                        if (len == 0) return (SqlType.DateTime, null);
-                        DateTime dt;
-                        if (len == 4) { int days = r.U16(), mins = r.U16(); dt = new DateTime(1900, 1, 1).AddDays(days).AddMinutes(mins); }
-                        else { int days = (int)r.U32(); uint ticks = r.U32(); dt = new DateTime(1900, 1, 1).AddDays(days).AddMilliseconds(Math.Round(ticks * 10 / 3.0)); }
-                        return (SqlType.DateTime, Exec.FormatDate(dt));
-                    }
-                case 0x28: case 0x2A: // DATEN, DATETIME2N
-                    {
-                        int scale = tt == 0x2A ? r.U8() : 0;
+                        r.U8();
                         int len = r.U8();
-                        if (len == 0) return (SqlType.DateTime, null);
-                        long time = 0;
-                        for (int i = 0; i < len - 3; i++) time |= (long)r.U8() << (8 * i);
-                        int date = r.U8() | (r.U8() << 8) | (r.U8() << 16);
-                        var dt = new DateTime(1, 1, 1).AddDays(date).AddTicks(time * (long)Math.Pow(10, 7 - scale));
-                        return (SqlType.DateTime, Exec.FormatDate(dt));
+                        if (len == 0) return null;
+                        var b = r.Bytes(len);
+                        return len == 1 ? b[0] : len == 2 ? BitConverter.ToInt16(b, 0) : len == 4 ? BitConverter.ToInt32(b, 0) : BitConverter.ToInt64(b, 0);
                     }
-                case 0x6A: case 0x6C: // DECIMALN, NUMERICN
+                case 0x68: // BITN
                     {
-                        r.U8(); r.U8(); int scale = r.U8(); int len = r.U8();
-                        if (len == 0) return (SqlType.Float, null);
-                        int sign = r.U8(); var mag = r.Bytes(len - 1);
-                        decimal v = 0;
-                        for (int i = mag.Length - 1; i >= 0; i--) v = v * 256 + mag[i];
-                        for (int i = 0; i < scale; i++) v /= 10;
-                        return (SqlType.Float, (double)(sign == 1 ? v : -v));
+                        r.U8();
+                        int len = r.U8();
+                        return len == 0 ? null : (object)(r.U8() != 0 ? 1L : 0L);
                     }
-                case 0x24: // GUID
+                case 0xE7: case 0xEF: // NVARCHAR, NCHAR
                     {
-                        r.U8(); int len = r.U8();
-                        return (SqlType.NVarChar, len == 0 ? null : new Guid(r.Bytes(16)).ToString().ToUpperInvariant());
-                    }
-                case 0xE7: case 0xEF: case 0xA7: case 0xAF: // NVARCHAR, NCHAR, BIGVARCHAR, BIGCHAR
-                    {
-                        bool uni = tt == 0xE7 || tt == 0xEF;
-                        int max = r.U16(); r.Bytes(5);
-                        var ty = new SqlType(tt == 0xE7 ? "nvarchar" : tt == 0xEF ? "nchar" : tt == 0xA7 ? "varchar" : "char", max == 0xFFFF ? -1 : uni ? max / 2 : max);
-                        byte[] data;
-                        if (max == 0xFFFF) data = Plp(r);
-                        else { int len = r.U16(); data = len == 0xFFFF ? null : r.Bytes(len); }
-                        if (data == null) return (ty, null);
-                        return (ty, uni ? Encoding.Unicode.GetString(data) : Encoding.Latin1.GetString(data));
+                        r.U16(); r.Bytes(5);
+                        int len = r.U16();
+                        return len == 0xFFFF ? null : Encoding.Unicode.GetString(r.Bytes(len));
                     }
                 default:
                     throw new SqlError("Parameter type 0x" + tt.ToString("X2") + " is not carried by the SQL Server stand-in.", 8016);
             }
-        }
-
-        static byte[] Plp(Reader r)
-        {
-            ulong total = r.U64();
-            if (total == ulong.MaxValue) return null;
-            var ms = new MemoryStream();
-            while (true) { uint n = r.U32(); if (n == 0) break; var b = r.Bytes((int)n); ms.Write(b, 0, b.Length); }
-            return ms.ToArray();
-        }
-
-        void TransactionManager(byte[] d)
-        {
-            var r = new Reader(d, SkipHeaders(d));
-            int req = r.U16();
-            var desc = BitConverter.GetBytes(1L);
-            var e = new Writer();
-            if (req == 5) { e.U8(8); e.U8(8); e.Bytes(desc); e.U8(0); Token(0xE3, e); }           // begin
-            else if (req == 7) { e.U8(9); e.U8(0); e.U8(8); e.Bytes(desc); Token(0xE3, e); }      // commit
-            else if (req == 8) { e.U8(10); e.U8(0); e.U8(8); e.Bytes(desc); Token(0xE3, e); }     // rollback
-            Done(0xFD, 0, 0); Flush();
         }
     }
 }

@@ -23,16 +23,7 @@ namespace General
             CanSelect,
             CanInsert,
             CanDelete,
-            CanUpdate,
-            CanReport,
-            CanPrint,
-            CanOpen,
-            CanSave,
-            CanNew,
-            CanImport,
-            CanExport,
-            CanExit,
-            CanExecute
+            CanUpdate
         }
 
         #endregion CGeneral Enums

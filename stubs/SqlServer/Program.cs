@@ -12,7 +12,7 @@
 //    running the database's T-SQL script (split into batches at GO lines) and kept across restarts.
 //  - The T-SQL these use: CREATE DATABASE, USE, CREATE TABLE (those types and datetime, which is
 //    kept as text; IDENTITY, NOT NULL, DEFAULT (...), PRIMARY KEY), CREATE PROCEDURE name;N with
-//    parameters (defaults, OUTPUT), and in bodies and batches: SET NOCOUNT, DECLARE, SET @v,
+//    parameters (OUTPUT), and in bodies and batches: SET NOCOUNT, DECLARE, SET @v,
 //    assignment SELECT, IF/ELSE, BEGIN/END, INSERT ... VALUES, UPDATE, DELETE, SELECT (joins,
 //    WHERE, ORDER BY), RETURN, and GETDATE, ISNULL, LTRIM, RTRIM, @@ROWCOUNT. Control flow and
 //    variables are run here; each data statement runs in SQLite after a small translation.

@@ -234,7 +234,19 @@ namespace Security.Tests
             Assert.Equal(Text("message_main_root"), grdItems.Rows[0].Cells["ParentIdentityName"].Value);
             Assert.True(Find<Button>(frmProgram, "btnUsersAdd").Enabled);
             Assert.True(Find<Button>(frmProgram, "btnAccessLevelDelete").Enabled);
-            frmProgram.Close();
+
+            // Closing the window ends the program: Application.Run returns, before a timer has to
+            // end its loop (through no form, as a quit message to a destroyed window is dropped).
+            bool bEnded = true;
+            ApplicationContext ctxProgram = new ApplicationContext(frmProgram);
+            Timer tmrLimit = new Timer();
+            tmrLimit.Interval = 10000;
+            tmrLimit.Tick += delegate { tmrLimit.Stop(); bEnded = false; ctxProgram.MainForm = null; ctxProgram.ExitThread(); };
+            tmrLimit.Start();
+            frmProgram.BeginInvoke(new Action(frmProgram.Close));
+            Application.Run(ctxProgram);
+            tmrLimit.Dispose();
+            Assert.True(bEnded);
         }
 
         [Fact]

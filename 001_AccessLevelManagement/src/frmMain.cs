@@ -42,6 +42,7 @@ namespace AccessLevelManagement
             oSecurity.SecurityCallback += new CSecurity.DSecurityEventDelegate(oSecurity_SecurityCallback);
 
             this.Shown += new EventHandler(frmMain_Shown);
+            this.FormClosed += new FormClosedEventHandler(frmMain_FormClosed);
         }
 
         #endregion frmMain Constructors
@@ -52,6 +53,13 @@ namespace AccessLevelManagement
         {
             // On failure CSecurity tells the user and answers through SecurityCallback with Cancel.
             oSecurity.CheckSecurityDatabaseExist();
+        }
+
+        private void frmMain_FormClosed(object sender, FormClosedEventArgs e)
+        {
+            // Disposed with the form, CAccessLevel's grids change selection and call DoEvents, which
+            // under Mono takes Application.Run's quit message; so they go here, before it is posted.
+            tabMain.Dispose();
         }
 
         private void oSecurity_SecurityCallback(object sender, CSecurity.CSecurityEventArgs e)

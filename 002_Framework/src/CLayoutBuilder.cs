@@ -489,8 +489,6 @@ namespace Framework
 
             tabNavigatorMain.SuspendLayout();
 
-            tabNavigatorMain.SuspendLayout();
-
             this.frmMain.SuspendLayout();
 
             //

@@ -183,8 +183,8 @@ namespace Framework
 
         
         /// <summary>
-        /// Each argument passed is that parameter's ParameterInfo. A parameterless method gets an
-        /// empty array; any other method succeeds only if its parameter types accept ParameterInfo.
+        /// The method is called without arguments, so a method that takes any parameter ends in
+        /// false.
         /// </summary>
         public Boolean MethodInvoke(String MethodName, ref Object ReturnedValue)
         {
@@ -194,7 +194,7 @@ namespace Framework
                 if (tInstanceType != null)
                 {
                     MethodInfo myMethod = tInstanceType.GetMethod(MethodName);
-                    System.Reflection.ParameterInfo[] myParam = myMethod.GetParameters();
+                    Object[] myParam = new Object[0];
                     ReturnedValue = myMethod.Invoke(oInstanceObject, myParam);
                     return true;
                 }

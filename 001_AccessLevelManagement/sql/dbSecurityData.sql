@@ -1,7 +1,7 @@
 -- dbSecurityData: the security database of the Access Level Management product.
--- CSecurity reads it at login (the product's code, its users, the user's access levels and the
--- product's identity items); CAccessLevel lists and changes users, access levels and identity
--- items through the procedures below.
+-- CSecurity reads it at login (the product's code, the user that the name and password give, its
+-- access levels and the product's identity items); CAccessLevel lists and changes users, access
+-- levels and identity items through the procedures below.
 -- Every row belongs to a product (SoftwareCode, smallint, from tblSoftwareType). An identity
 -- item's code carries its product: IdentityCode = SoftwareCode * 100000000 + the code typed in
 -- the Identity Items panel, so identity codes are unique over all products.
@@ -115,8 +115,8 @@ SELECT SoftwareCode, SoftwareName, SoftwareDescription
     ORDER BY SoftwareCode
 GO
 
--- The users of a product, one row for each access level of each user (SecurityDataTable,
--- SecurityDataTable_Management).
+-- The users of a product, one row for each access level of each user
+-- (SecurityDataTable_Management).
 CREATE PROCEDURE [dbo].[sp_selectSecurityData];1
     @SoftwareCode smallint
 AS
@@ -128,6 +128,25 @@ SELECT tblSecurityData.SoftwareCode, tblSecurityData.UserName, tblSecurityData.P
         AND tblSecurityAccessLevel.UserName = tblSecurityData.UserName
     WHERE tblSecurityData.SoftwareCode = @SoftwareCode
     ORDER BY tblSecurityData.UserName, tblSecurityAccessLevel.AccessLevelCode
+GO
+
+-- The user of a product with the given name and password, one row for each of its access
+-- levels (SecurityDataTable at login): the password itself is not returned.
+CREATE PROCEDURE [dbo].[sp_selectSecurityData];2
+    @SoftwareCode smallint,
+    @UserName nvarchar(60),
+    @Password nvarchar(60)
+AS
+SET NOCOUNT ON
+SELECT tblSecurityData.SoftwareCode, tblSecurityData.UserName, tblSecurityData.IPProtected,
+    tblSecurityData.IP, tblSecurityAccessLevel.AccessLevelCode
+    FROM tblSecurityData
+    INNER JOIN tblSecurityAccessLevel ON tblSecurityAccessLevel.SoftwareCode = tblSecurityData.SoftwareCode
+        AND tblSecurityAccessLevel.UserName = tblSecurityData.UserName
+    WHERE tblSecurityData.SoftwareCode = @SoftwareCode
+        AND tblSecurityData.UserName = LTRIM(RTRIM(@UserName))
+        AND tblSecurityData.Password = LTRIM(RTRIM(@Password))
+    ORDER BY tblSecurityAccessLevel.AccessLevelCode
 GO
 
 -- The access levels of one user, given its name and password (SecurityAccessLevelTable).

@@ -106,7 +106,9 @@ namespace AccessLevelManagement
 
             dsAccessLevel = dsAccessLevelRef;
             sConnectionString = sConnectionStringValue;
-            sConnectionString = sConnectionString.Replace("master", "dbSecurityData");
+            SqlConnectionStringBuilder oConnectionStringBuilder = new SqlConnectionStringBuilder(sConnectionString);
+            oConnectionStringBuilder.InitialCatalog = oConnectionStringBuilder.InitialCatalog.Replace("master", "dbSecurityData");
+            sConnectionString = oConnectionStringBuilder.ConnectionString;
 
             UpdateAccessLevelDataSet();
 
@@ -1419,7 +1421,8 @@ namespace AccessLevelManagement
             else
             {
                 Boolean bMatch = false;
-                Int32 nAccessLevelCode = (Int32)grdAccessLevelAccessLevels.SelectedRows[0].Cells[0].Value;
+                // With no access level selected (code -1), no level's rights match.
+                Int32 nAccessLevelCode = grdAccessLevelAccessLevels.SelectedRows.Count == 1 ? (Int32)grdAccessLevelAccessLevels.SelectedRows[0].Cells[0].Value : -1;
 
                 foreach (DataRow row in dsAccessLevel.Tables["AccessLevelTable_Management"].Rows)
                 {
@@ -1493,7 +1496,8 @@ namespace AccessLevelManagement
             {
                 try
                 {
-                    if (treAccessLevelIdentityItems.SelectedNode.GetNodeCount(false) == 0 && treAccessLevelIdentityItems.SelectedNode != null)
+                    // Only a right, a leaf whose Tag names its identity item and right, is toggled.
+                    if (treAccessLevelIdentityItems.SelectedNode != null && treAccessLevelIdentityItems.SelectedNode.GetNodeCount(false) == 0 && treAccessLevelIdentityItems.SelectedNode.Tag is String)
                     {
                         if (treAccessLevelIdentityItems.SelectedNode.StateImageIndex != 0)
                         {
@@ -1756,12 +1760,27 @@ namespace AccessLevelManagement
             switch (_CurrentState)
             {
                 case Task.AccessLevelAddAccess:
+                    // The code is read before the loop, so it is checked and kept with no access
+                    // level in the table too.
+                    try
+                    {
+                        nNewIndex = int.Parse(mtxAccessLevelCode.Text.Trim());
+                    }
+                    catch
+                    {
+                        MessageBox.Show(rm.GetObject("message_invalid_access_level_code").ToString(), rm.GetObject("message_add_access_level").ToString(), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        bValidSave = false;
+                    }
+
                     foreach (DataRow row in dsAccessLevel.Tables["AccessLevelTable_Management"].Rows)
                     {
                         Application.DoEvents();
+                        if (!bValidSave)
+                        {
+                            break;
+                        }
                         try
                         {
-                            nNewIndex = int.Parse(mtxAccessLevelCode.Text.Trim());
                             if ((Int32)row["AccessLevelCode"] == nNewIndex)
                             {
                                 MessageBox.Show(rm.GetObject("message_exist_access_level_code").ToString(), rm.GetObject("message_add_access_level").ToString(), MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -2658,16 +2677,31 @@ namespace AccessLevelManagement
             switch (_CurrentState)
             {
                 case Task.IdentityAddItem:
+                    // The code is read before the loop, so it is checked and kept with no identity
+                    // item in the table too.
+                    try
+                    {
+                        nNewIndex = int.Parse(mtxIdentityCode.Text.Trim());
+
+                        // Cross identity sequential code for different identity file code; a code
+                        // past Int32 is refused as invalid.
+                        nNewIndex = checked(nNewIndex + (nSoftwareCode * 100000000));
+                    }
+                    catch
+                    {
+                        MessageBox.Show(rm.GetObject("message_invalid_identity_code").ToString(), rm.GetObject("message_add_identity").ToString(), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        bValidSave = false;
+                    }
+
                     foreach (DataRow row in dsAccessLevel.Tables["IdentityTable_Management"].Rows)
                     {
                         Application.DoEvents();
+                        if (!bValidSave)
+                        {
+                            break;
+                        }
                         try
                         {
-                            nNewIndex = int.Parse(mtxIdentityCode.Text.Trim());
-
-                            // Cross identity sequential code for different identity file code
-                            nNewIndex = nNewIndex + (nSoftwareCode * 100000000);
-
                             if ((Int32)row["IdentityCode"] == nNewIndex)
                             {
                                 MessageBox.Show(rm.GetObject("message_exist_identity_code").ToString(), rm.GetObject("message_add_identity").ToString(), MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -2754,8 +2788,9 @@ namespace AccessLevelManagement
                         {
                             nNewIndex = int.Parse(mtxIdentityCode.Text.Trim());
 
-                            // Cross identity sequential code for different identity file code
-                            nNewIndex = nNewIndex + (nSoftwareCode * 100000000);
+                            // Cross identity sequential code for different identity file code; a
+                            // code past Int32 is refused as invalid.
+                            nNewIndex = checked(nNewIndex + (nSoftwareCode * 100000000));
 
                             if ((Int32)row["IdentityCode"] == nNewIndex && (Int32)row["IdentityCode"] != nEditModeIdentityCode)
                             {

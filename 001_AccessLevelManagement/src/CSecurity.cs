@@ -139,7 +139,8 @@ namespace AccessLevelManagement
                     return;
                 }
 
-                SqlHelper.FillDataset(sConnectionString, CommandType.StoredProcedure, "sp_selectSecurityData;1", dsTemp, new String[] { "SecurityDataTable" }, new SqlParameter("@SoftwareCode", nSoftwareCode));
+                SqlHelper.FillDataset(sConnectionString, CommandType.StoredProcedure, "sp_selectSecurityData;2", dsTemp, new String[] { "SecurityDataTable" },
+                    new SqlParameter("@SoftwareCode", nSoftwareCode), new SqlParameter("@UserName", txtUserName.Text.Trim()), new SqlParameter("@Password", txtPassword.Text.Trim()));
                 bool bFlag = false;
                 bool bIPProtected = false;
                 string sIP = "";
@@ -148,7 +149,8 @@ namespace AccessLevelManagement
                 {
                     Application.DoEvents();
 
-                    if (drTemp["UserName"].ToString().Trim().Equals(txtUserName.Text.Trim()) && drTemp["Password"].ToString().Trim().Equals(txtPassword.Text.Trim()))
+                    // The database returns the user only where the password is its own.
+                    if (drTemp["UserName"].ToString().Trim().Equals(txtUserName.Text.Trim()))
                     {
                         bFlag = true;
                         bIPProtected = (bool)drTemp["IPProtected"];
@@ -263,7 +265,9 @@ namespace AccessLevelManagement
 
             try
             {
-                sConnectionString = sConnectionString.Replace("master", "dbSecurityData");
+                SqlConnectionStringBuilder oConnectionStringBuilder = new SqlConnectionStringBuilder(sConnectionString);
+                oConnectionStringBuilder.InitialCatalog = oConnectionStringBuilder.InitialCatalog.Replace("master", "dbSecurityData");
+                sConnectionString = oConnectionStringBuilder.ConnectionString;
                 SqlConnection oConnection = new SqlConnection(sConnectionString);
                 oConnection.Open();
                 oConnection.Close();

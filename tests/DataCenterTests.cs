@@ -104,13 +104,26 @@ namespace Security.Tests
             return oLog;
         }
 
-        private CExportDataTemplate ExportTemplate(EDataType enSource, string sQuery, string sColumnDelimiter, string sRowDelimiter, params string[] arColumns)
+        /// <summary>
+        /// arQuery holds the filter's fields four at a time: logical operator, column, operator and
+        /// value. sQuery gets their text, as a user reads it.
+        /// </summary>
+        private CExportDataTemplate ExportTemplate(EDataType enSource, string[] arQuery, string sColumnDelimiter, string sRowDelimiter, params string[] arColumns)
         {
             CExportDataTemplate oTemplate = new CExportDataTemplate();
             oTemplate.enSource = enSource;
             oTemplate.bDataUseQuery = true;
             oTemplate.bQuery = true;
-            oTemplate.sQuery = sQuery;
+            oTemplate.sQuery = string.Join(" ", arQuery).Trim();
+            for (int i = 0; i < arQuery.Length; i += 4)
+            {
+                CExportDataTemplate.SQueryFields sQueryFields = new CExportDataTemplate.SQueryFields();
+                sQueryFields.sLogicalOperator = arQuery[i];
+                sQueryFields.sColumnName = arQuery[i + 1];
+                sQueryFields.sMathOperator = arQuery[i + 2];
+                sQueryFields.sDataValue = arQuery[i + 3];
+                oTemplate.arQueryFields.Add(sQueryFields);
+            }
             oTemplate.sDestinationFileName = Path.Combine(sFolder, "export.txt");
             oTemplate.sColumnDelimiter = sColumnDelimiter;
             oTemplate.sRowDelimiter = sRowDelimiter;
@@ -337,7 +350,10 @@ namespace Security.Tests
             Query(sInsert, "@CardID", 720001L, "@Date", 240320, "@Time", 80115, "@InOutType", (byte)1, "@DeviceName", "Gate A", "@ReadCounter", (byte)0);
             Query(sInsert, "@CardID", 720002L, "@Date", 50321, "@Time", 90000, "@InOutType", (byte)2, "@DeviceName", "Gate B", "@ReadCounter", (byte)2);
             Query(sInsert, "@CardID", 720003L, "@Date", 240322, "@Time", 100000, "@InOutType", (byte)1, "@DeviceName", "Gate C", "@ReadCounter", (byte)4);
-            CExportDataTemplate oTemplate = ExportTemplate(EDataType.InOutData, "CardID >= 720001 AND CardID <= 720003",
+            Query(sInsert, "@CardID", 720004L, "@Date", 240322, "@Time", 100500, "@InOutType", (byte)1, "@DeviceName", "Gate D's", "@ReadCounter", (byte)0);
+            // The filter's values go to the database as they are typed, quote and all.
+            CExportDataTemplate oTemplate = ExportTemplate(EDataType.InOutData,
+                new string[] { "", "CardID", ">=", "720001", "AND", "CardID", "<=", "720004", "AND", "DeviceName", "<>", "Gate D's" },
                 "Vertical Bar", "{CR}{LF}", "CardID", "Date", "Time", "InOutType", "ReaderType", "DeviceName");
             // ReaderType is not checked, so it is neither written nor named in the header.
             CExportDataTemplate.SItems sReaderType = (CExportDataTemplate.SItems)oTemplate.arItems[4];
@@ -362,8 +378,8 @@ namespace Security.Tests
                 "\"720001\"|\"20-03-24\"|\"08:01:15\"|\"1\"|\"Gate A\"\r\n" +
                 "\"720002\"|\"21-03-05\"|\"09:00:00\"|\"OUT\"|\"Gate B\"\r\n",
                 File.ReadAllText(oTemplate.sDestinationFileName));
-            Assert.Equal(new string[] { "720001 4", "720002 6", "720003 4" },
-                Query("SELECT CardID, ReadCounter FROM tblInOutData WHERE CardID >= @From AND CardID <= @To ORDER BY CardID", "@From", 720001L, "@To", 720003L));
+            Assert.Equal(new string[] { "720001 4", "720002 6", "720003 4", "720004 0" },
+                Query("SELECT CardID, ReadCounter FROM tblInOutData WHERE CardID >= @From AND CardID <= @To ORDER BY CardID", "@From", 720001L, "@To", 720004L));
         }
 
         [Fact]
@@ -372,7 +388,7 @@ namespace Security.Tests
             string sInsert = "INSERT INTO tblElectronicPurseData (CardID, [Date], [Time], Change, [Decimal], ReaderType, DeviceName, ReadCounter) VALUES (@CardID, @Date, @Time, @Change, @Decimal, 2, N'Shop', 0)";
             Query(sInsert, "@CardID", 740001L, "@Date", 240320, "@Time", 120000, "@Change", 5L, "@Decimal", (short)25);
             Query(sInsert, "@CardID", 740002L, "@Date", 250101, "@Time", 73000, "@Change", -3L, "@Decimal", (short)-50);
-            CExportDataTemplate oTemplate = ExportTemplate(EDataType.ElectronicPurseData, "CardID >= 740001 AND CardID <= 740002",
+            CExportDataTemplate oTemplate = ExportTemplate(EDataType.ElectronicPurseData, new string[] { "", "CardID", ">=", "740001", "AND", "CardID", "<=", "740002" },
                 "Tab", "{LF}", "CardID", "Date", "Time", "Change", "Decimal");
             oTemplate.bDateTypePersian = true;
             oTemplate.sTimeFormat = "HH:MM";

@@ -20,6 +20,9 @@ namespace Security.Tests
             Assert.Equal("12ab", oConvert.ConvertWinMessageToDosMessage("12ab"));
             // A one-letter word at the end is written too.
             Assert.Equal("12 A", oConvert.ConvertWinMessageToDosMessage("12 A"));
+            // A message of digits alone, however long, comes back as it is.
+            string sDigits = new string('7', 65);
+            Assert.Equal(sDigits, oConvert.ConvertWinMessageToDosMessage(sDigits));
             Assert.Equal("", oConvert.ConvertWinMessageToDosMessage(""));
         }
 
@@ -35,6 +38,8 @@ namespace Security.Tests
             Assert.Equal(new char[] { (char)242 }, oConvert.ConvertWinMessageToDosMessage("\u0644\u0627").ToCharArray());
             // A one-letter word at the end keeps its letter, in its final form.
             Assert.Equal("Gate " + (char)146, oConvert.ConvertWinMessageToDosMessage("Gate \u0628"));
+            // Alef does not join the letter after it, so that beh takes its first form (147).
+            Assert.Equal(new char[] { (char)147, (char)145, (char)147 }, oConvert.ConvertWinMessageToDosMessage("\u0628\u0627\u0628").ToCharArray());
         }
         #endregion
 

@@ -49,25 +49,25 @@ namespace MivaBex
         }
         /// <summary>
         /// Add and remove lock on this instance. With no handler attached, the matching request
-        /// method does nothing.
+        /// method does nothing; a request calls the handlers attached when it starts.
         /// </summary>
         public event CClientServerRemoteService.RunSynchronizationItemEventDelegate RunSynchronizationItemEvent
         {[MethodImpl(MethodImplOptions.Synchronized)]add{RunSynchronizationItemEventPrivate += value;}[MethodImpl(MethodImplOptions.Synchronized)]remove{RunSynchronizationItemEventPrivate -= value;}}
         //ON REMOTE PC (via Remoting) 
         public void RunSynchronizationItem(string sSynchronizationName, byte[] byData)
-        {if(RunSynchronizationItemEventPrivate != null)RunSynchronizationItemEventPrivate(sSynchronizationName, byData);}
+        {RunSynchronizationItemEventDelegate dgHandler = RunSynchronizationItemEventPrivate; if(dgHandler != null)dgHandler(sSynchronizationName, byData);}
         
         public event CClientServerRemoteService.GetSynchronizationStatusEventDelegate GetSynchronizationStatusEvent
         {[MethodImpl(MethodImplOptions.Synchronized)]add{GetSynchronizationStatusEventPrivate += value;}[MethodImpl(MethodImplOptions.Synchronized)]remove{GetSynchronizationStatusEventPrivate -= value;}}
         //ON REMOTE PC (via Remoting) 
         public void GetSynchronizationStatus(string sSynchronizationName)
-        {if (GetSynchronizationStatusEventPrivate != null)GetSynchronizationStatusEventPrivate(sSynchronizationName);}
+        {GetSynchronizationStatusEventDelegate dgHandler = GetSynchronizationStatusEventPrivate; if (dgHandler != null)dgHandler(sSynchronizationName);}
         
         public event CClientServerRemoteService.GetServiceStatusEventDelegate GetServiceStatusEvent
         {[MethodImpl(MethodImplOptions.Synchronized)]add{GetServiceStatusEventPrivate += value;}[MethodImpl(MethodImplOptions.Synchronized)]remove{GetServiceStatusEventPrivate -= value;}}
         //ON REMOTE PC (via Remoting) 
         public void GetServiceStatus()
-        {if (GetServiceStatusEventPrivate != null)GetServiceStatusEventPrivate();}
+        {GetServiceStatusEventDelegate dgHandler = GetServiceStatusEventPrivate; if (dgHandler != null)dgHandler();}
 
 
         /// <summary>
@@ -78,16 +78,22 @@ namespace MivaBex
         /// </summary>
         public void RaiseHostToClient(object[] Message,EHostToClientDelegateType DelegateType)
         {
-            // Walking backwards keeps RemoveAt in the catch from shifting entries not yet visited.
-            for (int iIndex = _list.Count - 1; iIndex >= 0; iIndex--)
+            // The entries are copied under the lock that registration takes, this instance, and the
+            // callbacks run outside it, so a client may register from its callback.
+            CClientServerRemoteService.ClientWrap[] arClients;
+            lock (this)
+            {
+                arClients = _list.ToArray();
+            }
+            for (int iIndex = arClients.Length - 1; iIndex >= 0; iIndex--)
         	{
-                if (_list[iIndex].DelegateType == DelegateType && _list[iIndex].HostToClient != null)
+                if (arClients[iIndex].DelegateType == DelegateType && arClients[iIndex].HostToClient != null)
                 {
                     try
                     {
-                        foreach (Delegate obj in _list[iIndex].HostToClient.GetInvocationList())
+                        foreach (Delegate obj in arClients[iIndex].HostToClient.GetInvocationList())
                         {
-                            switch (_list[iIndex].DelegateType)
+                            switch (arClients[iIndex].DelegateType)
                             {
                                 case EHostToClientDelegateType.CommandResponse:
                                     if (Message.Length == 2)
@@ -110,7 +116,10 @@ namespace MivaBex
                         // Any exception drops the whole entry, and its remaining delegates are not
                         // called. This covers a failing callback, a null or mis-typed Message, and
                         // the default case.
-                        _list.RemoveAt(iIndex);
+                        lock (this)
+                        {
+                            _list.Remove(arClients[iIndex]);
+                        }
                     }
                 }
 	        }
@@ -130,6 +139,7 @@ namespace MivaBex
         /// Keeps at most one non-null callback per type, so a new registration replaces the old
         /// one. Registering null removes the current one and adds an entry that is never invoked.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void RegisterHostToClient(CommunicationsInfoDelegate htc,EHostToClientDelegateType delegatetype)
         {
             for (int i = _list.Count-1; i >= 0; i--)

@@ -112,6 +112,7 @@ namespace MivaBex
             // Read data from database
             SqlConnection objSqlConnection = new SqlConnection(sConnectionString.Replace("master", "dbDataCenter"));
             DataSet objDataSet = new DataSet();
+            System.Collections.Generic.List<SqlParameter> arQueryParameter = new System.Collections.Generic.List<SqlParameter>();
             try 
             {
                 #region Build SQL command
@@ -137,12 +138,35 @@ namespace MivaBex
                         bTestResult = _CExportDataTemplate.bQuery;
                         LogMessage("message_query");
                         LogMessage(sTmp);
-                        if (bTestResult)
+                        // sQuery is the filter's text; the filter itself is built from arQueryFields:
+                        // each column name quoted, each operator one of SQL's comparisons, joined
+                        // by AND or OR, and each value a parameter.
+                        String sWhere = "";
+                        for (int ii = 0; bTestResult && ii < _CExportDataTemplate.arQueryFields.Count; ii++)
                         {
-                            sSQL += " WHERE " + sTmp;
+                            CExportDataTemplate.SQueryFields objQueryFields = (CExportDataTemplate.SQueryFields)_CExportDataTemplate.arQueryFields[ii];
+                            String sMathOperator = objQueryFields.sMathOperator.Trim();
+                            switch (sMathOperator)
+                            {
+                                case "=" : case "<>" : case "<" : case "<=" : case ">" : case ">=" : break;
+                                default : bTestResult = false; break;
+                            }
+                            if (ii > 0)
+                            {
+                                String sLogicalOperator = objQueryFields.sLogicalOperator.Trim().ToUpper();
+                                bTestResult = bTestResult && (sLogicalOperator == "AND" || sLogicalOperator == "OR");
+                                sWhere += " " + sLogicalOperator + " ";
+                            }
+                            sWhere += "[" + objQueryFields.sColumnName.Trim().Replace("]", "]]") + "] " + sMathOperator + " @Query" + ii.ToString();
+                            arQueryParameter.Add(new SqlParameter("@Query" + ii.ToString(), objQueryFields.sDataValue));
+                        }
+                        if (bTestResult && arQueryParameter.Count > 0)
+                        {
+                            sSQL += " WHERE " + sWhere;
                         }
                         else
                         {
+                            bTestResult = false;
                             LogError("message_invalid_query");
                         }
                     }
@@ -151,7 +175,7 @@ namespace MivaBex
                 if (bTestResult)
                 {
                     objSqlConnection.Open();
-                    objDataSet = SqlHelper.ExecuteDataset(objSqlConnection, CommandType.Text, sSQL);
+                    objDataSet = SqlHelper.ExecuteDataset(objSqlConnection, CommandType.Text, sSQL, arQueryParameter.ToArray());
                     objSqlConnection.Close();
                 }
             }
@@ -274,7 +298,7 @@ namespace MivaBex
                                                     {
                                                         foreach (Byte byTmp in (byte[])drData[dcItems])
                                                         {
-                                                            sData += byTmp.ToString("X");
+                                                            sData += byTmp.ToString("X2");
                                                         }
                                                     }
                                                     break;
@@ -631,6 +655,8 @@ namespace MivaBex
                     }
                     catch (Exception e)
                     {
+                        // The rows written so far are kept.
+                        if (objStreamWriter != null) objStreamWriter.Close();
                         bTestResult = false;
                         LogError(e.ToString());
                     }

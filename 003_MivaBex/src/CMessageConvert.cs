@@ -11,7 +11,7 @@ namespace MivaBex
         /// <summary>
         /// Converts one Windows message into the shaped single-byte form in a single pass, and
         /// returns it as a string whose chars carry the target byte values. An empty message
-        /// returns an empty string; a null message fails at ToCharArray before any work is done.
+        /// returns an empty string; a null message fails before any work is done.
         /// </summary>
         public string ConvertWinMessageToDosMessage(string sMessage)
         {
@@ -24,9 +24,11 @@ namespace MivaBex
             char chSyntax = (char)32;
             bool blnUniform = false;
 
-            char[] chBuffer = new char[64];
+            // Every leading digit or punctuation character is buffered, so the buffer and its count
+            // hold as many as the message has.
+            char[] chBuffer = new char[sMessage.Length];
 
-            byte byNumerics = 0x00;
+            int byNumerics = 0x00;
             byte byBuffIndex = 0x00;
             byte byLocation = 0x00;
             byte byByte = 0x00;
@@ -191,8 +193,8 @@ namespace MivaBex
                                     // blnUniform records whether the character just written does
                                     // not join to the one after it. For these characters
                                     // IsUniformCharacter returns true: the letters 1570, 1569,
-                                    // 1583 to 1586, 1688 and 1608, the ten ASCII digits, and
-                                    // space. The next letter then starts a new joined group.
+                                    // 1575, 1583 to 1586, 1688 and 1608, the ten ASCII digits,
+                                    // and space. The next letter then starts a new joined group.
                                     blnUniform = IsUniformCharacter(chCurr);
 
                                     msg = msg.Insert(intCurr, chSyntax.ToString());
@@ -1119,6 +1121,7 @@ namespace MivaBex
                     break;
                 case (char)1575:
                     byValue = 16;
+                    blnResult = true;
                     break;
                 case (char)1576:
                     byValue = 18;

@@ -29,11 +29,11 @@ namespace MivaBex
         {[MethodImpl(MethodImplOptions.Synchronized)]add{ServiceStatusEventPrivate += value;}[MethodImpl(MethodImplOptions.Synchronized)]remove{ServiceStatusEventPrivate -= value;}}
         //ON CLIENT PC (via Remoting) 
         public void ServiceStatus(CommunicationsInfo info)
-        {if (ServiceStatusEventPrivate != null)ServiceStatusEventPrivate(info);}
+        {CommunicationsInfoDelegate dgHandler = ServiceStatusEventPrivate; if (dgHandler != null)dgHandler(info);}
         public event CommunicationsInfoDelegate CommandResponseEvent
         {[MethodImpl(MethodImplOptions.Synchronized)]add{CommandResponseEventPrivate += value;}[MethodImpl(MethodImplOptions.Synchronized)]remove{CommandResponseEventPrivate -= value;}}
         //ON CLIENT PC (via Remoting) 
         public void CommandResponse(CommunicationsInfo info)
-        {if (CommandResponseEventPrivate != null)CommandResponseEventPrivate(info);}
+        {CommunicationsInfoDelegate dgHandler = CommandResponseEventPrivate; if (dgHandler != null)dgHandler(info);}
     }// end of class CallbackSink
 }

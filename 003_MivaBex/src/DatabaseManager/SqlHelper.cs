@@ -41,10 +41,10 @@ namespace DatabaseManager
         #endregion
 
         #region ExecuteDataset
-        public static DataSet ExecuteDataset(SqlConnection connection, CommandType commandType, string commandText)
+        public static DataSet ExecuteDataset(SqlConnection connection, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
         {
             DataSet dsResult = new DataSet();
-            using (SqlCommand oCommand = PrepareCommand(connection, commandType, commandText, null))
+            using (SqlCommand oCommand = PrepareCommand(connection, commandType, commandText, commandParameters))
             using (SqlDataAdapter daAdapter = new SqlDataAdapter(oCommand))
             {
                 daAdapter.Fill(dsResult);

@@ -130,33 +130,16 @@ SELECT tblSecurityData.SoftwareCode, tblSecurityData.UserName, tblSecurityData.P
     ORDER BY tblSecurityData.UserName, tblSecurityAccessLevel.AccessLevelCode
 GO
 
--- The user of a product with the given name and password, one row for each of its access
--- levels (SecurityDataTable at login): the password itself is not returned.
-CREATE PROCEDURE [dbo].[sp_selectSecurityData];2
-    @SoftwareCode smallint,
-    @UserName nvarchar(60),
-    @Password nvarchar(60)
-AS
-SET NOCOUNT ON
-SELECT tblSecurityData.SoftwareCode, tblSecurityData.UserName, tblSecurityData.IPProtected,
-    tblSecurityData.IP, tblSecurityAccessLevel.AccessLevelCode
-    FROM tblSecurityData
-    INNER JOIN tblSecurityAccessLevel ON tblSecurityAccessLevel.SoftwareCode = tblSecurityData.SoftwareCode
-        AND tblSecurityAccessLevel.UserName = tblSecurityData.UserName
-    WHERE tblSecurityData.SoftwareCode = @SoftwareCode
-        AND tblSecurityData.UserName = LTRIM(RTRIM(@UserName))
-        AND tblSecurityData.Password = LTRIM(RTRIM(@Password))
-    ORDER BY tblSecurityAccessLevel.AccessLevelCode
-GO
-
--- The access levels of one user, given its name and password (SecurityAccessLevelTable).
+-- The access levels of one user, given its name and password, with its IP protection
+-- (SecurityDataTable and SecurityAccessLevelTable at login): the password is not returned.
 CREATE PROCEDURE [dbo].[sp_selectSecurityData];3
     @SoftwareCode smallint,
     @UserName nvarchar(60),
     @Password nvarchar(60)
 AS
 SET NOCOUNT ON
-SELECT tblSecurityAccessLevel.SoftwareCode, tblSecurityAccessLevel.UserName, tblSecurityAccessLevel.AccessLevelCode
+SELECT tblSecurityAccessLevel.SoftwareCode, tblSecurityAccessLevel.UserName, tblSecurityAccessLevel.AccessLevelCode,
+    tblSecurityData.IPProtected, tblSecurityData.IP
     FROM tblSecurityAccessLevel
     INNER JOIN tblSecurityData ON tblSecurityData.SoftwareCode = tblSecurityAccessLevel.SoftwareCode
         AND tblSecurityData.UserName = tblSecurityAccessLevel.UserName

@@ -139,7 +139,7 @@ namespace AccessLevelManagement
                     return;
                 }
 
-                SqlHelper.FillDataset(sConnectionString, CommandType.StoredProcedure, "sp_selectSecurityData;2", dsTemp, new String[] { "SecurityDataTable" },
+                SqlHelper.FillDataset(sConnectionString, CommandType.StoredProcedure, "sp_selectSecurityData;3", dsTemp, new String[] { "SecurityDataTable" },
                     new SqlParameter("@SoftwareCode", nSoftwareCode), new SqlParameter("@UserName", txtUserName.Text.Trim()), new SqlParameter("@Password", txtPassword.Text.Trim()));
                 bool bFlag = false;
                 bool bIPProtected = false;

@@ -254,14 +254,14 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void CLoader_ClassNameMatchingOnlyIgnoringCaseLoadsButReadsNothing()
+        public void CLoader_ClassNameMatchingOnlyIgnoringCaseLoadsAndReads()
         {
-            // CreateInstance ignores case and succeeds; GetType does not, so no accessor works.
+            // CreateInstance and GetType both ignore case, so the accessors work.
             CLoader oLoader = NewProductLoader("accesslevelmanagement.cproductproperty");
 
             Object oValue = null;
-            Assert.False(oLoader.GetValueOF("Title", typeof(String), ref oValue));
-            Assert.Null(oValue);
+            Assert.True(oLoader.GetValueOF("Product", typeof(String), ref oValue));
+            Assert.Equal("AccessLevelManagement", oValue);
 
             oLoader.UnLoad();
         }

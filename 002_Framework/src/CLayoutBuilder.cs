@@ -954,8 +954,8 @@ namespace Framework
 
             if (pagTestingPage != null)
             {
-                // Removes the page only when the workspace holds a page with the same Name.
-                tabWorkspaceMain.Controls.Remove(pagOldPage);
+                // Removes the workspace's page with the same Name.
+                tabWorkspaceMain.Controls.Remove(pagTestingPage);
             }
 
             //******************************************
@@ -1205,7 +1205,7 @@ namespace Framework
 
             if (pagTestingPage != null)
             {
-                tabNavigatorMain.Controls.Remove(pagOldPage);
+                tabNavigatorMain.Controls.Remove(pagTestingPage);
             }
 
             //******************************************
@@ -1802,16 +1802,15 @@ namespace Framework
 
                 try
                 {
-                    // The Tag is compared with string Equals, so it matches only an identical
-                    // string. A child with a null Tag throws, and the catch moves on to the next
-                    // child.
-                    if (conChild.Tag.Equals(TagName))
+                    // The Tag is compared after trimming, as the sought tag is. A child with a
+                    // null Tag throws, and the catch moves on to the next child.
+                    if (conChild.Tag.ToString().Trim().Equals(TagName))
                     {
                         conDestination = conChild;
                     }
                     else if (conChild.Controls.Count > 0)
                     {
-                        conDestination = FindControl(conChild, TagName);
+                        conDestination = FindControlByTag(conChild, TagName);
                     }
                 }
                 catch

@@ -38,7 +38,7 @@ namespace Framework
             setup.PrivateBinPath = AppDomain.CurrentDomain.BaseDirectory;
             setup.ApplicationName = sAssemblyName;
             // Assembly.LoadFile below loads into the current domain, not this one. This domain is
-            // only created here and unloaded in UnLoad.
+            // only created here and unloaded in UnLoad, or below when the class cannot be loaded.
             appDomain =AppDomain.CreateDomain(sProductName, null,setup);
 
             Object objMessage = "";
@@ -47,6 +47,7 @@ namespace Framework
             Boolean result = LoadAssembly(sAssemblyPath + "\\" + sAssemblyName, sAssemblyClassName, ref objMessage);
             if (!result)
             {
+               AppDomain.Unload(appDomain);
                throw new Exception(objMessage.ToString());
             }
             
@@ -61,16 +62,14 @@ namespace Framework
             // Load the assembly at the specified path.
             Assembly myAssembly = Assembly.LoadFile(AssemblyNamePath);
 
-            // Get the Type from the Assembly.
+            // Get the Type from the Assembly, ignoring case as CreateInstance below does.
             // returns null if the type isn't found
-            tInstanceType= myAssembly.GetType(ClassFullName);
+            tInstanceType= myAssembly.GetType(ClassFullName, false, true);
 
             // Create an instance of our Type.    
             oInstanceObject = myAssembly.CreateInstance(ClassFullName, true);
 
-            // Success depends only on the instance. CreateInstance ignores case but GetType does
-            // not, so a name matching only case-insensitively succeeds here while tInstanceType
-            // stays null and every accessor returns false.
+            // Success depends only on the instance.
             if (oInstanceObject != null)
             {
                 return true;

@@ -8,7 +8,7 @@ export MONO_IOMAP=all
 
 case "${1:-}" in
     Framework) sProject=002_Framework; sExe=002_Framework/bin/Debug/net48/Framework.exe ;;
-    AccessLevelManagement) sProject=001_AccessLevelManagement; sExe=001_AccessLevelManagement/bin/Debug/net48/AccessLevelManagement.exe ;;
+    AccessLevelManagement) sProject=AccessLevelManagement; sExe=AccessLevelManagement/bin/Debug/net48/AccessLevelManagement.exe ;;
     Example) sProject=MivaBex/example; sExe=MivaBex/example/bin/Debug/net48/MivaBexExample.exe ;;
     *) echo "usage: ./start.sh Framework | AccessLevelManagement | Example" >&2; exit 2 ;;
 esac
@@ -19,7 +19,7 @@ if ! (exec 3<>/dev/tcp/127.0.0.1/14330) 2>/dev/null; then
     dotnet build stubs/SqlServer -c Release -nologo -v q
     mkdir -p .data
     nohup dotnet stubs/SqlServer/bin/Release/net10.0/SqlServer.dll --port 14330 --data .data \
-        001_AccessLevelManagement/sql/dbSecurityData.sql MivaBex/sql/dbDataCenter.sql > .data/server.log 2>&1 &
+        AccessLevelManagement/sql/dbSecurityData.sql MivaBex/sql/dbDataCenter.sql > .data/server.log 2>&1 &
     for i in $(seq 1 60); do
         grep -q "listening" .data/server.log && break
         sleep 1

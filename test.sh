@@ -11,7 +11,7 @@ dotnet build tests -nologo -v q
 export SQLSERVER_PORT=${SQLSERVER_PORT:-14331}
 sData=$(mktemp -d)
 dotnet stubs/SqlServer/bin/Release/net10.0/SqlServer.dll --port "$SQLSERVER_PORT" --data "$sData" \
-    001_AccessLevelManagement/sql/dbSecurityData.sql MivaBex/sql/dbDataCenter.sql > "$sData/server.log" 2>&1 &
+    AccessLevelManagement/sql/dbSecurityData.sql MivaBex/sql/dbDataCenter.sql > "$sData/server.log" 2>&1 &
 nServerPid=$!
 trap 'kill $nServerPid 2>/dev/null; rm -rf "$sData"' EXIT
 for i in $(seq 1 60); do

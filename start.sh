@@ -7,7 +7,7 @@ cd "$(dirname "$0")"
 export MONO_IOMAP=all
 
 case "${1:-}" in
-    Framework) sProject=002_Framework; sExe=002_Framework/bin/Debug/net48/Framework.exe ;;
+    Framework) sProject=Framework; sExe=Framework/bin/Debug/net48/Framework.exe ;;
     AccessLevelManagement) sProject=AccessLevelManagement; sExe=AccessLevelManagement/bin/Debug/net48/AccessLevelManagement.exe ;;
     Example) sProject=MivaBex/example; sExe=MivaBex/example/bin/Debug/net48/MivaBexExample.exe ;;
     *) echo "usage: ./start.sh Framework | AccessLevelManagement | Example" >&2; exit 2 ;;

@@ -82,7 +82,7 @@ namespace Security.Tests
 
         #endregion
 
-        #region F1 Start
+        #region Start
         [Fact]
         public void Start_LaysOutMenuToolbarStatusAndTabs()
         {
@@ -102,7 +102,7 @@ namespace Security.Tests
         }
         #endregion
 
-        #region F2 View > Navigator
+        #region View > Navigator
         [Fact]
         public void ViewNavigator_HidesThenShowsAndTellsTheHost()
         {
@@ -130,7 +130,7 @@ namespace Security.Tests
         }
         #endregion
 
-        #region F3 Help > About
+        #region Help > About
         [Fact]
         public void HelpAbout_ShowsTheLoadedProductsTitleVersionAndCopyright()
         {
@@ -148,7 +148,7 @@ namespace Security.Tests
         }
         #endregion
 
-        #region F4 Products
+        #region Products
         [Fact]
         public void Products_LoadFromTheSettingsWithPadAndPairedPages()
         {
@@ -213,7 +213,7 @@ namespace Security.Tests
         }
         #endregion
 
-        #region F5 Log Off
+        #region Log Off
         [Fact]
         public void LogOff_AfterTheConfirmBoxUnloadsAndResetsTheShell()
         {

@@ -139,7 +139,7 @@ namespace Framework
 
             this.frmMain.SuspendLayout();
 
-            //  menuStrip1
+            //  mnuMainView
             mnuMainView.DropDownItems.AddRange(new ToolStripItem[] {
             mnuMainViewNavigator});
 
@@ -158,7 +158,7 @@ namespace Framework
                 mnuMainView.Text = "&View";
             }
 
-            // menuStrip1
+            // mnuMainViewNavigator
             mnuMainViewNavigator.Name = "mnuMainViewNavigator";
 
             mnuMainViewNavigator.Size = new System.Drawing.Size(103, 22);
@@ -228,7 +228,7 @@ namespace Framework
 
             this.frmMain.SuspendLayout();
 
-            //  menuStrip1
+            //  mnuMainTools
             mnuMainTools.Name = "mnuMainTools";
 
             mnuMainTools.Size = new System.Drawing.Size(40, 20);
@@ -265,7 +265,7 @@ namespace Framework
 
             this.frmMain.SuspendLayout();
 
-            //  menuStrip1
+            //  mnuMainHelp
             mnuMainHelp.DropDownItems.AddRange(new ToolStripItem[] {
             mnuMainHelpAbout});
 
@@ -282,7 +282,7 @@ namespace Framework
                 mnuMainHelp.Text = "&Help";
             }
 
-            //menuStrip1
+            //mnuMainHelpAbout
             mnuMainHelpAbout.Name = "mnuMainHelpAbout";
 
             mnuMainHelpAbout.Size = new System.Drawing.Size(103, 22);

@@ -164,8 +164,8 @@ namespace Framework
             {
                 if (tInstanceType != null)
                 {
-                    FieldInfo myProperty = tInstanceType.GetField(FieldName);
-                    ReturnedValue = myProperty.GetValue(oInstanceObject);
+                    FieldInfo myField = tInstanceType.GetField(FieldName);
+                    ReturnedValue = myField.GetValue(oInstanceObject);
                     return true;
                 }
                 else

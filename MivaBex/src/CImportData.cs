@@ -103,7 +103,7 @@ namespace MivaBex
         {
             bool bResult = true;
 
-            StreamWriter bFile = null;
+            StreamWriter swLog = null;
             ClearMessages();
 
             if (_CImportDataTemplate.bTextFileReadOptionsLogTaskSteps == true)
@@ -135,13 +135,13 @@ namespace MivaBex
                     }
                     // AppendText creates the file if needed and adds each run to the end. If the
                     // log cannot be opened, the whole import is abandoned.
-                    bFile = File.AppendText(Path.Combine(Path.GetDirectoryName(_CImportDataTemplate.sSourceFileName), sLogTaskStepFileName));
+                    swLog = File.AppendText(Path.Combine(Path.GetDirectoryName(_CImportDataTemplate.sSourceFileName), sLogTaskStepFileName));
 
-                    bFile.WriteLine("*****************************************************************");
-                    bFile.WriteLine("Task started at: " + DateTime.Now.ToLongDateString() + " " + DateTime.Now.ToLongTimeString());
-                    bFile.WriteLine("Import Data Wizard software, Copyright © Sample Systems Company 2009");
-                    bFile.WriteLine("*****************************************************************");
-                    bFile.WriteLine("");
+                    swLog.WriteLine("*****************************************************************");
+                    swLog.WriteLine("Task started at: " + DateTime.Now.ToLongDateString() + " " + DateTime.Now.ToLongTimeString());
+                    swLog.WriteLine("Import Data Wizard software, Copyright © Sample Systems Company 2009");
+                    swLog.WriteLine("*****************************************************************");
+                    swLog.WriteLine("");
                 }
                 catch (Exception exp)
                 {
@@ -153,16 +153,16 @@ namespace MivaBex
             {
                 Progress1Message("message_read_data_from_text_file");
                 Progress1Marquee();
-                if (bFile != null)
+                if (swLog != null)
                 {
-                    bFile.WriteLine("Reading data from text file ...");
+                    swLog.WriteLine("Reading data from text file ...");
                 }
 
-                StreamReader StreamR = null;
+                StreamReader sr = null;
                 CARRAYLIST arListRows = new CARRAYLIST();
                 try
                 {
-                    StreamR = File.OpenText(_CImportDataTemplate.sSourceFileName);
+                    sr = File.OpenText(_CImportDataTemplate.sSourceFileName);
                     string sRow = "";
                     int nRead = 0;
                     bool bNextRow = false;
@@ -172,9 +172,9 @@ namespace MivaBex
                     // The text is read one character at a time. Row and column breaks are detected
                     // per character, and the rows are collected in memory before any database work
                     // starts.
-                    while (StreamR.EndOfStream != true && bResult != false)
+                    while (sr.EndOfStream != true && bResult != false)
                     {
-                        nRead = StreamR.Read();
+                        nRead = sr.Read();
 
                         // Only the listed names are recognised. Any other delimiter name means no
                         // row break is ever found.
@@ -187,9 +187,9 @@ namespace MivaBex
                                     // is LF, and the LF is read now so it is not added to the next
                                     // row. A lone CR is kept as ordinary text. Peek returns -1 at
                                     // end of stream, and that cast never equals '\n'.
-                                    if (nRead == 13 && (char)StreamR.Peek() == '\n')
+                                    if (nRead == 13 && (char)sr.Peek() == '\n')
                                     {
-                                        nRead = StreamR.Read();
+                                        nRead = sr.Read();
                                         bNextRow = true;
                                     }
                                     break;
@@ -359,22 +359,22 @@ namespace MivaBex
                         arListRows.Add(sRow);
                     }
                     // The reader is not closed when an exception is thrown inside the loop.
-                    StreamR.Close();
+                    sr.Close();
                 }
                 catch (Exception exp)
                 {
                     bResult = false;
                     LogError(exp.ToString());
-                    if (bFile != null)
+                    if (swLog != null)
                     {
-                        bFile.WriteLine(exp.ToString());
+                        swLog.WriteLine(exp.ToString());
                     }
                 }
                 if (bResult == true)
                 {
-                    if (bFile != null)
+                    if (swLog != null)
                     {
-                        bFile.WriteLine("Reading data from text file done.");
+                        swLog.WriteLine("Reading data from text file done.");
                     }
 
                     // An empty file ends the task with a warning and TaskDone(false). No database
@@ -383,9 +383,9 @@ namespace MivaBex
                     {
                         bResult = false;
                         LogWarning("message_no_data_to_import");
-                        if (bFile != null)
+                        if (swLog != null)
                         {
-                            bFile.WriteLine("Warning! There is no data to import from file.");
+                            swLog.WriteLine("Warning! There is no data to import from file.");
                         }
                     }
                     else
@@ -394,10 +394,10 @@ namespace MivaBex
                         Progress1Init(arListRows.Count);
                         LogMessage("message_number_of_record_to_import");
                         LogMessage(arListRows.Count.ToString());
-                        if (bFile != null)
+                        if (swLog != null)
                         {
-                            bFile.WriteLine("Importing data from text file to database ...");
-                            bFile.WriteLine("Number of records to import: " + arListRows.Count.ToString());
+                            swLog.WriteLine("Importing data from text file to database ...");
+                            swLog.WriteLine("Number of records to import: " + arListRows.Count.ToString());
                         }
                         try
                         {
@@ -414,9 +414,9 @@ namespace MivaBex
                                 sRow = arListRows[0].ToString().Replace(",,", ", ");
                                 LogMessage("message_skip_first_row");
                                 LogMessage(sRow);
-                                if (bFile != null)
+                                if (swLog != null)
                                 {
-                                    bFile.WriteLine("Skip first row which marked as Column Names. The row is: " + sRow);
+                                    swLog.WriteLine("Skip first row which marked as Column Names. The row is: " + sRow);
                                 }
                             }
 
@@ -462,9 +462,9 @@ namespace MivaBex
                                 {
                                     LogError("message_invalid_column_count");
                                     LogMessage(sRow);
-                                    if (bFile != null)
+                                    if (swLog != null)
                                     {
-                                        bFile.WriteLine("Error! Invalid Column count(Skipped): " + sRow);
+                                        swLog.WriteLine("Error! Invalid Column count(Skipped): " + sRow);
                                     }
                                 }
                                 else
@@ -681,9 +681,9 @@ namespace MivaBex
                                                     {
                                                         LogError("message_invalid_date_format");
                                                         LogMessage(sRow);
-                                                        if (bFile != null)
+                                                        if (swLog != null)
                                                         {
-                                                            bFile.WriteLine("Error! Invalid date format(Skipped): " + sRow);
+                                                            swLog.WriteLine("Error! Invalid date format(Skipped): " + sRow);
                                                         }
                                                     }
                                                     break;
@@ -774,9 +774,9 @@ namespace MivaBex
                                                     {
                                                         LogError("message_invalid_time_format");
                                                         LogMessage(sRow);
-                                                        if (bFile != null)
+                                                        if (swLog != null)
                                                         {
-                                                            bFile.WriteLine("Error! Invalid time format(Skipped): " + sRow);
+                                                            swLog.WriteLine("Error! Invalid time format(Skipped): " + sRow);
                                                         }
                                                     }
                                                     break;
@@ -797,9 +797,9 @@ namespace MivaBex
                                                     {
                                                         LogError("message_invalid_reader_type_format");
                                                         LogMessage(sRow);
-                                                        if (bFile != null)
+                                                        if (swLog != null)
                                                         {
-                                                            bFile.WriteLine("Error! Invalid reader type(Skipped): " + sRow);
+                                                            swLog.WriteLine("Error! Invalid reader type(Skipped): " + sRow);
                                                         }
                                                     }
                                                     break;
@@ -825,9 +825,9 @@ namespace MivaBex
                                                     {
                                                         LogError("message_invalid_entry_type_format");
                                                         LogMessage(sRow);
-                                                        if (bFile != null)
+                                                        if (swLog != null)
                                                         {
-                                                            bFile.WriteLine("Error! Invalid entry type(Skipped): " + sRow);
+                                                            swLog.WriteLine("Error! Invalid entry type(Skipped): " + sRow);
                                                         }
                                                     }
                                                     break;
@@ -843,9 +843,9 @@ namespace MivaBex
                                                     {
                                                         bResult = false;
                                                         LogError("message_unrecognize_destination_table_column");
-                                                        if (bFile != null)
+                                                        if (swLog != null)
                                                         {
-                                                            bFile.WriteLine("Error! Unrecognize destination table's column.");
+                                                            swLog.WriteLine("Error! Unrecognize destination table's column.");
                                                         }
                                                     }
                                                     break;
@@ -977,9 +977,9 @@ namespace MivaBex
                                                         {
                                                             LogError("message_unknown_response_when_storing_data_into_database");
                                                             LogMessage(sRow);
-                                                            if (bFile != null)
+                                                            if (swLog != null)
                                                             {
-                                                                bFile.WriteLine("Error! Unknown response received when storing data into database(Skipped): " + sRow);
+                                                                swLog.WriteLine("Error! Unknown response received when storing data into database(Skipped): " + sRow);
                                                             }
                                                         }
                                                     }
@@ -1082,33 +1082,33 @@ namespace MivaBex
                                                             case 1: // Card ID not found
                                                                 LogError("message_card_id_not_found_on_credit_table");
                                                                 LogMessage(sRow);
-                                                                if (bFile != null)
+                                                                if (swLog != null)
                                                                 {
-                                                                    bFile.WriteLine("Error! Card ID not found on 'Credit Table'(Skipped): " + sRow);
+                                                                    swLog.WriteLine("Error! Card ID not found on 'Credit Table'(Skipped): " + sRow);
                                                                 }
                                                                 break;
                                                             case 8: // Can not update date
                                                                 LogError("message_can_not_update_credit_table");
                                                                 LogMessage(sRow);
-                                                                if (bFile != null)
+                                                                if (swLog != null)
                                                                 {
-                                                                    bFile.WriteLine("Error! Can not update 'Credit Table'(Skipped): " + sRow);
+                                                                    swLog.WriteLine("Error! Can not update 'Credit Table'(Skipped): " + sRow);
                                                                 }
                                                                 break;
                                                             case 10:// This record already exist
                                                                 LogWarning("message_this_record_already_exist");
                                                                 LogMessage(sRow);
-                                                                if (bFile != null)
+                                                                if (swLog != null)
                                                                 {
-                                                                    bFile.WriteLine("Warning! This record already exist(Skipped): " + sRow);
+                                                                    swLog.WriteLine("Warning! This record already exist(Skipped): " + sRow);
                                                                 }
                                                                 break;
                                                             default:
                                                                 LogError("message_unknown_response_when_storing_data_into_database");
                                                                 LogMessage(sRow);
-                                                                if (bFile != null)
+                                                                if (swLog != null)
                                                                 {
-                                                                    bFile.WriteLine("Error! Unknown response received when storing data into database(Skipped): " + sRow);
+                                                                    swLog.WriteLine("Error! Unknown response received when storing data into database(Skipped): " + sRow);
                                                                 }
                                                                 break;
                                                         }
@@ -1121,9 +1121,9 @@ namespace MivaBex
                                                     {
                                                         bResult = false;
                                                         LogError("message_unrecognize_destination_table");
-                                                        if (bFile != null)
+                                                        if (swLog != null)
                                                         {
-                                                            bFile.WriteLine("Error! Unrecognize destination table.");
+                                                            swLog.WriteLine("Error! Unrecognize destination table.");
                                                         }
                                                     }
                                                     break;
@@ -1140,18 +1140,18 @@ namespace MivaBex
                                             {
                                                 LogWarning("message_this_record_already_exist");
                                                 LogMessage(sRow);
-                                                if (bFile != null)
+                                                if (swLog != null)
                                                 {
-                                                    bFile.WriteLine("Warning! This record already exist(Skipped): " + sRow);
+                                                    swLog.WriteLine("Warning! This record already exist(Skipped): " + sRow);
                                                 }
                                             }
                                             else
                                             {
                                                 bResult = false;
                                                 LogError(exp.ToString());
-                                                if (bFile != null)
+                                                if (swLog != null)
                                                 {
-                                                    bFile.WriteLine(exp.ToString());
+                                                    swLog.WriteLine(exp.ToString());
                                                 }
                                             }
                                         }
@@ -1159,9 +1159,9 @@ namespace MivaBex
                                         {
                                             bResult = false;
                                             LogError(exp.ToString());
-                                            if (bFile != null)
+                                            if (swLog != null)
                                             {
-                                                bFile.WriteLine(exp.ToString());
+                                                swLog.WriteLine(exp.ToString());
                                             }
                                         }
                                         finally
@@ -1183,9 +1183,9 @@ namespace MivaBex
                         {
                             bResult = false;
                             LogError(exp.ToString());
-                            if (bFile != null)
+                            if (swLog != null)
                             {
-                                bFile.WriteLine(exp.ToString());
+                                swLog.WriteLine(exp.ToString());
                             }
                         }
                     }
@@ -1193,16 +1193,16 @@ namespace MivaBex
             }
             // The step log is closed only here. An exception escaping before this point leaves the
             // file unflushed.
-            if (bFile != null)
+            if (swLog != null)
             {
-                bFile.WriteLine("");
-                bFile.WriteLine("#################################################################");
-                bFile.WriteLine("Task ended at: " + DateTime.Now.ToLongDateString() + " " + DateTime.Now.ToLongTimeString());
-                bFile.WriteLine("#################################################################");
-                bFile.WriteLine("");
-                bFile.WriteLine("");
-                bFile.Flush();
-                bFile.Close();
+                swLog.WriteLine("");
+                swLog.WriteLine("#################################################################");
+                swLog.WriteLine("Task ended at: " + DateTime.Now.ToLongDateString() + " " + DateTime.Now.ToLongTimeString());
+                swLog.WriteLine("#################################################################");
+                swLog.WriteLine("");
+                swLog.WriteLine("");
+                swLog.Flush();
+                swLog.Close();
             }
             // TaskDone is true only when no run-stopping error occurred. Skipped rows do not make
             // it false.

@@ -863,7 +863,7 @@ namespace MivaBex
                                         // A new connection is opened and closed for every row. A
                                         // failure only affects that row's insert, unless the outer
                                         // catch ends the run.
-                                        SqlConnection sConnection =
+                                        SqlConnection oConnection =
                                             new SqlConnection(sConnectionString.Replace("master", "dbDataCenter"));
 
                                         try
@@ -923,9 +923,9 @@ namespace MivaBex
                                                 50);
                                             parDeviceName.Value = sDeviceName;
 
-                                            sConnection.Open();
+                                            oConnection.Open();
 
-                                            SqlParameter[] sParameters = null;
+                                            SqlParameter[] arParameters = null;
 
                                             switch (_CImportDataTemplate.enDestination)
                                             {
@@ -951,7 +951,7 @@ namespace MivaBex
                                                         // Parameters are bound by name, so their order in
                                                         // this array does not matter for a stored procedure
                                                         // call.
-                                                        sParameters =
+                                                        arParameters =
                                                             new SqlParameter[]
                                                             {
                                                                 parCardID,
@@ -968,10 +968,10 @@ namespace MivaBex
                                                             };
 
                                                         SqlHelper.ExecuteNonQuery(
-                                                            sConnection,
+                                                            oConnection,
                                                             CommandType.StoredProcedure,
                                                             "sp_InsertInOutCardData;1",
-                                                            sParameters);
+                                                            arParameters);
 
                                                         if ((int)parResult.Value != 1)
                                                         {
@@ -1044,7 +1044,7 @@ namespace MivaBex
                                                         parResponse.Value = 0;
                                                         parResponse.Direction = ParameterDirection.Output;
 
-                                                        sParameters =
+                                                        arParameters =
                                                             new SqlParameter[]
                                                             {
                                                                 parCardID,
@@ -1067,10 +1067,10 @@ namespace MivaBex
                                                             };
 
                                                         SqlHelper.ExecuteNonQuery(
-                                                            sConnection,
+                                                            oConnection,
                                                             CommandType.StoredProcedure,
                                                             "sp_InsertElectronicPurseCardData;1",
-                                                            sParameters);
+                                                            arParameters);
 
                                                         // Response 0 is success. 1, 8 and 10 are logged as
                                                         // skipped rows, and any other value is logged as
@@ -1128,7 +1128,7 @@ namespace MivaBex
                                                     }
                                                     break;
                                             }
-                                            sConnection.Close();
+                                            oConnection.Close();
                                         }
                                         catch (SqlException exp)
                                         {
@@ -1169,9 +1169,9 @@ namespace MivaBex
                                             // This closes the connection on every exception path.
                                             // The normal path has already closed it at the end of
                                             // the try block.
-                                            if (sConnection.State != ConnectionState.Closed)
+                                            if (oConnection.State != ConnectionState.Closed)
                                             {
-                                                sConnection.Close();
+                                                oConnection.Close();
                                             }
                                         }
                                     }

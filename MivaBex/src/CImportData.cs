@@ -187,44 +187,44 @@ namespace MivaBex
                                     // is LF, and the LF is read now so it is not added to the next
                                     // row. A lone CR is kept as ordinary text. Peek returns -1 at
                                     // end of stream, and that cast never equals '\n'.
-                                    if (nRead == 13 && (char)sr.Peek() == '\n')
+                                    if (nRead == '\r' && (char)sr.Peek() == '\n')
                                     {
                                         nRead = sr.Read();
                                         bNextRow = true;
                                     }
                                     break;
                                 case "{CR}":            //13
-                                    if (nRead == 13)
+                                    if (nRead == '\r')
                                     {
                                         bNextRow = true;
                                     }
                                     break;
                                 case "{LF}":            //10
-                                    if (nRead == 10)
+                                    if (nRead == '\n')
                                     {
                                         bNextRow = true;
                                     }
                                     break;
                                 case "Comma":           //44
-                                    if (nRead == 44)
+                                    if (nRead == ',')
                                     {
                                         bNextRow = true;
                                     }
                                     break;
                                 case "Semicolon":       //59
-                                    if (nRead == 59)
+                                    if (nRead == ';')
                                     {
                                         bNextRow = true;
                                     }
                                     break;
                                 case "Tab":             //9
-                                    if (nRead == 9)
+                                    if (nRead == '\t')
                                     {
                                         bNextRow = true;
                                     }
                                     break;
                                 case "Vertical Bar":    //124
-                                    if (nRead == 124)
+                                    if (nRead == '|')
                                     {
                                         bNextRow = true;
                                     }
@@ -249,31 +249,31 @@ namespace MivaBex
                                 switch (_CImportDataTemplate.sColumnDelimiter)
                                 {
                                     case "Comma":           //44
-                                        if (nRead == 44)
+                                        if (nRead == ',')
                                         {
                                             bNextColumn = true;
                                         }
                                         break;
                                     case "Semicolon":       //59
-                                        if (nRead == 59)
+                                        if (nRead == ';')
                                         {
                                             bNextColumn = true;
                                         }
                                         break;
                                     case "Tab":             //9
-                                        if (nRead == 9)
+                                        if (nRead == '\t')
                                         {
                                             bNextColumn = true;
                                         }
                                         break;
                                     case "Vertical Bar":    //124
-                                        if (nRead == 124)
+                                        if (nRead == '|')
                                         {
                                             bNextColumn = true;
                                         }
                                         break;
                                     case "Space Bar":       //32
-                                        if (nRead == 32)
+                                        if (nRead == ' ')
                                         {
                                             bNextColumn = true;
                                         }
@@ -297,13 +297,13 @@ namespace MivaBex
                                 // still appended to the field by the normal path below.
                                 if (bFound == false)
                                 {
-                                    if (nRead == 43 || nRead == 45)     // '+' '-'
+                                    if (nRead == '+' || nRead == '-')
                                     {
                                         nChar = nRead;
                                         bFound = true;
                                     }
                                 }
-                                if (nRead == 46)    // '.'
+                                if (nRead == '.')
                                 {
                                     // A '.' outside a delimiter is itself turned into a column
                                     // break, so a value such as 12.50 arrives as two fields. If a
@@ -329,13 +329,13 @@ namespace MivaBex
                                             // delimiter inside quotes still splits, because
                                             // delimiters are tested before this point.
                                             case "Double Quote {\"}":           //34
-                                                if (nRead != 34)
+                                                if (nRead != '"')
                                                 {
                                                     sRow += (char)nRead;
                                                 }
                                                 break;
                                             case "Single Quote {'}":           //39
-                                                if (nRead != 39)
+                                                if (nRead != '\'')
                                                 {
                                                     sRow += (char)nRead;
                                                 }

@@ -167,8 +167,8 @@ namespace MivaBex
                     int nRead = 0;
                     bool bNextRow = false;
                     bool bNextColumn = false;
-                    int nChar = 0;
-                    bool bFound = false;
+                    int nSign = 0;
+                    bool bSignFound = false;
                     // The text is read one character at a time. Row and column breaks are detected
                     // per character, and the rows are collected in memory before any database work
                     // starts.
@@ -240,7 +240,7 @@ namespace MivaBex
                             sRow = "";
                             bNextRow = false;
                             bNextColumn = false;
-                            bFound = false;
+                            bSignFound = false;
                         }
                         else
                         {
@@ -288,19 +288,19 @@ namespace MivaBex
                                 // delimiter.
                                 sRow += ",,";
                                bNextColumn = false;
-                                bFound = false;
+                                bSignFound = false;
                             }
                             else
                             {
                                 // Only the first '+' or '-' since the last row or column break or
                                 // carried-over sign is remembered. The sign character itself is
                                 // still appended to the field by the normal path below.
-                                if (bFound == false)
+                                if (bSignFound == false)
                                 {
                                     if (nRead == '+' || nRead == '-')
                                     {
-                                        nChar = nRead;
-                                        bFound = true;
+                                        nSign = nRead;
+                                        bSignFound = true;
                                     }
                                 }
                                 if (nRead == '.')
@@ -311,10 +311,10 @@ namespace MivaBex
                                     // at the start of the new field and then consumed, so only one
                                     // sign per '.' is carried over.
                                     sRow += ",,";
-                                    if (bFound == true)
+                                    if (bSignFound == true)
                                     {
-                                        sRow += char.ToString((char)nChar);
-                                        bFound = false;
+                                        sRow += char.ToString((char)nSign);
+                                        bSignFound = false;
                                     }
                                 }
                                 else
@@ -437,7 +437,7 @@ namespace MivaBex
                             int iDecimal = 0;
 
                             string sField = "";
-                            int i2Field = 0;
+                            int nFieldIndex = 0;
 
                             bool bInvalidDateFormat = false;
                             bool bInvalidTimeFormat = false;
@@ -485,7 +485,7 @@ namespace MivaBex
 
 
                                     sField = "";
-                                    i2Field = 0;
+                                    nFieldIndex = 0;
 
                                     bInvalidDateFormat = false;
                                     bInvalidTimeFormat = false;
@@ -501,13 +501,13 @@ namespace MivaBex
 
                                         if (sItems.bChecked == true)
                                         {
-                                            // i2Field advances only for checked items, so the n-th
+                                            // nFieldIndex advances only for checked items, so the n-th
                                             // checked template item reads the n-th field of the
                                             // row. Unchecked items consume no field. The earlier
                                             // count check against nSourceCheckedItems keeps this
                                             // index inside strRowArray.
-                                            sField = strRowArray[i2Field];
-                                            i2Field++;
+                                            sField = strRowArray[nFieldIndex];
+                                            nFieldIndex++;
 
                                             // Mapping
                                             for (int j2 = 0;
@@ -572,13 +572,13 @@ namespace MivaBex
                                                         // catch.
                                                         sDateArray = new string[sDateFormatArray.Length];
                                                         int j2 = 0;
-                                                        int j3 = 0;
-                                                        int j4 = 0;
+                                                        int nWidth = 0;
+                                                        int nOffset = 0;
                                                         for (; j2 < sDateFormatArray.Length; j2++)
                                                         {
-                                                            j3 = sDateFormatArray[j2].Length;
-                                                            sDateArray[j2] = sField.Substring(j4, j3);
-                                                            j4 += j3;
+                                                            nWidth = sDateFormatArray[j2].Length;
+                                                            sDateArray[j2] = sField.Substring(nOffset, nWidth);
+                                                            nOffset += nWidth;
                                                         }
                                                     }
                                                     else
@@ -699,13 +699,13 @@ namespace MivaBex
                                                     {
                                                         sTimeArray = new string[sTimeFormatArray.Length];
                                                         int j2 = 0;
-                                                        int j3 = 0;
-                                                        int j4 = 0;
+                                                        int nWidth = 0;
+                                                        int nOffset = 0;
                                                         for (; j2 < sTimeFormatArray.Length; j2++)
                                                         {
-                                                            j3 = sTimeFormatArray[j2].Length;
-                                                            sTimeArray[j2] = sField.Substring(j4, j3);
-                                                            j4 += j3;
+                                                            nWidth = sTimeFormatArray[j2].Length;
+                                                            sTimeArray[j2] = sField.Substring(nOffset, nWidth);
+                                                            nOffset += nWidth;
                                                         }
                                                     }
                                                     else

@@ -134,10 +134,9 @@ namespace MivaBex
                 {
                     if (_CExportDataTemplate.bDataUseQuery)
                     {
-                        String sTmp = _CExportDataTemplate.sQuery;
                         bTestResult = _CExportDataTemplate.bQuery;
                         LogMessage("message_query");
-                        LogMessage(sTmp);
+                        LogMessage(_CExportDataTemplate.sQuery);
                         // sQuery is the filter's text; the filter itself is built from arQueryFields:
                         // each column name quoted, each operator one of SQL's comparisons, joined
                         // by AND or OR, and each value a parameter.
@@ -435,11 +434,9 @@ namespace MivaBex
                                             {
                                                 nStartPos += 4;
                                                 nEndPos = objItems.sPadding.IndexOf(",", nStartPos);
-                                                long lTmp;
                                                 try 
                                                 {
-                                                    lTmp = Int64.Parse(sData);
-                                                    sData = lTmp.ToString("X");
+                                                    sData = Int64.Parse(sData).ToString("X");
                                                 }
                                                 catch 
                                                 {

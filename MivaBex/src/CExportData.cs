@@ -344,10 +344,10 @@ namespace MivaBex
 
                                                 sData = "";
                                                 int nCount = 0;
-                                                String[] DateFormat = _CExportDataTemplate.sDateFormat.Split(new string[] { _CExportDataTemplate.sDateSeparator }, StringSplitOptions.None);
-                                                foreach (String str in DateFormat)
+                                                String[] arDateFormat = _CExportDataTemplate.sDateFormat.Split(new string[] { _CExportDataTemplate.sDateSeparator }, StringSplitOptions.None);
+                                                foreach (String sFormat in arDateFormat)
                                                 {
-                                                    switch (str.ToUpper())
+                                                    switch (sFormat.ToUpper())
                                                     {
                                                         case "YYYY":
                                                             {
@@ -390,10 +390,10 @@ namespace MivaBex
                                                 Int32 nDateTime = (Int32)drData[dcItems];
                                                 sData = "";
                                                 int nCount = 0;
-                                                String[] TimeFormat = _CExportDataTemplate.sTimeFormat.Split(new string[] { _CExportDataTemplate.sTimeSeparator }, StringSplitOptions.None);
-                                                foreach (String str in TimeFormat)
+                                                String[] arTimeFormat = _CExportDataTemplate.sTimeFormat.Split(new string[] { _CExportDataTemplate.sTimeSeparator }, StringSplitOptions.None);
+                                                foreach (String sFormat in arTimeFormat)
                                                 {
-                                                    switch (str.ToUpper())
+                                                    switch (sFormat.ToUpper())
                                                     {
                                                         case "HH":
                                                             {

@@ -91,20 +91,20 @@ namespace MivaBex
                 {
                     try
                     {
-                        foreach (Delegate obj in arClients[iIndex].HostToClient.GetInvocationList())
+                        foreach (Delegate dgHandler in arClients[iIndex].HostToClient.GetInvocationList())
                         {
                             switch (arClients[iIndex].DelegateType)
                             {
                                 case EHostToClientDelegateType.CommandResponse:
                                     if (Message.Length == 2)
-                                        ((CommunicationsInfoDelegate)obj).Invoke(new CommunicationsInfo((ETaskType)Message[0],(ETaskState)Message[1], DelegateType));
+                                        ((CommunicationsInfoDelegate)dgHandler).Invoke(new CommunicationsInfo((ETaskType)Message[0],(ETaskState)Message[1], DelegateType));
                                     else if (Message.Length == 3)
-                                        ((CommunicationsInfoDelegate)obj).Invoke(new CommunicationsInfo((ETaskType)Message[0], (ETaskState)Message[1], (CDataCenterData)Message[2], DelegateType));
+                                        ((CommunicationsInfoDelegate)dgHandler).Invoke(new CommunicationsInfo((ETaskType)Message[0], (ETaskState)Message[1], (CDataCenterData)Message[2], DelegateType));
                                     else
-                                        ((CommunicationsInfoDelegate)obj).Invoke(new CommunicationsInfo(ETaskType.Unknown, ETaskState.Pending, DelegateType));
+                                        ((CommunicationsInfoDelegate)dgHandler).Invoke(new CommunicationsInfo(ETaskType.Unknown, ETaskState.Pending, DelegateType));
                                     break;
                                 case EHostToClientDelegateType.ServiceStatus:
-                                    ((CommunicationsInfoDelegate)obj).Invoke(new CommunicationsInfo((int)Message[0],DelegateType));
+                                    ((CommunicationsInfoDelegate)dgHandler).Invoke(new CommunicationsInfo((int)Message[0],DelegateType));
                                     break;
                                 default:
                                     throw new NotSupportedException();

@@ -43,26 +43,25 @@ namespace MivaBex
             // character and holds the current one, because the shape of a letter depends on what
             // follows it. Whatever is still held when the loop ends is written by the three blocks
             // after it.
-            char[] NewMessage = sMessage.ToCharArray();
-            foreach (char curre in NewMessage)
+            foreach (char chIncoming in sMessage.ToCharArray())
             {
                 // Classification goes by the code, not by the flag names: ASCII letters set
                 // bArabic, ASCII digits set bNumeric, and other characters up to 126 set bEnglish.
                 // Everything above 126, which includes the Persian/Arabic letters and the
                 // direction marks, leaves all three flags false.
-                if ((curre >= 97 && curre <= 122) || (curre >= 65 && curre <= 90))
+                if ((chIncoming >= 97 && chIncoming <= 122) || (chIncoming >= 65 && chIncoming <= 90))
                 {
                     bArabic = true;
                     bNumeric = false;
                     bEnglish = false;
                 }
-                else if (curre >= 48 && curre <= 57)
+                else if (chIncoming >= 48 && chIncoming <= 57)
                 {
                     bArabic = false;
                     bNumeric = true;
                     bEnglish = false;
                 }
-                else if (curre <= 126)
+                else if (chIncoming <= 126)
                 {
                     bArabic = false;
                     bNumeric = false;
@@ -115,14 +114,14 @@ namespace MivaBex
                                 // keep their left-to-right order. The character is written as is,
                                 // without a shaping lookup.
                                 msg = msg.Insert(intCurr, chCurr.ToString());
-                                chCurr = curre;
+                                chCurr = chIncoming;
                                 intCurr++;
                                 byLocation = 0x01;
                                 break;
 
                             case 1:
                                 msg = msg.Insert(intCurr, chCurr.ToString());
-                                chCurr = curre;
+                                chCurr = chIncoming;
                                 intCurr++;
                                 break;
                         }
@@ -182,7 +181,7 @@ namespace MivaBex
                                 // 114, which every shaping table maps to 114 + 128 = 242. The alef
                                 // is then dropped, because chCurr is not set to it. blnUniform is
                                 // set so that the next letter takes its first form.
-                                if (IsSpecialCharacterAlef(curre) && IsSpecialCharacterLam(chCurr))
+                                if (IsSpecialCharacterAlef(chIncoming) && IsSpecialCharacterLam(chCurr))
                                 {
                                     chCurr = (char)114;
                                     blnUniform = true;
@@ -198,7 +197,7 @@ namespace MivaBex
                                     blnUniform = IsUniformCharacter(chCurr);
 
                                     msg = msg.Insert(intCurr, chSyntax.ToString());
-                                    chCurr = curre;
+                                    chCurr = chIncoming;
                                 }
 
                                 // From here on, held characters in this run take middle, last or
@@ -260,13 +259,13 @@ namespace MivaBex
                                     blnUniform = IsUniformCharacter(chCurr);
 
                                     msg = msg.Insert(intCurr, chSyntax.ToString());
-                                    chCurr = curre;
+                                    chCurr = chIncoming;
                                 }
                                 else
                                 {
                                     // The lam-alef merge is checked again here, because the pair
                                     // can also occur in the middle of a word.
-                                    if (IsSpecialCharacterAlef(curre) && IsSpecialCharacterLam(chCurr))
+                                    if (IsSpecialCharacterAlef(chIncoming) && IsSpecialCharacterLam(chCurr))
                                     {
                                         chCurr = (char)114;
                                         blnUniform = true;
@@ -288,7 +287,7 @@ namespace MivaBex
                                         blnUniform = IsUniformCharacter(chCurr);
 
                                         msg = msg.Insert(intCurr, chSyntax.ToString());
-                                        chCurr = curre;
+                                        chCurr = chIncoming;
                                     }
                                 }
 
@@ -308,7 +307,7 @@ namespace MivaBex
                 switch (byByte)
                 {
                     case 0x00:
-                        chCurr = curre;
+                        chCurr = chIncoming;
                         intCurr = 0x00;
                         intTemp = 0x00;
                         blnNumStart = false;
@@ -333,7 +332,7 @@ namespace MivaBex
                             // Their order in the output depends on which run they end up in front
                             // of. byByte becomes non-zero so that later leading characters take
                             // the default branch.
-                            chBuffer[byNumerics] = curre;
+                            chBuffer[byNumerics] = chIncoming;
                             byNumerics++;
                             byByte++;
                         }
@@ -341,7 +340,7 @@ namespace MivaBex
                     // These are further leading characters before any letter. They are buffered
                     // the same way, without resetting the state again.
                     default:
-                        chCurr = curre;
+                        chCurr = chIncoming;
                         if (!bArabic && !bNumeric && !bEnglish)
                         {
                             byCurrLang = 2;
@@ -352,7 +351,7 @@ namespace MivaBex
                         }
                         else
                         {
-                            chBuffer[byNumerics] = curre;
+                            chBuffer[byNumerics] = chIncoming;
                             byNumerics++;
                         }
                         break;

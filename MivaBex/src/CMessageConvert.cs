@@ -15,9 +15,9 @@ namespace MivaBex
         /// </summary>
         public string ConvertWinMessageToDosMessage(string sMessage)
         {
-            bool bArabic = false;
+            bool bLatin = false;
             bool bNumeric = false;
-            bool bEnglish = false;
+            bool bPunctuation = false;
             bool blnNumStart = false;
 
             char chCurr = (char)32;
@@ -45,33 +45,33 @@ namespace MivaBex
             // after it.
             foreach (char chIncoming in sMessage.ToCharArray())
             {
-                // Classification goes by the code, not by the flag names: ASCII letters set
-                // bArabic, ASCII digits set bNumeric, and other characters up to 126 set bEnglish.
+                // Classification goes by the code: ASCII letters set bLatin, ASCII digits set
+                // bNumeric, and other characters up to 126 set bPunctuation.
                 // Everything above 126, which includes the Persian/Arabic letters and the
                 // direction marks, leaves all three flags false.
                 if ((chIncoming >= 97 && chIncoming <= 122) || (chIncoming >= 65 && chIncoming <= 90))
                 {
-                    bArabic = true;
+                    bLatin = true;
                     bNumeric = false;
-                    bEnglish = false;
+                    bPunctuation = false;
                 }
                 else if (chIncoming >= 48 && chIncoming <= 57)
                 {
-                    bArabic = false;
+                    bLatin = false;
                     bNumeric = true;
-                    bEnglish = false;
+                    bPunctuation = false;
                 }
                 else if (chIncoming <= 126)
                 {
-                    bArabic = false;
+                    bLatin = false;
                     bNumeric = false;
-                    bEnglish = true;
+                    bPunctuation = true;
                 }
                 else
                 {
-                    bArabic = false;
+                    bLatin = false;
                     bNumeric = false;
-                    bEnglish = false;
+                    bPunctuation = false;
                 }
 
                 // byCurrLang is 0 until the first ASCII letter or character above 126 arrives, 1
@@ -81,7 +81,7 @@ namespace MivaBex
                 // written by mode 1 as it stands.
                 if (byCurrLang != 0)
                 {
-                    if (bArabic && !bNumeric && !bEnglish)
+                    if (bLatin && !bNumeric && !bPunctuation)
                     {
                         byCurrLang = 1;
                         intCurr = msg.Length;
@@ -130,7 +130,7 @@ namespace MivaBex
                         // placed in chCurr above, so it becomes the first held character of the
                         // shaped run. byLocation is cleared so the end-of-message block does not
                         // also write it raw.
-                        if (!bArabic && !bNumeric && !bEnglish)
+                        if (!bLatin && !bNumeric && !bPunctuation)
                         {
                             byCurrLang = 2;
                             byLocation = 0;
@@ -217,7 +217,7 @@ namespace MivaBex
                                 // An ASCII punctuation or space character after a letter ends the
                                 // joined group, so the held letter takes its last form. It takes
                                 // the first form instead if the character before it did not join.
-                                if (bEnglish)
+                                if (bPunctuation)
                                 {
                                     // IsSpecialCharacter is true only for 1575, 1593 and 1594.
                                     // Their standalone or final shapes come from
@@ -318,11 +318,11 @@ namespace MivaBex
                         // A character above 126 starts a shaped run, and an ASCII letter starts a
                         // Latin run. In both cases it is held in chCurr and written on the next
                         // pass or by the end-of-message blocks.
-                        if (!bArabic && !bNumeric && !bEnglish)
+                        if (!bLatin && !bNumeric && !bPunctuation)
                         {
                             byCurrLang = 2;
                         }
-                        else if (bArabic && !bNumeric && !bEnglish)
+                        else if (bLatin && !bNumeric && !bPunctuation)
                         {
                             byCurrLang = 1;
                         }
@@ -341,11 +341,11 @@ namespace MivaBex
                     // the same way, without resetting the state again.
                     default:
                         chCurr = chIncoming;
-                        if (!bArabic && !bNumeric && !bEnglish)
+                        if (!bLatin && !bNumeric && !bPunctuation)
                         {
                             byCurrLang = 2;
                         }
-                        else if (bArabic && !bNumeric && !bEnglish)
+                        else if (bLatin && !bNumeric && !bPunctuation)
                         {
                             byCurrLang = 1;
                         }

@@ -28,10 +28,10 @@ namespace MivaBex
             // hold as many as the message has.
             char[] chBuffer = new char[sMessage.Length];
 
-            int byNumerics = 0x00;
+            int nNumerics = 0x00;
             byte byBuffIndex = 0x00;
             byte byLocation = 0x00;
-            byte byByte = 0x00;
+            byte byLeading = 0x00;
             byte byCurrLang = 0;
 
             int intCurr = 0;
@@ -89,7 +89,7 @@ namespace MivaBex
                     }
                 }
 
-                // Modes 1 and 2 both end with continue, so the byByte block below is reached only
+                // Modes 1 and 2 both end with continue, so the byLeading block below is reached only
                 // while byCurrLang is still 0.
                 switch (byCurrLang)
                 {
@@ -103,13 +103,13 @@ namespace MivaBex
                             // letter. This keeps a leading "12" followed by "ab" as "12ab".
                             case 0:
                                 //moving numeric, non-numeric
-                                for (int ii = 0; ii < byNumerics; ii++)
+                                for (int ii = 0; ii < nNumerics; ii++)
                                 {
                                     msg = msg.Insert(intCurr, chBuffer[ii].ToString());
                                     intCurr++;
                                 }
 
-                                byNumerics = 0;
+                                nNumerics = 0;
                                 // In mode 1, intCurr advances after every insert, so Latin letters
                                 // keep their left-to-right order. The character is written as is,
                                 // without a shaping lookup.
@@ -170,12 +170,12 @@ namespace MivaBex
                             // come out in reverse order.
                             case 0:
                                 //moving numeric, non-numeric
-                                for (int ii = 0; ii < byNumerics; ii++)
+                                for (int ii = 0; ii < nNumerics; ii++)
                                 {
                                     chSyntax = (char)(GetFirstCharacterSyntax(chBuffer[ii], byLocation));
                                     msg = msg.Insert(intCurr, chSyntax.ToString());
                                 }
-                                byNumerics = 0;
+                                nNumerics = 0;
 
                                 // A lam followed by an alef is merged. The lam is replaced by code
                                 // 114, which every shaping table maps to 114 + 128 = 242. The alef
@@ -302,9 +302,9 @@ namespace MivaBex
                         continue;
                 }
 
-                // This is reached only in mode 0. byByte 0 means this is the very first character,
+                // This is reached only in mode 0. byLeading 0 means this is the very first character,
                 // so all the run state is reset to its starting values.
-                switch (byByte)
+                switch (byLeading)
                 {
                     case 0x00:
                         chCurr = chIncoming;
@@ -313,7 +313,7 @@ namespace MivaBex
                         blnNumStart = false;
                         byLocation = 0x00;
                         byBuffIndex = 0x00;
-                        byNumerics = 0x00;
+                        nNumerics = 0x00;
 
                         // A character above 126 starts a shaped run, and an ASCII letter starts a
                         // Latin run. In both cases it is held in chCurr and written on the next
@@ -330,11 +330,11 @@ namespace MivaBex
                         {
                             // Leading digits and ASCII punctuation are buffered, not written.
                             // Their order in the output depends on which run they end up in front
-                            // of. byByte becomes non-zero so that later leading characters take
+                            // of. byLeading becomes non-zero so that later leading characters take
                             // the default branch.
-                            chBuffer[byNumerics] = chIncoming;
-                            byNumerics++;
-                            byByte++;
+                            chBuffer[nNumerics] = chIncoming;
+                            nNumerics++;
+                            byLeading++;
                         }
                         break;
                     // These are further leading characters before any letter. They are buffered
@@ -351,8 +351,8 @@ namespace MivaBex
                         }
                         else
                         {
-                            chBuffer[byNumerics] = chIncoming;
-                            byNumerics++;
+                            chBuffer[nNumerics] = chIncoming;
+                            nNumerics++;
                         }
                         break;
                 }
@@ -361,13 +361,13 @@ namespace MivaBex
             // are written here. In a right-to-left culture they are mapped through the first-form
             // table and reversed. Otherwise they are written as is and in input order; for
             // example, "12" stays "12".
-            if (byByte > 0)
+            if (byLeading > 0)
             {
-                if (byNumerics > 0)
+                if (nNumerics > 0)
                 {
                     if (Thread.CurrentThread.CurrentCulture.TextInfo.IsRightToLeft)
                     {
-                        for (int ii = 0; ii < byNumerics; ii++)
+                        for (int ii = 0; ii < nNumerics; ii++)
                         {
                             chSyntax = (char)(GetFirstCharacterSyntax(chBuffer[ii], byLocation));
                             msg = msg.Insert(intCurr, chSyntax.ToString());
@@ -375,15 +375,15 @@ namespace MivaBex
                     }
                     else
                     {
-                        for (int ii = 0; ii < byNumerics; ii++)
+                        for (int ii = 0; ii < nNumerics; ii++)
                         {
                             msg = msg.Insert(intCurr, chBuffer[ii].ToString());
                             intCurr++;
                         }
                     }
-                    byNumerics = 0;
+                    nNumerics = 0;
                 }
-                byByte = 0x00;
+                byLeading = 0x00;
             }
             // A held character from a mode-2 run, even its only one, is the last letter of its word.
             // It takes the last form, or the first form if the character before it did not join.

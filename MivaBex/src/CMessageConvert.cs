@@ -20,8 +20,8 @@ namespace MivaBex
             bool bPunctuation = false;
             bool blnNumStart = false;
 
-            char chCurr = (char)32;
-            char chSyntax = (char)32;
+            char chCurr = ' ';
+            char chSyntax = ' ';
             bool blnUniform = false;
 
             // Every leading digit or punctuation character is buffered, so the buffer and its count
@@ -49,13 +49,13 @@ namespace MivaBex
                 // bNumeric, and other characters up to 126 set bPunctuation.
                 // Everything above 126, which includes the Persian/Arabic letters and the
                 // direction marks, leaves all three flags false.
-                if ((chIncoming >= 97 && chIncoming <= 122) || (chIncoming >= 65 && chIncoming <= 90))
+                if ((chIncoming >= 'a' && chIncoming <= 'z') || (chIncoming >= 'A' && chIncoming <= 'Z'))
                 {
                     bLatin = true;
                     bNumeric = false;
                     bPunctuation = false;
                 }
-                else if (chIncoming >= 48 && chIncoming <= 57)
+                else if (chIncoming >= '0' && chIncoming <= '9')
                 {
                     bLatin = false;
                     bNumeric = true;
@@ -146,7 +146,7 @@ namespace MivaBex
                         // held one is what this pass writes. The first digit of a number records
                         // its insert point in intTemp. From then on intCurr advances so that the
                         // digits keep their left-to-right order inside the reversed run.
-                        if (chCurr >= 48 && chCurr <= 57)
+                        if (chCurr >= '0' && chCurr <= '9')
                         {
                             if (!blnNumStart)
                             {

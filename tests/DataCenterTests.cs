@@ -198,7 +198,7 @@ namespace Security.Tests
         }
         #endregion
 
-        #region CImportData (M2)
+        #region CImportData
         [Fact]
         public void ImportInOut_StoresRowsAfterHeaderWithMappingAndStepLog()
         {
@@ -342,7 +342,7 @@ namespace Security.Tests
         }
         #endregion
 
-        #region CExportData (M3)
+        #region CExportData
         [Fact]
         public void ExportInOut_WritesUnmarkedRowsWithHeaderAndQualifiersThenMarksThem()
         {
@@ -403,7 +403,7 @@ namespace Security.Tests
         }
         #endregion
 
-        #region CSQLConsole (M4)
+        #region CSQLConsole
         [Fact]
         public void SqlConsoleWrite_AddsItsLine()
         {

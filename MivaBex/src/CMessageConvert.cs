@@ -35,7 +35,7 @@ namespace MivaBex
             byte byCurrLang = 0;
 
             int intCurr = 0;
-            int intTemp = 0;
+            int intNumStart = 0;
 
             string msg = "";
 
@@ -144,20 +144,20 @@ namespace MivaBex
                     case 2:
                         // The check is on the held character, not the incoming one, because the
                         // held one is what this pass writes. The first digit of a number records
-                        // its insert point in intTemp. From then on intCurr advances so that the
+                        // its insert point in intNumStart. From then on intCurr advances so that the
                         // digits keep their left-to-right order inside the reversed run.
                         if (chCurr >= '0' && chCurr <= '9')
                         {
                             if (!blnNumStart)
                             {
                                 blnNumStart = true;
-                                intTemp = intCurr;
+                                intNumStart = intCurr;
                             }
                         }
                         else if (blnNumStart)
                         {
                             blnNumStart = false;
-                            intCurr = intTemp;
+                            intCurr = intNumStart;
                         }
 
                         // byBuffIndex 0 means no character of this shaped run has been written
@@ -309,7 +309,7 @@ namespace MivaBex
                     case 0x00:
                         chCurr = chIncoming;
                         intCurr = 0x00;
-                        intTemp = 0x00;
+                        intNumStart = 0x00;
                         blnNumStart = false;
                         byLocation = 0x00;
                         byBuffIndex = 0x00;

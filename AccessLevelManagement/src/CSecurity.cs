@@ -56,12 +56,12 @@ namespace AccessLevelManagement
 
         private void txtUserName_KeyPress(object sender, KeyPressEventArgs e)
         {
-            if (e.KeyChar == (char)13) { btnLogin_Click(sender, e); }
+            if (e.KeyChar == '\r') { btnLogin_Click(sender, e); }
         }
 
         private void txtPassword_KeyPress(object sender, KeyPressEventArgs e)
         {
-            if (e.KeyChar == (char)13) { btnLogin_Click(sender, e); }
+            if (e.KeyChar == '\r') { btnLogin_Click(sender, e); }
         }
 
         public class CSecurityEventArgs
@@ -94,10 +94,10 @@ namespace AccessLevelManagement
                 bCancel = false;
             }
 
-            #endregion CSecurityEvnetArgs Property & Constructors
+            #endregion CSecurityEventArgs Property & Constructors
         }
 
-        #region btnCancel_Click & btbLogin_Click Events
+        #region btnCancel_Click & btnLogin_Click Events
 
         public void btnCancel_Click(object sender, EventArgs e)
         {
@@ -288,6 +288,6 @@ namespace AccessLevelManagement
                 }
             }
         }
-        #endregion btnCancel_Click & btbLogin_Click Events
+        #endregion btnCancel_Click & btnLogin_Click Events
     }
 }

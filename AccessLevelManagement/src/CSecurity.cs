@@ -114,23 +114,23 @@ namespace AccessLevelManagement
 
             try
             {
-                DataSet dsTemp = new DataSet();
-                SqlHelper.FillDataset(sConnectionString, CommandType.StoredProcedure, "sp_selectSoftwareTypeData;1", dsTemp, new String[] { "SoftwareTypeTable" });
+                DataSet dsSecurityData = new DataSet();
+                SqlHelper.FillDataset(sConnectionString, CommandType.StoredProcedure, "sp_selectSoftwareTypeData;1", dsSecurityData, new String[] { "SoftwareTypeTable" });
 
                 short nSoftwareCode = -1;
 
-                foreach (DataRow drTemp in dsTemp.Tables["SoftwareTypeTable"].Rows)
+                foreach (DataRow drSoftwareType in dsSecurityData.Tables["SoftwareTypeTable"].Rows)
                 {
                     Application.DoEvents();
 
-                    if (drTemp["SoftwareName"].ToString().Trim().Equals(sProduct))
+                    if (drSoftwareType["SoftwareName"].ToString().Trim().Equals(sProduct))
                     {
-                        nSoftwareCode = (short)drTemp["SoftwareCode"];
+                        nSoftwareCode = (short)drSoftwareType["SoftwareCode"];
                         break;
                     }
                 }
 
-                dsTemp.Tables.Remove("SoftwareTypeTable");
+                dsSecurityData.Tables.Remove("SoftwareTypeTable");
 
                 if (nSoftwareCode <= 0)
                 {
@@ -139,29 +139,29 @@ namespace AccessLevelManagement
                     return;
                 }
 
-                SqlHelper.FillDataset(sConnectionString, CommandType.StoredProcedure, "sp_selectSecurityData;3", dsTemp, new String[] { "SecurityDataTable" },
+                SqlHelper.FillDataset(sConnectionString, CommandType.StoredProcedure, "sp_selectSecurityData;3", dsSecurityData, new String[] { "SecurityDataTable" },
                     new SqlParameter("@SoftwareCode", nSoftwareCode), new SqlParameter("@UserName", txtUserName.Text.Trim()), new SqlParameter("@Password", txtPassword.Text.Trim()));
-                bool bFlag = false;
+                bool bUserFound = false;
                 bool bIPProtected = false;
                 string sIP = "";
 
-                foreach (DataRow drTemp in dsTemp.Tables["SecurityDataTable"].Rows)
+                foreach (DataRow drUser in dsSecurityData.Tables["SecurityDataTable"].Rows)
                 {
                     Application.DoEvents();
 
                     // The database returns the user only where the password is its own.
-                    if (drTemp["UserName"].ToString().Trim().Equals(txtUserName.Text.Trim()))
+                    if (drUser["UserName"].ToString().Trim().Equals(txtUserName.Text.Trim()))
                     {
-                        bFlag = true;
-                        bIPProtected = (bool)drTemp["IPProtected"];
-                        sIP = drTemp["IP"].ToString().Trim();
+                        bUserFound = true;
+                        bIPProtected = (bool)drUser["IPProtected"];
+                        sIP = drUser["IP"].ToString().Trim();
                         break;
                     }
                 }
 
-                dsTemp.Tables.Remove("SecurityDataTable");
+                dsSecurityData.Tables.Remove("SecurityDataTable");
 
-                if (!bFlag)
+                if (!bUserFound)
                 {
                     MessageBox.Show(LanguageData.GetObject("message_invalid_user_name_or_password").ToString().Trim(), grpGroup.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;
@@ -172,15 +172,15 @@ namespace AccessLevelManagement
                 if (bIPProtected)
                 {
                     bIPAccessPermission = false;
-                    IPAddress[] IPAddresses = Dns.GetHostAddresses(Dns.GetHostName());
+                    IPAddress[] arIPAddresses = Dns.GetHostAddresses(Dns.GetHostName());
 
-                    foreach (IPAddress IPAddress in IPAddresses)
+                    foreach (IPAddress oIPAddress in arIPAddresses)
                     {
                         Application.DoEvents();
 
                         try
                         {
-                            if (System.Net.IPAddress.Parse(sIP).Equals(IPAddress))
+                            if (System.Net.IPAddress.Parse(sIP).Equals(oIPAddress))
                             {
                                 bIPAccessPermission = true;
                                 break;
@@ -197,42 +197,42 @@ namespace AccessLevelManagement
                     return;
                 }
 
-                SqlHelper.FillDataset(sConnectionString, CommandType.StoredProcedure, "sp_selectSecurityData;3", dsTemp, new String[] { "SecurityAccessLevelTable" },
+                SqlHelper.FillDataset(sConnectionString, CommandType.StoredProcedure, "sp_selectSecurityData;3", dsSecurityData, new String[] { "SecurityAccessLevelTable" },
                     new SqlParameter("@SoftwareCode", nSoftwareCode), new SqlParameter("@UserName", txtUserName.Text.Trim()), new SqlParameter("@Password", txtPassword.Text.Trim()));
 
-                foreach (DataRow drTemp in dsTemp.Tables["SecurityAccessLevelTable"].Rows)
+                foreach (DataRow drAccessLevel in dsSecurityData.Tables["SecurityAccessLevelTable"].Rows)
                 {
                     Application.DoEvents();
-                    SqlHelper.FillDataset(sConnectionString, CommandType.StoredProcedure, "sp_selectAccessLevelData;1", dsTemp, new String[] { "AccessLevelTable" }, 
-                        new SqlParameter("@SoftwareCode", nSoftwareCode), new SqlParameter("@AccessLevelCode", (int)drTemp["AccessLevelCode"]));
+                    SqlHelper.FillDataset(sConnectionString, CommandType.StoredProcedure, "sp_selectAccessLevelData;1", dsSecurityData, new String[] { "AccessLevelTable" }, 
+                        new SqlParameter("@SoftwareCode", nSoftwareCode), new SqlParameter("@AccessLevelCode", (int)drAccessLevel["AccessLevelCode"]));
                 }
 
-                dsTemp.Tables.Remove("SecurityAccessLevelTable");
+                dsSecurityData.Tables.Remove("SecurityAccessLevelTable");
 
-                SqlHelper.FillDataset(sConnectionString, CommandType.StoredProcedure, "sp_selectIdentityData;1", dsTemp, new String[] { "IdentityTable" }, new SqlParameter("@SoftwareCode", nSoftwareCode));
+                SqlHelper.FillDataset(sConnectionString, CommandType.StoredProcedure, "sp_selectIdentityData;1", dsSecurityData, new String[] { "IdentityTable" }, new SqlParameter("@SoftwareCode", nSoftwareCode));
 
-                DataTable Product = new DataTable("ProductDataTable");
+                DataTable dtProduct = new DataTable("ProductDataTable");
 
-                DataColumn SoftwareCode = new DataColumn("SoftwareCode", typeof(System.Int16));
-                Product.Columns.Add(SoftwareCode);
+                DataColumn dcSoftwareCode = new DataColumn("SoftwareCode", typeof(System.Int16));
+                dtProduct.Columns.Add(dcSoftwareCode);
 
-                DataColumn SoftwareName = new DataColumn("Product", typeof(System.String));
-                Product.Columns.Add(SoftwareName);
+                DataColumn dcProduct = new DataColumn("Product", typeof(System.String));
+                dtProduct.Columns.Add(dcProduct);
 
-                DataColumn UserName = new DataColumn("UserName", typeof(System.String));
-                Product.Columns.Add(UserName);
+                DataColumn dcUserName = new DataColumn("UserName", typeof(System.String));
+                dtProduct.Columns.Add(dcUserName);
 
-                DataRow drSoftware = Product.NewRow();
+                DataRow drSoftware = dtProduct.NewRow();
                 drSoftware["SoftwareCode"] = nSoftwareCode;
                 drSoftware["Product"] = sProduct;
                 drSoftware["UserName"] = txtUserName.Text.Trim();
-                Product.Rows.Add(drSoftware);
+                dtProduct.Rows.Add(drSoftware);
 
-                dsTemp.Tables.Add(Product);
+                dsSecurityData.Tables.Add(dtProduct);
 
                 CSecurityEventArgs eventArgs = new CSecurityEventArgs();
                 eventArgs.Cancel = false;
-                eventArgs.SecurityData = dsTemp;
+                eventArgs.SecurityData = dsSecurityData;
 
                 SecurityCallback(this, eventArgs);
 

@@ -19,7 +19,7 @@ namespace AccessLevelManagement
         private String sEditModeAccessLevelName = "";
         private String sEditModeIdentityName = "";
 
-        // IU Components
+        // UI Components
         private Panel pnlUsers;
         private GroupBox grpUsersFields;
         private FlowLayoutPanel flpUsersButtons;
@@ -69,7 +69,7 @@ namespace AccessLevelManagement
         private Panel pnlIdentityItems;
         private GroupBox grpIdentitiesFields;
         private FlowLayoutPanel flpIdentitiesButtons;
-        private TableLayoutPanel tlpIdetityItems;
+        private TableLayoutPanel tlpIdentityItems;
         private DataGridView grdIdentityItems;
         private MaskedTextBox mtxIdentityCode;
         private TextBox txtIdentityName;
@@ -191,7 +191,7 @@ namespace AccessLevelManagement
             pnlIdentityItems = pnlIdentityItemsRef;
             grpIdentitiesFields = (GroupBox)CGeneral.FindControl(pnlIdentityItems, "grpIdentitiesFields");
             flpIdentitiesButtons = (FlowLayoutPanel)CGeneral.FindControl(pnlIdentityItems, "flpIdentitiesButtons");
-            tlpIdetityItems = (TableLayoutPanel)CGeneral.FindControl(pnlIdentityItems, "tlpIdetityItems");
+            tlpIdentityItems = (TableLayoutPanel)CGeneral.FindControl(pnlIdentityItems, "tlpIdentityItems");
             grdIdentityItems = (DataGridView)CGeneral.FindControl(pnlIdentityItems, "grdIdentityItems");
             grdIdentityItems.SelectionChanged += new EventHandler(grdIdentityItems_SelectionChanged);
             mtxIdentityCode = (MaskedTextBox)CGeneral.FindControl(grpIdentitiesFields, "mtxIdentityCode");

@@ -2,18 +2,18 @@ namespace AccessLevelManagement
 {
     internal class CGlobal
     {
-        private static string sAssemplyPath;
+        private static string sAssemblyPath;
 
-        public static string AssemplyPath
+        public static string AssemblyPath
         {
             get
             {
-                return sAssemplyPath;
+                return sAssemblyPath;
             }
 
             set
             {
-                sAssemplyPath = value;
+                sAssemblyPath = value;
             }
         }
     }

@@ -408,7 +408,7 @@ namespace AccessLevelManagement
         private void BuildIdentityItemsPanel()
         {
             // controls initializing
-            TableLayoutPanel tlpIdetityItems = new TableLayoutPanel();
+            TableLayoutPanel tlpIdentityItems = new TableLayoutPanel();
 
             GroupBox grpIdentitiesFields = new GroupBox();
 
@@ -493,31 +493,31 @@ namespace AccessLevelManagement
             //  grdIdentityItems
             SetGrid(grdIdentityItems, "grdIdentityItems", null);
 
-            //  tlpIdetityItems: the fields, the list and the buttons one under the other
-            tlpIdetityItems.Name = "tlpIdetityItems";
+            //  tlpIdentityItems: the fields, the list and the buttons one under the other
+            tlpIdentityItems.Name = "tlpIdentityItems";
 
-            tlpIdetityItems.Dock = DockStyle.Fill;
+            tlpIdentityItems.Dock = DockStyle.Fill;
 
-            tlpIdetityItems.ColumnCount = 1;
+            tlpIdentityItems.ColumnCount = 1;
 
-            tlpIdetityItems.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100F));
+            tlpIdentityItems.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100F));
 
-            tlpIdetityItems.RowCount = 3;
+            tlpIdentityItems.RowCount = 3;
 
-            tlpIdetityItems.RowStyles.Add(new RowStyle(SizeType.Absolute, 176F));
+            tlpIdentityItems.RowStyles.Add(new RowStyle(SizeType.Absolute, 176F));
 
-            tlpIdetityItems.RowStyles.Add(new RowStyle(SizeType.Percent, 100F));
+            tlpIdentityItems.RowStyles.Add(new RowStyle(SizeType.Percent, 100F));
 
-            tlpIdetityItems.RowStyles.Add(new RowStyle(SizeType.Absolute, 40F));
+            tlpIdentityItems.RowStyles.Add(new RowStyle(SizeType.Absolute, 40F));
 
-            tlpIdetityItems.Controls.Add(grpIdentitiesFields, 0, 0);
+            tlpIdentityItems.Controls.Add(grpIdentitiesFields, 0, 0);
 
-            tlpIdetityItems.Controls.Add(grdIdentityItems, 0, 1);
+            tlpIdentityItems.Controls.Add(grdIdentityItems, 0, 1);
 
-            tlpIdetityItems.Controls.Add(flpIdentitiesButtons, 0, 2);
+            tlpIdentityItems.Controls.Add(flpIdentitiesButtons, 0, 2);
 
             //  finishing
-            pnlIdentityItems.Controls.Add(tlpIdetityItems);
+            pnlIdentityItems.Controls.Add(tlpIdentityItems);
 
             pnlIdentityItems.ResumeLayout(true);
         }

@@ -447,36 +447,36 @@ namespace AccessLevelManagement
             ResourceManager rm = new ResourceManager("AccessLevelManagement.Properties.AccessLevelManagement", Assembly.GetExecutingAssembly());
             rm.IgnoreCase = false;
 
-            DataTable udt1 = new DataTable("UsersDataTable");
+            DataTable dtUsers = new DataTable("UsersDataTable");
             DataColumn dc = new DataColumn();
             dc.ColumnName = "UserName";
-            udt1.Columns.Add(dc);
+            dtUsers.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "IPProtected";
             dc.DataType = System.Type.GetType("System.Boolean");
-            udt1.Columns.Add(dc);
+            dtUsers.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "IP";
-            udt1.Columns.Add(dc);
+            dtUsers.Columns.Add(dc);
 
-            DataRow udtRow = null;
-            foreach (DataRow row1 in dsAccessLevel.Tables["SecurityDataTable_Management_Distinct"].Rows)
+            DataRow drUser = null;
+            foreach (DataRow drSource in dsAccessLevel.Tables["SecurityDataTable_Management_Distinct"].Rows)
             {
                 Application.DoEvents();
-                udtRow = udt1.NewRow();
-                udtRow["UserName"] = row1["UserName"].ToString().Trim();
-                udtRow["IPProtected"] = (Boolean)row1["IPProtected"];
-                udtRow["IP"] = row1["IP"].ToString().Trim();
-                udt1.Rows.Add(udtRow);
+                drUser = dtUsers.NewRow();
+                drUser["UserName"] = drSource["UserName"].ToString().Trim();
+                drUser["IPProtected"] = (Boolean)drSource["IPProtected"];
+                drUser["IP"] = drSource["IP"].ToString().Trim();
+                dtUsers.Rows.Add(drUser);
             }
 
             if (dsAccessLevel.Tables.IndexOf("UsersDataTable") > 0)
             {
                 dsAccessLevel.Tables.Remove("UsersDataTable");
             }
-            dsAccessLevel.Tables.Add(udt1);
+            dsAccessLevel.Tables.Add(dtUsers);
 
             grdUsersUsers.DataSource = dsAccessLevel.Tables["UsersDataTable"];
             grdUsersUsers.Columns["UserName"].HeaderText = rm.GetObject("lblUsersUserName").ToString().Trim();
@@ -486,43 +486,43 @@ namespace AccessLevelManagement
             grdUsersUsers.Columns["IP"].HeaderText = rm.GetObject("lblUsersIPAddress").ToString().Trim();
             grdUsersUsers.Columns["IP"].Width = 160;
 
-            DataTable uadt1 = new DataTable("UsersAccessLevelDataTable");
+            DataTable dtUsersAccessLevel = new DataTable("UsersAccessLevelDataTable");
             dc = new DataColumn();
             dc.ColumnName = "Selected";
             dc.DataType = System.Type.GetType("System.Boolean");
-            uadt1.Columns.Add(dc);
+            dtUsersAccessLevel.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "AccessLevelCode";
             dc.DataType = System.Type.GetType("System.Int32");
-            uadt1.Columns.Add(dc);
+            dtUsersAccessLevel.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "AccessLevelName";
-            uadt1.Columns.Add(dc);
+            dtUsersAccessLevel.Columns.Add(dc);
 
-            DataRow uadtRow = null;
+            DataRow drUsersAccessLevel = null;
             String sAccessLevel = "";
-            foreach (DataRow row1 in dsAccessLevel.Tables["AccessLevelTable_Management_Distinct"].Rows)
+            foreach (DataRow drSource in dsAccessLevel.Tables["AccessLevelTable_Management_Distinct"].Rows)
             {
                 Application.DoEvents();
-                uadtRow = uadt1.NewRow();
-                uadtRow["Selected"] = false;
-                uadtRow["AccessLevelCode"] = (Int32)row1["AccessLevelCode"];
-                sAccessLevel = row1["AccessLevelName"].ToString().Trim();
-                if (row1["AccessLevelDescription"].ToString().Trim().Length > 0)
+                drUsersAccessLevel = dtUsersAccessLevel.NewRow();
+                drUsersAccessLevel["Selected"] = false;
+                drUsersAccessLevel["AccessLevelCode"] = (Int32)drSource["AccessLevelCode"];
+                sAccessLevel = drSource["AccessLevelName"].ToString().Trim();
+                if (drSource["AccessLevelDescription"].ToString().Trim().Length > 0)
                 {
-                    sAccessLevel += " (" + row1["AccessLevelDescription"].ToString().Trim() + ")";
+                    sAccessLevel += " (" + drSource["AccessLevelDescription"].ToString().Trim() + ")";
                 }
-                uadtRow["AccessLevelName"] = sAccessLevel;
-                uadt1.Rows.Add(uadtRow);
+                drUsersAccessLevel["AccessLevelName"] = sAccessLevel;
+                dtUsersAccessLevel.Rows.Add(drUsersAccessLevel);
             }
 
             if (dsAccessLevel.Tables.IndexOf("UsersAccessLevelDataTable") > 0)
             {
                 dsAccessLevel.Tables.Remove("UsersAccessLevelDataTable");
             }
-            dsAccessLevel.Tables.Add(uadt1);
+            dsAccessLevel.Tables.Add(dtUsersAccessLevel);
 
             grdUsersAccessLevel.DataSource = dsAccessLevel.Tables["UsersAccessLevelDataTable"];
             grdUsersAccessLevel.Columns["Selected"].HeaderText = "";
@@ -1004,36 +1004,36 @@ namespace AccessLevelManagement
             ResourceManager rm = new ResourceManager("AccessLevelManagement.Properties.AccessLevelManagement", Assembly.GetExecutingAssembly());
             rm.IgnoreCase = false;
 
-            DataTable algdt1 = new DataTable("AccessLevelDataTable");
+            DataTable dtAccessLevel = new DataTable("AccessLevelDataTable");
             DataColumn dc = new DataColumn();
             dc.ColumnName = "AccessLevelCode";
             dc.DataType = System.Type.GetType("System.Int32");
-            algdt1.Columns.Add(dc);
+            dtAccessLevel.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "AccessLevelName";
-            algdt1.Columns.Add(dc);
+            dtAccessLevel.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "AccessLevelDescription";
-            algdt1.Columns.Add(dc);
+            dtAccessLevel.Columns.Add(dc);
 
-            DataRow algdtRow = null;
-            foreach (DataRow row1 in dsAccessLevel.Tables["AccessLevelTable_Management_Distinct"].Rows)
+            DataRow drAccessLevel = null;
+            foreach (DataRow drSource in dsAccessLevel.Tables["AccessLevelTable_Management_Distinct"].Rows)
             {
                 Application.DoEvents();
-                algdtRow = algdt1.NewRow();
-                algdtRow["AccessLevelCode"] = (Int32)row1["AccessLevelCode"];
-                algdtRow["AccessLevelName"] = row1["AccessLevelName"].ToString().Trim();
-                algdtRow["AccessLevelDescription"] = row1["AccessLevelDescription"].ToString().Trim();
-                algdt1.Rows.Add(algdtRow);
+                drAccessLevel = dtAccessLevel.NewRow();
+                drAccessLevel["AccessLevelCode"] = (Int32)drSource["AccessLevelCode"];
+                drAccessLevel["AccessLevelName"] = drSource["AccessLevelName"].ToString().Trim();
+                drAccessLevel["AccessLevelDescription"] = drSource["AccessLevelDescription"].ToString().Trim();
+                dtAccessLevel.Rows.Add(drAccessLevel);
             }
 
             if (dsAccessLevel.Tables.IndexOf("AccessLevelDataTable") > 0)
             {
                 dsAccessLevel.Tables.Remove("AccessLevelDataTable");
             }
-            dsAccessLevel.Tables.Add(algdt1);
+            dsAccessLevel.Tables.Add(dtAccessLevel);
 
             grdAccessLevelAccessLevels.DataSource = dsAccessLevel.Tables["AccessLevelDataTable"];
             grdAccessLevelAccessLevels.Columns["AccessLevelCode"].HeaderText = rm.GetObject("lblAccessLevelCode").ToString().Trim();
@@ -1043,211 +1043,211 @@ namespace AccessLevelManagement
             grdAccessLevelAccessLevels.Columns["AccessLevelDescription"].HeaderText = rm.GetObject("lblAccessLevelDescription").ToString().Trim();
             grdAccessLevelAccessLevels.Columns["AccessLevelDescription"].Width = 160;
 
-            DataTable idt1 = new DataTable("IdentityDataTable");
+            DataTable dtIdentity = new DataTable("IdentityDataTable");
             dc = new DataColumn();
             dc.ColumnName = "SoftwareCode";
             dc.DataType = System.Type.GetType("System.Int16");
-            idt1.Columns.Add(dc);
+            dtIdentity.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "IdentityCode";
             dc.DataType = System.Type.GetType("System.Int32");
-            idt1.Columns.Add(dc);
+            dtIdentity.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "IdentityName";
-            idt1.Columns.Add(dc);
+            dtIdentity.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanSelectEnabled";
             dc.DataType = System.Type.GetType("System.Boolean");
-            idt1.Columns.Add(dc);
+            dtIdentity.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanInsertEnabled";
             dc.DataType = System.Type.GetType("System.Boolean");
-            idt1.Columns.Add(dc);
+            dtIdentity.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanDeleteEnabled";
             dc.DataType = System.Type.GetType("System.Boolean");
-            idt1.Columns.Add(dc);
+            dtIdentity.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanUpdateEnabled";
             dc.DataType = System.Type.GetType("System.Boolean");
-            idt1.Columns.Add(dc);
+            dtIdentity.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanReportEnabled";
             dc.DataType = System.Type.GetType("System.Boolean");
-            idt1.Columns.Add(dc);
+            dtIdentity.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanPrintEnabled";
             dc.DataType = System.Type.GetType("System.Boolean");
-            idt1.Columns.Add(dc);
+            dtIdentity.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanOpenEnabled";
             dc.DataType = System.Type.GetType("System.Boolean");
-            idt1.Columns.Add(dc);
+            dtIdentity.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanSaveEnabled";
             dc.DataType = System.Type.GetType("System.Boolean");
-            idt1.Columns.Add(dc);
+            dtIdentity.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanNewEnabled";
             dc.DataType = System.Type.GetType("System.Boolean");
-            idt1.Columns.Add(dc);
+            dtIdentity.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanImportEnabled";
             dc.DataType = System.Type.GetType("System.Boolean");
-            idt1.Columns.Add(dc);
+            dtIdentity.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanExportEnabled";
             dc.DataType = System.Type.GetType("System.Boolean");
-            idt1.Columns.Add(dc);
+            dtIdentity.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanExitEnabled";
             dc.DataType = System.Type.GetType("System.Boolean");
-            idt1.Columns.Add(dc);
+            dtIdentity.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanExecuteEnabled";
             dc.DataType = System.Type.GetType("System.Boolean");
-            idt1.Columns.Add(dc);
+            dtIdentity.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanSelect";
             dc.DataType = System.Type.GetType("System.Boolean");
-            idt1.Columns.Add(dc);
+            dtIdentity.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanInsert";
             dc.DataType = System.Type.GetType("System.Boolean");
-            idt1.Columns.Add(dc);
+            dtIdentity.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanDelete";
             dc.DataType = System.Type.GetType("System.Boolean");
-            idt1.Columns.Add(dc);
+            dtIdentity.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanUpdate";
             dc.DataType = System.Type.GetType("System.Boolean");
-            idt1.Columns.Add(dc);
+            dtIdentity.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanReport";
             dc.DataType = System.Type.GetType("System.Boolean");
-            idt1.Columns.Add(dc);
+            dtIdentity.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanPrint";
             dc.DataType = System.Type.GetType("System.Boolean");
-            idt1.Columns.Add(dc);
+            dtIdentity.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanOpen";
             dc.DataType = System.Type.GetType("System.Boolean");
-            idt1.Columns.Add(dc);
+            dtIdentity.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanSave";
             dc.DataType = System.Type.GetType("System.Boolean");
-            idt1.Columns.Add(dc);
+            dtIdentity.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanNew";
             dc.DataType = System.Type.GetType("System.Boolean");
-            idt1.Columns.Add(dc);
+            dtIdentity.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanImport";
             dc.DataType = System.Type.GetType("System.Boolean");
-            idt1.Columns.Add(dc);
+            dtIdentity.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanExport";
             dc.DataType = System.Type.GetType("System.Boolean");
-            idt1.Columns.Add(dc);
+            dtIdentity.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanExit";
             dc.DataType = System.Type.GetType("System.Boolean");
-            idt1.Columns.Add(dc);
+            dtIdentity.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanExecute";
             dc.DataType = System.Type.GetType("System.Boolean");
-            idt1.Columns.Add(dc);
+            dtIdentity.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "IsParent";
             dc.DataType = System.Type.GetType("System.Boolean");
-            idt1.Columns.Add(dc);
+            dtIdentity.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "ParentIdentityCode";
             dc.DataType = System.Type.GetType("System.Int32");
-            idt1.Columns.Add(dc);
+            dtIdentity.Columns.Add(dc);
 
-            DataRow idtRow1 = null;
-            String sTempIdentityName = "";
-            foreach (DataRow row1 in dsAccessLevel.Tables["IdentityTable_Management"].Rows)
+            DataRow drIdentity = null;
+            String sIdentityName = "";
+            foreach (DataRow drSource in dsAccessLevel.Tables["IdentityTable_Management"].Rows)
             {
                 Application.DoEvents();
-                idtRow1 = idt1.NewRow();
-                idtRow1["SoftwareCode"] = (Int16)row1["SoftwareCode"];
-                idtRow1["IdentityCode"] = (Int32)row1["IdentityCode"];
-                sTempIdentityName = row1["IdentityName"].ToString().Trim();
-                if (row1["IdentityDescription"].ToString().Trim().Length > 0)
+                drIdentity = dtIdentity.NewRow();
+                drIdentity["SoftwareCode"] = (Int16)drSource["SoftwareCode"];
+                drIdentity["IdentityCode"] = (Int32)drSource["IdentityCode"];
+                sIdentityName = drSource["IdentityName"].ToString().Trim();
+                if (drSource["IdentityDescription"].ToString().Trim().Length > 0)
                 {
-                    sTempIdentityName += " (" + row1["IdentityDescription"].ToString().Trim() + ")";
+                    sIdentityName += " (" + drSource["IdentityDescription"].ToString().Trim() + ")";
                 }
-                idtRow1["IdentityName"] = sTempIdentityName;
-                idtRow1["CanSelectEnabled"] = (Boolean)row1["CanSelectEnabled"];
-                idtRow1["CanInsertEnabled"] = (Boolean)row1["CanInsertEnabled"];
-                idtRow1["CanDeleteEnabled"] = (Boolean)row1["CanDeleteEnabled"];
-                idtRow1["CanUpdateEnabled"] = (Boolean)row1["CanUpdateEnabled"];
-                idtRow1["CanReportEnabled"] = (Boolean)row1["CanReportEnabled"];
-                idtRow1["CanPrintEnabled"] = (Boolean)row1["CanPrintEnabled"];
-                idtRow1["CanOpenEnabled"] = (Boolean)row1["CanOpenEnabled"];
-                idtRow1["CanSaveEnabled"] = (Boolean)row1["CanSaveEnabled"];
-                idtRow1["CanNewEnabled"] = (Boolean)row1["CanNewEnabled"];
-                idtRow1["CanImportEnabled"] = (Boolean)row1["CanImportEnabled"];
-                idtRow1["CanExportEnabled"] = (Boolean)row1["CanExportEnabled"];
-                idtRow1["CanExitEnabled"] = (Boolean)row1["CanExitEnabled"];
-                idtRow1["CanExecuteEnabled"] = (Boolean)row1["CanExecuteEnabled"];
-                idtRow1["CanSelect"] = false;
-                idtRow1["CanInsert"] = false;
-                idtRow1["CanDelete"] = false;
-                idtRow1["CanUpdate"] = false;
-                idtRow1["CanReport"] = false;
-                idtRow1["CanPrint"] = false;
-                idtRow1["CanOpen"] = false;
-                idtRow1["CanSave"] = false;
-                idtRow1["CanNew"] = false;
-                idtRow1["CanImport"] = false;
-                idtRow1["CanExport"] = false;
-                idtRow1["CanExit"] = false;
-                idtRow1["CanExecute"] = false;
-                idtRow1["IsParent"] = (Boolean)row1["IsParent"];
-                idtRow1["ParentIdentityCode"] = (Int32)row1["ParentIdentityCode"];
-                idt1.Rows.Add(idtRow1);
+                drIdentity["IdentityName"] = sIdentityName;
+                drIdentity["CanSelectEnabled"] = (Boolean)drSource["CanSelectEnabled"];
+                drIdentity["CanInsertEnabled"] = (Boolean)drSource["CanInsertEnabled"];
+                drIdentity["CanDeleteEnabled"] = (Boolean)drSource["CanDeleteEnabled"];
+                drIdentity["CanUpdateEnabled"] = (Boolean)drSource["CanUpdateEnabled"];
+                drIdentity["CanReportEnabled"] = (Boolean)drSource["CanReportEnabled"];
+                drIdentity["CanPrintEnabled"] = (Boolean)drSource["CanPrintEnabled"];
+                drIdentity["CanOpenEnabled"] = (Boolean)drSource["CanOpenEnabled"];
+                drIdentity["CanSaveEnabled"] = (Boolean)drSource["CanSaveEnabled"];
+                drIdentity["CanNewEnabled"] = (Boolean)drSource["CanNewEnabled"];
+                drIdentity["CanImportEnabled"] = (Boolean)drSource["CanImportEnabled"];
+                drIdentity["CanExportEnabled"] = (Boolean)drSource["CanExportEnabled"];
+                drIdentity["CanExitEnabled"] = (Boolean)drSource["CanExitEnabled"];
+                drIdentity["CanExecuteEnabled"] = (Boolean)drSource["CanExecuteEnabled"];
+                drIdentity["CanSelect"] = false;
+                drIdentity["CanInsert"] = false;
+                drIdentity["CanDelete"] = false;
+                drIdentity["CanUpdate"] = false;
+                drIdentity["CanReport"] = false;
+                drIdentity["CanPrint"] = false;
+                drIdentity["CanOpen"] = false;
+                drIdentity["CanSave"] = false;
+                drIdentity["CanNew"] = false;
+                drIdentity["CanImport"] = false;
+                drIdentity["CanExport"] = false;
+                drIdentity["CanExit"] = false;
+                drIdentity["CanExecute"] = false;
+                drIdentity["IsParent"] = (Boolean)drSource["IsParent"];
+                drIdentity["ParentIdentityCode"] = (Int32)drSource["ParentIdentityCode"];
+                dtIdentity.Rows.Add(drIdentity);
             }
 
             if (dsAccessLevel.Tables.IndexOf("IdentityDataTable") > 0)
             {
                 dsAccessLevel.Tables.Remove("IdentityDataTable");
             }
-            dsAccessLevel.Tables.Add(idt1);
+            dsAccessLevel.Tables.Add(dtIdentity);
             UpdateAccessLevelTreeView(EManualSelection.Create);
         }
 
@@ -2229,144 +2229,144 @@ namespace AccessLevelManagement
             ResourceManager rm = new ResourceManager("AccessLevelManagement.Properties.AccessLevelManagement", Assembly.GetExecutingAssembly());
             rm.IgnoreCase = false;
 
-            DataTable iidt1 = new DataTable("IdentityItemDataTable");
+            DataTable dtIdentityItem = new DataTable("IdentityItemDataTable");
             DataColumn dc = new DataColumn();
             dc.ColumnName = "IdentityCode";
             dc.DataType = System.Type.GetType("System.Int32");
-            iidt1.Columns.Add(dc);
+            dtIdentityItem.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "IdentityName";
-            iidt1.Columns.Add(dc);
+            dtIdentityItem.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "IdentityDescription";
-            iidt1.Columns.Add(dc);
+            dtIdentityItem.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "IsParent";
             dc.DataType = System.Type.GetType("System.Boolean");
-            iidt1.Columns.Add(dc);
+            dtIdentityItem.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "ParentIdentityCode";
             dc.DataType = System.Type.GetType("System.Int32");
-            iidt1.Columns.Add(dc);
+            dtIdentityItem.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "ParentIdentityName";
             dc.DataType = System.Type.GetType("System.String");
-            iidt1.Columns.Add(dc);
+            dtIdentityItem.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanSelectEnabled";
             dc.DataType = System.Type.GetType("System.Boolean");
-            iidt1.Columns.Add(dc);
+            dtIdentityItem.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanInsertEnabled";
             dc.DataType = System.Type.GetType("System.Boolean");
-            iidt1.Columns.Add(dc);
+            dtIdentityItem.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanDeleteEnabled";
             dc.DataType = System.Type.GetType("System.Boolean");
-            iidt1.Columns.Add(dc);
+            dtIdentityItem.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanUpdateEnabled";
             dc.DataType = System.Type.GetType("System.Boolean");
-            iidt1.Columns.Add(dc);
+            dtIdentityItem.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanReportEnabled";
             dc.DataType = System.Type.GetType("System.Boolean");
-            iidt1.Columns.Add(dc);
+            dtIdentityItem.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanPrintEnabled";
             dc.DataType = System.Type.GetType("System.Boolean");
-            iidt1.Columns.Add(dc);
+            dtIdentityItem.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanOpenEnabled";
             dc.DataType = System.Type.GetType("System.Boolean");
-            iidt1.Columns.Add(dc);
+            dtIdentityItem.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanSaveEnabled";
             dc.DataType = System.Type.GetType("System.Boolean");
-            iidt1.Columns.Add(dc);
+            dtIdentityItem.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanNewEnabled";
             dc.DataType = System.Type.GetType("System.Boolean");
-            iidt1.Columns.Add(dc);
+            dtIdentityItem.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanImportEnabled";
             dc.DataType = System.Type.GetType("System.Boolean");
-            iidt1.Columns.Add(dc);
+            dtIdentityItem.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanExportEnabled";
             dc.DataType = System.Type.GetType("System.Boolean");
-            iidt1.Columns.Add(dc);
+            dtIdentityItem.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanExitEnabled";
             dc.DataType = System.Type.GetType("System.Boolean");
-            iidt1.Columns.Add(dc);
+            dtIdentityItem.Columns.Add(dc);
 
             dc = new DataColumn();
             dc.ColumnName = "CanExecuteEnabled";
             dc.DataType = System.Type.GetType("System.Boolean");
-            iidt1.Columns.Add(dc);
+            dtIdentityItem.Columns.Add(dc);
 
             Int16 nSoftwareCode = CGeneral.GetSoftwareTypeCode(dsAccessLevel);
 
-            DataRow iidtRow = null;
-            foreach (DataRow row1 in dsAccessLevel.Tables["IdentityTable_Management"].Rows)
+            DataRow drIdentityItem = null;
+            foreach (DataRow drSource in dsAccessLevel.Tables["IdentityTable_Management"].Rows)
             {
                 Application.DoEvents();
-                if (nSoftwareCode == (Int16)row1["SoftwareCode"])
+                if (nSoftwareCode == (Int16)drSource["SoftwareCode"])
                 {
-                    iidtRow = iidt1.NewRow();
-                    iidtRow["IdentityCode"] = (Int32)row1["IdentityCode"];
-                    iidtRow["IdentityName"] = row1["IdentityName"].ToString().Trim();
-                    iidtRow["IdentityDescription"] = row1["IdentityDescription"].ToString().Trim();
-                    iidtRow["CanSelectEnabled"] = (Boolean)row1["CanSelectEnabled"];
-                    iidtRow["CanInsertEnabled"] = (Boolean)row1["CanInsertEnabled"];
-                    iidtRow["CanDeleteEnabled"] = (Boolean)row1["CanDeleteEnabled"];
-                    iidtRow["CanUpdateEnabled"] = (Boolean)row1["CanUpdateEnabled"];
-                    iidtRow["CanReportEnabled"] = (Boolean)row1["CanReportEnabled"];
-                    iidtRow["CanPrintEnabled"] = (Boolean)row1["CanPrintEnabled"];
-                    iidtRow["CanOpenEnabled"] = (Boolean)row1["CanOpenEnabled"];
-                    iidtRow["CanSaveEnabled"] = (Boolean)row1["CanSaveEnabled"];
-                    iidtRow["CanNewEnabled"] = (Boolean)row1["CanNewEnabled"];
-                    iidtRow["CanImportEnabled"] = (Boolean)row1["CanImportEnabled"];
-                    iidtRow["CanExportEnabled"] = (Boolean)row1["CanExportEnabled"];
-                    iidtRow["CanExitEnabled"] = (Boolean)row1["CanExitEnabled"];
-                    iidtRow["CanExecuteEnabled"] = (Boolean)row1["CanExecuteEnabled"];
-                    iidtRow["IsParent"] = (Boolean)row1["IsParent"];
-                    iidtRow["ParentIdentityCode"] = (Int32)row1["ParentIdentityCode"];
-                    if ((Int32)iidtRow["ParentIdentityCode"] == 0)
+                    drIdentityItem = dtIdentityItem.NewRow();
+                    drIdentityItem["IdentityCode"] = (Int32)drSource["IdentityCode"];
+                    drIdentityItem["IdentityName"] = drSource["IdentityName"].ToString().Trim();
+                    drIdentityItem["IdentityDescription"] = drSource["IdentityDescription"].ToString().Trim();
+                    drIdentityItem["CanSelectEnabled"] = (Boolean)drSource["CanSelectEnabled"];
+                    drIdentityItem["CanInsertEnabled"] = (Boolean)drSource["CanInsertEnabled"];
+                    drIdentityItem["CanDeleteEnabled"] = (Boolean)drSource["CanDeleteEnabled"];
+                    drIdentityItem["CanUpdateEnabled"] = (Boolean)drSource["CanUpdateEnabled"];
+                    drIdentityItem["CanReportEnabled"] = (Boolean)drSource["CanReportEnabled"];
+                    drIdentityItem["CanPrintEnabled"] = (Boolean)drSource["CanPrintEnabled"];
+                    drIdentityItem["CanOpenEnabled"] = (Boolean)drSource["CanOpenEnabled"];
+                    drIdentityItem["CanSaveEnabled"] = (Boolean)drSource["CanSaveEnabled"];
+                    drIdentityItem["CanNewEnabled"] = (Boolean)drSource["CanNewEnabled"];
+                    drIdentityItem["CanImportEnabled"] = (Boolean)drSource["CanImportEnabled"];
+                    drIdentityItem["CanExportEnabled"] = (Boolean)drSource["CanExportEnabled"];
+                    drIdentityItem["CanExitEnabled"] = (Boolean)drSource["CanExitEnabled"];
+                    drIdentityItem["CanExecuteEnabled"] = (Boolean)drSource["CanExecuteEnabled"];
+                    drIdentityItem["IsParent"] = (Boolean)drSource["IsParent"];
+                    drIdentityItem["ParentIdentityCode"] = (Int32)drSource["ParentIdentityCode"];
+                    if ((Int32)drIdentityItem["ParentIdentityCode"] == 0)
                     {
-                        iidtRow["ParentIdentityName"] = rm.GetObject("message_main_root").ToString().Trim();
+                        drIdentityItem["ParentIdentityName"] = rm.GetObject("message_main_root").ToString().Trim();
                     }
                     else
                     {
-                        foreach (DataRow row2 in dsAccessLevel.Tables["IdentityTable_ParentsName"].Rows)
+                        foreach (DataRow drParent in dsAccessLevel.Tables["IdentityTable_ParentsName"].Rows)
                         {
-                            if (nSoftwareCode == (Int16)row2["SoftwareCode"] && (Int32)row2["IdentityCode"] == (Int32)iidtRow["ParentIdentityCode"])
+                            if (nSoftwareCode == (Int16)drParent["SoftwareCode"] && (Int32)drParent["IdentityCode"] == (Int32)drIdentityItem["ParentIdentityCode"])
                             {
-                                iidtRow["ParentIdentityName"] = row2["IdentityName"].ToString().Trim();
+                                drIdentityItem["ParentIdentityName"] = drParent["IdentityName"].ToString().Trim();
                                 break;
                             }
                         }
                     }
 
-                    iidt1.Rows.Add(iidtRow);
+                    dtIdentityItem.Rows.Add(drIdentityItem);
                 }
             }
 
@@ -2374,7 +2374,7 @@ namespace AccessLevelManagement
             {
                 dsAccessLevel.Tables.Remove("IdentityItemDataTable");
             }
-            dsAccessLevel.Tables.Add(iidt1);
+            dsAccessLevel.Tables.Add(dtIdentityItem);
 
             grdIdentityItems.DataSource = dsAccessLevel.Tables["IdentityItemDataTable"];
 
@@ -2436,11 +2436,11 @@ namespace AccessLevelManagement
 
             cmbParentName.Items.Clear();
             cmbParentName.Items.Add(rm.GetObject("message_main_root").ToString().Trim());
-            foreach (DataRow row2 in dsAccessLevel.Tables["IdentityTable_ParentsName"].Rows)
+            foreach (DataRow drParent in dsAccessLevel.Tables["IdentityTable_ParentsName"].Rows)
             {
-                if (nSoftwareCode == (Int16)row2["SoftwareCode"])
+                if (nSoftwareCode == (Int16)drParent["SoftwareCode"])
                 {
-                    cmbParentName.Items.Add(row2["IdentityName"].ToString().Trim());
+                    cmbParentName.Items.Add(drParent["IdentityName"].ToString().Trim());
                 }
             }
             if (cmbParentName.Items.Count > 0)

@@ -280,10 +280,10 @@ namespace AccessLevelManagement
 
             if (dsAccessLevel.Tables.Contains("ProductDependencyDataTable"))
             {
-                foreach (DataRow row1 in dsAccessLevel.Tables["ProductDependencyDataTable"].Rows)
+                foreach (DataRow drProductDependency in dsAccessLevel.Tables["ProductDependencyDataTable"].Rows)
                 {
                     SqlHelper.FillDataset(sConnectionString, CommandType.StoredProcedure, "sp_selectIdentityData;3", dsAccessLevel, new String[] { "IdentityTable_Management" },
-                                              new SqlParameter("@SoftwareCode", (Int16)row1["SoftwareCode"]));
+                                              new SqlParameter("@SoftwareCode", (Int16)drProductDependency["SoftwareCode"]));
                 }
             }
 
@@ -339,29 +339,29 @@ namespace AccessLevelManagement
 
             if (dsAccessLevel.Tables.IndexOf("ProductDependencyDataTable") <= 0)
             {
-                DataTable dataTable1 = new DataTable("ProductDependencyDataTable");
-                DataColumn column1;
+                DataTable dtProductDependency = new DataTable("ProductDependencyDataTable");
+                DataColumn dc;
 
-                column1 = new DataColumn();
-                column1.ColumnName = "SoftwareCode";
-                column1.DataType = System.Type.GetType("System.Int16");
-                dataTable1.Columns.Add(column1);
+                dc = new DataColumn();
+                dc.ColumnName = "SoftwareCode";
+                dc.DataType = System.Type.GetType("System.Int16");
+                dtProductDependency.Columns.Add(dc);
 
-                column1 = new DataColumn();
-                column1.ColumnName = "SoftwareName";
-                dataTable1.Columns.Add(column1);
+                dc = new DataColumn();
+                dc.ColumnName = "SoftwareName";
+                dtProductDependency.Columns.Add(dc);
 
-                dsAccessLevel.Tables.Add(dataTable1);
+                dsAccessLevel.Tables.Add(dtProductDependency);
             }
 
-            DataSet dataSet = new DataSet();
-            SqlHelper.FillDataset(sConnectionString, CommandType.StoredProcedure, "sp_selectSoftwareTypeData;1", dataSet, new String[] { "SoftwareTypeTable" });
-            foreach (DataRow row1 in dataSet.Tables["SoftwareTypeTable"].Rows)
+            DataSet dsSoftwareType = new DataSet();
+            SqlHelper.FillDataset(sConnectionString, CommandType.StoredProcedure, "sp_selectSoftwareTypeData;1", dsSoftwareType, new String[] { "SoftwareTypeTable" });
+            foreach (DataRow drSoftwareType in dsSoftwareType.Tables["SoftwareTypeTable"].Rows)
             {
                 Application.DoEvents();
-                if (row1["SoftwareName"].ToString().Trim().Equals(sProductName))
+                if (drSoftwareType["SoftwareName"].ToString().Trim().Equals(sProductName))
                 {
-                    nSoftwareCodeDependency = (Int16)row1["SoftwareCode"];
+                    nSoftwareCodeDependency = (Int16)drSoftwareType["SoftwareCode"];
                     break;
                 }
             }
@@ -2485,11 +2485,11 @@ namespace AccessLevelManagement
                         chkAccessLevelCanExecute.Checked = (Boolean)row["CanExecuteEnabled"];
                         chkIsParent.Checked = (Boolean)row["IsParent"];
                         cmbParentName.SelectedIndex = 0;
-                        foreach (DataRow row2 in dsAccessLevel.Tables["IdentityTable_ParentsName"].Rows)
+                        foreach (DataRow drParent in dsAccessLevel.Tables["IdentityTable_ParentsName"].Rows)
                         {
-                            if (nSoftwareCode == (Int16)row2["SoftwareCode"] && (Int32)row2["IdentityCode"] == (Int32)row["ParentIdentityCode"])
+                            if (nSoftwareCode == (Int16)drParent["SoftwareCode"] && (Int32)drParent["IdentityCode"] == (Int32)row["ParentIdentityCode"])
                             {
-                                cmbParentName.SelectedItem = row2["IdentityName"].ToString().Trim();
+                                cmbParentName.SelectedItem = drParent["IdentityName"].ToString().Trim();
                                 break;
                             }
                         }
@@ -2575,11 +2575,11 @@ namespace AccessLevelManagement
                         chkAccessLevelCanExecute.Checked = (Boolean)row["CanExecuteEnabled"];
                         chkIsParent.Checked = (Boolean)row["IsParent"];
                         cmbParentName.SelectedIndex = 0;
-                        foreach (DataRow row2 in dsAccessLevel.Tables["IdentityTable_ParentsName"].Rows)
+                        foreach (DataRow drParent in dsAccessLevel.Tables["IdentityTable_ParentsName"].Rows)
                         {
-                            if (nSoftwareCode == (Int16)row2["SoftwareCode"] && (Int32)row2["IdentityCode"] == (Int32)row["ParentIdentityCode"])
+                            if (nSoftwareCode == (Int16)drParent["SoftwareCode"] && (Int32)drParent["IdentityCode"] == (Int32)row["ParentIdentityCode"])
                             {
-                                cmbParentName.SelectedItem = row2["IdentityName"].ToString().Trim();
+                                cmbParentName.SelectedItem = drParent["IdentityName"].ToString().Trim();
                                 break;
                             }
                         }

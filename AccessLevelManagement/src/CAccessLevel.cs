@@ -1270,12 +1270,12 @@ namespace AccessLevelManagement
             {
                 treAccessLevelIdentityItems.Nodes.Clear();
             }
-            foreach (DataRow row1 in dsAccessLevel.Tables["IdentityDataTable"].Rows)
+            foreach (DataRow drIdentity in dsAccessLevel.Tables["IdentityDataTable"].Rows)
             {
-                if ((Boolean)row1["IsParent"] && (Int32)row1["ParentIdentityCode"] == 0)
+                if ((Boolean)drIdentity["IsParent"] && (Int32)drIdentity["ParentIdentityCode"] == 0)
                 {
-                    sIdentityName = row1["IdentityName"].ToString().Trim();
-                    sIdentityName = sIdentityName + " {" + row1["SoftwareCode"].ToString().Trim() + "}";
+                    sIdentityName = drIdentity["IdentityName"].ToString().Trim();
+                    sIdentityName = sIdentityName + " {" + drIdentity["SoftwareCode"].ToString().Trim() + "}";
                     if (enManualSelection != EManualSelection.Create)
                     {
                         parentNode = treAccessLevelIdentityItems.Nodes[sIdentityName];
@@ -1284,28 +1284,28 @@ namespace AccessLevelManagement
                     {
                         parentNode = treAccessLevelIdentityItems.Nodes.Add(sIdentityName);
                         parentNode.Name = sIdentityName;
-                        parentNode.Tag = (Int32)row1["IdentityCode"];
+                        parentNode.Tag = (Int32)drIdentity["IdentityCode"];
                     }
 
-                    AddNodeIdentityChild(parentNode, "CanSelectEnabled", rm.GetObject("chkAccessLevelCanSelect").ToString().Trim(), row1, "CanSelect", enManualSelection);
-                    AddNodeIdentityChild(parentNode, "CanInsertEnabled", rm.GetObject("chkAccessLevelCanInsert").ToString().Trim(), row1, "CanInsert", enManualSelection);
-                    AddNodeIdentityChild(parentNode, "CanDeleteEnabled", rm.GetObject("chkAccessLevelCanDelete").ToString().Trim(), row1, "CanDelete", enManualSelection);
-                    AddNodeIdentityChild(parentNode, "CanUpdateEnabled", rm.GetObject("chkAccessLevelCanUpdate").ToString().Trim(), row1, "CanUpdate", enManualSelection);
-                    AddNodeIdentityChild(parentNode, "CanReportEnabled", rm.GetObject("chkAccessLevelCanReport").ToString().Trim(), row1, "CanReport", enManualSelection);
-                    AddNodeIdentityChild(parentNode, "CanPrintEnabled", rm.GetObject("chkAccessLevelCanPrint").ToString().Trim(), row1, "CanPrint", enManualSelection);
-                    AddNodeIdentityChild(parentNode, "CanOpenEnabled", rm.GetObject("chkAccessLevelCanOpen").ToString().Trim(), row1, "CanOpen", enManualSelection);
-                    AddNodeIdentityChild(parentNode, "CanSaveEnabled", rm.GetObject("chkAccessLevelCanSave").ToString().Trim(), row1, "CanSave", enManualSelection);
-                    AddNodeIdentityChild(parentNode, "CanNewEnabled", rm.GetObject("chkAccessLevelCanNew").ToString().Trim(), row1, "CanNew", enManualSelection);
-                    AddNodeIdentityChild(parentNode, "CanImportEnabled", rm.GetObject("chkAccessLevelCanImport").ToString().Trim(), row1, "CanImport", enManualSelection);
-                    AddNodeIdentityChild(parentNode, "CanExportEnabled", rm.GetObject("chkAccessLevelCanExport").ToString().Trim(), row1, "CanExport", enManualSelection);
-                    AddNodeIdentityChild(parentNode, "CanExitEnabled", rm.GetObject("chkAccessLevelCanExit").ToString().Trim(), row1, "CanExit", enManualSelection);
-                    AddNodeIdentityChild(parentNode, "CanExecuteEnabled", rm.GetObject("chkAccessLevelCanExecute").ToString().Trim(), row1, "CanExecute", enManualSelection);
+                    AddNodeIdentityChild(parentNode, "CanSelectEnabled", rm.GetObject("chkAccessLevelCanSelect").ToString().Trim(), drIdentity, "CanSelect", enManualSelection);
+                    AddNodeIdentityChild(parentNode, "CanInsertEnabled", rm.GetObject("chkAccessLevelCanInsert").ToString().Trim(), drIdentity, "CanInsert", enManualSelection);
+                    AddNodeIdentityChild(parentNode, "CanDeleteEnabled", rm.GetObject("chkAccessLevelCanDelete").ToString().Trim(), drIdentity, "CanDelete", enManualSelection);
+                    AddNodeIdentityChild(parentNode, "CanUpdateEnabled", rm.GetObject("chkAccessLevelCanUpdate").ToString().Trim(), drIdentity, "CanUpdate", enManualSelection);
+                    AddNodeIdentityChild(parentNode, "CanReportEnabled", rm.GetObject("chkAccessLevelCanReport").ToString().Trim(), drIdentity, "CanReport", enManualSelection);
+                    AddNodeIdentityChild(parentNode, "CanPrintEnabled", rm.GetObject("chkAccessLevelCanPrint").ToString().Trim(), drIdentity, "CanPrint", enManualSelection);
+                    AddNodeIdentityChild(parentNode, "CanOpenEnabled", rm.GetObject("chkAccessLevelCanOpen").ToString().Trim(), drIdentity, "CanOpen", enManualSelection);
+                    AddNodeIdentityChild(parentNode, "CanSaveEnabled", rm.GetObject("chkAccessLevelCanSave").ToString().Trim(), drIdentity, "CanSave", enManualSelection);
+                    AddNodeIdentityChild(parentNode, "CanNewEnabled", rm.GetObject("chkAccessLevelCanNew").ToString().Trim(), drIdentity, "CanNew", enManualSelection);
+                    AddNodeIdentityChild(parentNode, "CanImportEnabled", rm.GetObject("chkAccessLevelCanImport").ToString().Trim(), drIdentity, "CanImport", enManualSelection);
+                    AddNodeIdentityChild(parentNode, "CanExportEnabled", rm.GetObject("chkAccessLevelCanExport").ToString().Trim(), drIdentity, "CanExport", enManualSelection);
+                    AddNodeIdentityChild(parentNode, "CanExitEnabled", rm.GetObject("chkAccessLevelCanExit").ToString().Trim(), drIdentity, "CanExit", enManualSelection);
+                    AddNodeIdentityChild(parentNode, "CanExecuteEnabled", rm.GetObject("chkAccessLevelCanExecute").ToString().Trim(), drIdentity, "CanExecute", enManualSelection);
                     AddNodeChild(parentNode, enManualSelection);
                 }
-                if (!(Boolean)row1["IsParent"] && (Int32)row1["ParentIdentityCode"] == 0)
+                if (!(Boolean)drIdentity["IsParent"] && (Int32)drIdentity["ParentIdentityCode"] == 0)
                 {
-                    sIdentityName = row1["IdentityName"].ToString().Trim();
-                    sIdentityName = sIdentityName + " {" + row1["SoftwareCode"].ToString().Trim() + "}";
+                    sIdentityName = drIdentity["IdentityName"].ToString().Trim();
+                    sIdentityName = sIdentityName + " {" + drIdentity["SoftwareCode"].ToString().Trim() + "}";
                     if (enManualSelection != EManualSelection.Create)
                     {
                         parentNode = treAccessLevelIdentityItems.Nodes[sIdentityName];
@@ -1314,27 +1314,27 @@ namespace AccessLevelManagement
                     {
                         parentNode = treAccessLevelIdentityItems.Nodes.Add(sIdentityName);
                         parentNode.Name = sIdentityName;
-                        parentNode.Tag = (Int32)row1["IdentityCode"];
+                        parentNode.Tag = (Int32)drIdentity["IdentityCode"];
                     }
 
-                    AddNodeIdentityChild(parentNode, "CanSelectEnabled", rm.GetObject("chkAccessLevelCanSelect").ToString().Trim(), row1, "CanSelect", enManualSelection);
-                    AddNodeIdentityChild(parentNode, "CanInsertEnabled", rm.GetObject("chkAccessLevelCanInsert").ToString().Trim(), row1, "CanInsert", enManualSelection);
-                    AddNodeIdentityChild(parentNode, "CanDeleteEnabled", rm.GetObject("chkAccessLevelCanDelete").ToString().Trim(), row1, "CanDelete", enManualSelection);
-                    AddNodeIdentityChild(parentNode, "CanUpdateEnabled", rm.GetObject("chkAccessLevelCanUpdate").ToString().Trim(), row1, "CanUpdate", enManualSelection);
-                    AddNodeIdentityChild(parentNode, "CanReportEnabled", rm.GetObject("chkAccessLevelCanReport").ToString().Trim(), row1, "CanReport", enManualSelection);
-                    AddNodeIdentityChild(parentNode, "CanPrintEnabled", rm.GetObject("chkAccessLevelCanPrint").ToString().Trim(), row1, "CanPrint", enManualSelection);
-                    AddNodeIdentityChild(parentNode, "CanOpenEnabled", rm.GetObject("chkAccessLevelCanOpen").ToString().Trim(), row1, "CanOpen", enManualSelection);
-                    AddNodeIdentityChild(parentNode, "CanSaveEnabled", rm.GetObject("chkAccessLevelCanSave").ToString().Trim(), row1, "CanSave", enManualSelection);
-                    AddNodeIdentityChild(parentNode, "CanNewEnabled", rm.GetObject("chkAccessLevelCanNew").ToString().Trim(), row1, "CanNew", enManualSelection);
-                    AddNodeIdentityChild(parentNode, "CanImportEnabled", rm.GetObject("chkAccessLevelCanImport").ToString().Trim(), row1, "CanImport", enManualSelection);
-                    AddNodeIdentityChild(parentNode, "CanExportEnabled", rm.GetObject("chkAccessLevelCanExport").ToString().Trim(), row1, "CanExport", enManualSelection);
-                    AddNodeIdentityChild(parentNode, "CanExitEnabled", rm.GetObject("chkAccessLevelCanExit").ToString().Trim(), row1, "CanExit", enManualSelection);
-                    AddNodeIdentityChild(parentNode, "CanExecuteEnabled", rm.GetObject("chkAccessLevelCanExecute").ToString().Trim(), row1, "CanExecute", enManualSelection);
+                    AddNodeIdentityChild(parentNode, "CanSelectEnabled", rm.GetObject("chkAccessLevelCanSelect").ToString().Trim(), drIdentity, "CanSelect", enManualSelection);
+                    AddNodeIdentityChild(parentNode, "CanInsertEnabled", rm.GetObject("chkAccessLevelCanInsert").ToString().Trim(), drIdentity, "CanInsert", enManualSelection);
+                    AddNodeIdentityChild(parentNode, "CanDeleteEnabled", rm.GetObject("chkAccessLevelCanDelete").ToString().Trim(), drIdentity, "CanDelete", enManualSelection);
+                    AddNodeIdentityChild(parentNode, "CanUpdateEnabled", rm.GetObject("chkAccessLevelCanUpdate").ToString().Trim(), drIdentity, "CanUpdate", enManualSelection);
+                    AddNodeIdentityChild(parentNode, "CanReportEnabled", rm.GetObject("chkAccessLevelCanReport").ToString().Trim(), drIdentity, "CanReport", enManualSelection);
+                    AddNodeIdentityChild(parentNode, "CanPrintEnabled", rm.GetObject("chkAccessLevelCanPrint").ToString().Trim(), drIdentity, "CanPrint", enManualSelection);
+                    AddNodeIdentityChild(parentNode, "CanOpenEnabled", rm.GetObject("chkAccessLevelCanOpen").ToString().Trim(), drIdentity, "CanOpen", enManualSelection);
+                    AddNodeIdentityChild(parentNode, "CanSaveEnabled", rm.GetObject("chkAccessLevelCanSave").ToString().Trim(), drIdentity, "CanSave", enManualSelection);
+                    AddNodeIdentityChild(parentNode, "CanNewEnabled", rm.GetObject("chkAccessLevelCanNew").ToString().Trim(), drIdentity, "CanNew", enManualSelection);
+                    AddNodeIdentityChild(parentNode, "CanImportEnabled", rm.GetObject("chkAccessLevelCanImport").ToString().Trim(), drIdentity, "CanImport", enManualSelection);
+                    AddNodeIdentityChild(parentNode, "CanExportEnabled", rm.GetObject("chkAccessLevelCanExport").ToString().Trim(), drIdentity, "CanExport", enManualSelection);
+                    AddNodeIdentityChild(parentNode, "CanExitEnabled", rm.GetObject("chkAccessLevelCanExit").ToString().Trim(), drIdentity, "CanExit", enManualSelection);
+                    AddNodeIdentityChild(parentNode, "CanExecuteEnabled", rm.GetObject("chkAccessLevelCanExecute").ToString().Trim(), drIdentity, "CanExecute", enManualSelection);
                 }
             }
         }
 
-        private void AddNodeChild(TreeNode Node, EManualSelection enManualSelection)
+        private void AddNodeChild(TreeNode nodParent, EManualSelection enManualSelection)
         {
             ResourceManager rm = new ResourceManager("AccessLevelManagement.Properties.AccessLevelManagement", Assembly.GetExecutingAssembly());
             rm.IgnoreCase = false;
@@ -1342,80 +1342,80 @@ namespace AccessLevelManagement
             TreeNode childNode = null;
             String sIdentityName = "";
 
-            foreach (DataRow row1 in dsAccessLevel.Tables["IdentityDataTable"].Rows)
+            foreach (DataRow drIdentity in dsAccessLevel.Tables["IdentityDataTable"].Rows)
             {
-                if ((Int32)Node.Tag == (Int32)row1["ParentIdentityCode"])
+                if ((Int32)nodParent.Tag == (Int32)drIdentity["ParentIdentityCode"])
                 {
-                    sIdentityName = row1["IdentityName"].ToString().Trim();
-                    sIdentityName = sIdentityName + " {" + row1["SoftwareCode"].ToString().Trim() + "}";
+                    sIdentityName = drIdentity["IdentityName"].ToString().Trim();
+                    sIdentityName = sIdentityName + " {" + drIdentity["SoftwareCode"].ToString().Trim() + "}";
                     if (enManualSelection != EManualSelection.Create)
                     {
-                        childNode = Node.Nodes[sIdentityName];
+                        childNode = nodParent.Nodes[sIdentityName];
                     }
                     else
                     {
-                        childNode = Node.Nodes.Add(sIdentityName);
+                        childNode = nodParent.Nodes.Add(sIdentityName);
                         childNode.Name = sIdentityName;
-                        childNode.Tag = (Int32)row1["IdentityCode"];
+                        childNode.Tag = (Int32)drIdentity["IdentityCode"];
                     }
 
-                    if ((Boolean)row1["IsParent"])
+                    if ((Boolean)drIdentity["IsParent"])
                     {
-                        AddNodeIdentityChild(childNode, "CanSelectEnabled", rm.GetObject("chkAccessLevelCanSelect").ToString().Trim(), row1, "CanSelect", enManualSelection);
-                        AddNodeIdentityChild(childNode, "CanInsertEnabled", rm.GetObject("chkAccessLevelCanInsert").ToString().Trim(), row1, "CanInsert", enManualSelection);
-                        AddNodeIdentityChild(childNode, "CanDeleteEnabled", rm.GetObject("chkAccessLevelCanDelete").ToString().Trim(), row1, "CanDelete", enManualSelection);
-                        AddNodeIdentityChild(childNode, "CanUpdateEnabled", rm.GetObject("chkAccessLevelCanUpdate").ToString().Trim(), row1, "CanUpdate", enManualSelection);
-                        AddNodeIdentityChild(childNode, "CanReportEnabled", rm.GetObject("chkAccessLevelCanReport").ToString().Trim(), row1, "CanReport", enManualSelection);
-                        AddNodeIdentityChild(childNode, "CanPrintEnabled", rm.GetObject("chkAccessLevelCanPrint").ToString().Trim(), row1, "CanPrint", enManualSelection);
-                        AddNodeIdentityChild(childNode, "CanOpenEnabled", rm.GetObject("chkAccessLevelCanOpen").ToString().Trim(), row1, "CanOpen", enManualSelection);
-                        AddNodeIdentityChild(childNode, "CanSaveEnabled", rm.GetObject("chkAccessLevelCanSave").ToString().Trim(), row1, "CanSave", enManualSelection);
-                        AddNodeIdentityChild(childNode, "CanNewEnabled", rm.GetObject("chkAccessLevelCanNew").ToString().Trim(), row1, "CanNew", enManualSelection);
-                        AddNodeIdentityChild(childNode, "CanImportEnabled", rm.GetObject("chkAccessLevelCanImport").ToString().Trim(), row1, "CanImport", enManualSelection);
-                        AddNodeIdentityChild(childNode, "CanExportEnabled", rm.GetObject("chkAccessLevelCanExport").ToString().Trim(), row1, "CanExport", enManualSelection);
-                        AddNodeIdentityChild(childNode, "CanExitEnabled", rm.GetObject("chkAccessLevelCanExit").ToString().Trim(), row1, "CanExit", enManualSelection);
-                        AddNodeIdentityChild(childNode, "CanExecuteEnabled", rm.GetObject("chkAccessLevelCanExecute").ToString().Trim(), row1, "CanExecute", enManualSelection);
+                        AddNodeIdentityChild(childNode, "CanSelectEnabled", rm.GetObject("chkAccessLevelCanSelect").ToString().Trim(), drIdentity, "CanSelect", enManualSelection);
+                        AddNodeIdentityChild(childNode, "CanInsertEnabled", rm.GetObject("chkAccessLevelCanInsert").ToString().Trim(), drIdentity, "CanInsert", enManualSelection);
+                        AddNodeIdentityChild(childNode, "CanDeleteEnabled", rm.GetObject("chkAccessLevelCanDelete").ToString().Trim(), drIdentity, "CanDelete", enManualSelection);
+                        AddNodeIdentityChild(childNode, "CanUpdateEnabled", rm.GetObject("chkAccessLevelCanUpdate").ToString().Trim(), drIdentity, "CanUpdate", enManualSelection);
+                        AddNodeIdentityChild(childNode, "CanReportEnabled", rm.GetObject("chkAccessLevelCanReport").ToString().Trim(), drIdentity, "CanReport", enManualSelection);
+                        AddNodeIdentityChild(childNode, "CanPrintEnabled", rm.GetObject("chkAccessLevelCanPrint").ToString().Trim(), drIdentity, "CanPrint", enManualSelection);
+                        AddNodeIdentityChild(childNode, "CanOpenEnabled", rm.GetObject("chkAccessLevelCanOpen").ToString().Trim(), drIdentity, "CanOpen", enManualSelection);
+                        AddNodeIdentityChild(childNode, "CanSaveEnabled", rm.GetObject("chkAccessLevelCanSave").ToString().Trim(), drIdentity, "CanSave", enManualSelection);
+                        AddNodeIdentityChild(childNode, "CanNewEnabled", rm.GetObject("chkAccessLevelCanNew").ToString().Trim(), drIdentity, "CanNew", enManualSelection);
+                        AddNodeIdentityChild(childNode, "CanImportEnabled", rm.GetObject("chkAccessLevelCanImport").ToString().Trim(), drIdentity, "CanImport", enManualSelection);
+                        AddNodeIdentityChild(childNode, "CanExportEnabled", rm.GetObject("chkAccessLevelCanExport").ToString().Trim(), drIdentity, "CanExport", enManualSelection);
+                        AddNodeIdentityChild(childNode, "CanExitEnabled", rm.GetObject("chkAccessLevelCanExit").ToString().Trim(), drIdentity, "CanExit", enManualSelection);
+                        AddNodeIdentityChild(childNode, "CanExecuteEnabled", rm.GetObject("chkAccessLevelCanExecute").ToString().Trim(), drIdentity, "CanExecute", enManualSelection);
                         AddNodeChild(childNode, enManualSelection);
                     }
                     else
                     {
-                        AddNodeIdentityChild(childNode, "CanSelectEnabled", rm.GetObject("chkAccessLevelCanSelect").ToString().Trim(), row1, "CanSelect", enManualSelection);
-                        AddNodeIdentityChild(childNode, "CanInsertEnabled", rm.GetObject("chkAccessLevelCanInsert").ToString().Trim(), row1, "CanInsert", enManualSelection);
-                        AddNodeIdentityChild(childNode, "CanDeleteEnabled", rm.GetObject("chkAccessLevelCanDelete").ToString().Trim(), row1, "CanDelete", enManualSelection);
-                        AddNodeIdentityChild(childNode, "CanUpdateEnabled", rm.GetObject("chkAccessLevelCanUpdate").ToString().Trim(), row1, "CanUpdate", enManualSelection);
-                        AddNodeIdentityChild(childNode, "CanReportEnabled", rm.GetObject("chkAccessLevelCanReport").ToString().Trim(), row1, "CanReport", enManualSelection);
-                        AddNodeIdentityChild(childNode, "CanPrintEnabled", rm.GetObject("chkAccessLevelCanPrint").ToString().Trim(), row1, "CanPrint", enManualSelection);
-                        AddNodeIdentityChild(childNode, "CanOpenEnabled", rm.GetObject("chkAccessLevelCanOpen").ToString().Trim(), row1, "CanOpen", enManualSelection);
-                        AddNodeIdentityChild(childNode, "CanSaveEnabled", rm.GetObject("chkAccessLevelCanSave").ToString().Trim(), row1, "CanSave", enManualSelection);
-                        AddNodeIdentityChild(childNode, "CanNewEnabled", rm.GetObject("chkAccessLevelCanNew").ToString().Trim(), row1, "CanNew", enManualSelection);
-                        AddNodeIdentityChild(childNode, "CanImportEnabled", rm.GetObject("chkAccessLevelCanImport").ToString().Trim(), row1, "CanImport", enManualSelection);
-                        AddNodeIdentityChild(childNode, "CanExportEnabled", rm.GetObject("chkAccessLevelCanExport").ToString().Trim(), row1, "CanExport", enManualSelection);
-                        AddNodeIdentityChild(childNode, "CanExitEnabled", rm.GetObject("chkAccessLevelCanExit").ToString().Trim(), row1, "CanExit", enManualSelection);
-                        AddNodeIdentityChild(childNode, "CanExecuteEnabled", rm.GetObject("chkAccessLevelCanExecute").ToString().Trim(), row1, "CanExecute", enManualSelection);
+                        AddNodeIdentityChild(childNode, "CanSelectEnabled", rm.GetObject("chkAccessLevelCanSelect").ToString().Trim(), drIdentity, "CanSelect", enManualSelection);
+                        AddNodeIdentityChild(childNode, "CanInsertEnabled", rm.GetObject("chkAccessLevelCanInsert").ToString().Trim(), drIdentity, "CanInsert", enManualSelection);
+                        AddNodeIdentityChild(childNode, "CanDeleteEnabled", rm.GetObject("chkAccessLevelCanDelete").ToString().Trim(), drIdentity, "CanDelete", enManualSelection);
+                        AddNodeIdentityChild(childNode, "CanUpdateEnabled", rm.GetObject("chkAccessLevelCanUpdate").ToString().Trim(), drIdentity, "CanUpdate", enManualSelection);
+                        AddNodeIdentityChild(childNode, "CanReportEnabled", rm.GetObject("chkAccessLevelCanReport").ToString().Trim(), drIdentity, "CanReport", enManualSelection);
+                        AddNodeIdentityChild(childNode, "CanPrintEnabled", rm.GetObject("chkAccessLevelCanPrint").ToString().Trim(), drIdentity, "CanPrint", enManualSelection);
+                        AddNodeIdentityChild(childNode, "CanOpenEnabled", rm.GetObject("chkAccessLevelCanOpen").ToString().Trim(), drIdentity, "CanOpen", enManualSelection);
+                        AddNodeIdentityChild(childNode, "CanSaveEnabled", rm.GetObject("chkAccessLevelCanSave").ToString().Trim(), drIdentity, "CanSave", enManualSelection);
+                        AddNodeIdentityChild(childNode, "CanNewEnabled", rm.GetObject("chkAccessLevelCanNew").ToString().Trim(), drIdentity, "CanNew", enManualSelection);
+                        AddNodeIdentityChild(childNode, "CanImportEnabled", rm.GetObject("chkAccessLevelCanImport").ToString().Trim(), drIdentity, "CanImport", enManualSelection);
+                        AddNodeIdentityChild(childNode, "CanExportEnabled", rm.GetObject("chkAccessLevelCanExport").ToString().Trim(), drIdentity, "CanExport", enManualSelection);
+                        AddNodeIdentityChild(childNode, "CanExitEnabled", rm.GetObject("chkAccessLevelCanExit").ToString().Trim(), drIdentity, "CanExit", enManualSelection);
+                        AddNodeIdentityChild(childNode, "CanExecuteEnabled", rm.GetObject("chkAccessLevelCanExecute").ToString().Trim(), drIdentity, "CanExecute", enManualSelection);
                     }
                 }
             }
         }
 
-        private void AddNodeIdentityChild(TreeNode NodeChild, String identityChild, String identityChildDescription, DataRow row1, String identityChildAccessLevel, EManualSelection enManualSelection)
+        private void AddNodeIdentityChild(TreeNode nodIdentity, String sEnabledColumn, String sRightText, DataRow drIdentity, String sRightColumn, EManualSelection enManualSelection)
         {
             TreeNode childNode = new TreeNode();
 
-            if ((Boolean)row1[identityChild])
+            if ((Boolean)drIdentity[sEnabledColumn])
             {
                 if (enManualSelection != EManualSelection.Create)
                 {
-                    childNode = NodeChild.Nodes[identityChildDescription];
+                    childNode = nodIdentity.Nodes[sRightText];
                 }
                 else
                 {
-                    childNode = NodeChild.Nodes.Add(identityChildDescription);
-                    childNode.Name = identityChildDescription;
+                    childNode = nodIdentity.Nodes.Add(sRightText);
+                    childNode.Name = sRightText;
                 }
             }
 
             if (enManualSelection == EManualSelection.Create)
             {
-                childNode.Tag = NodeChild.Tag.ToString() + ", " + identityChildAccessLevel;
+                childNode.Tag = nodIdentity.Tag.ToString() + ", " + sRightColumn;
                 childNode.StateImageIndex = 1;
             }
             else
@@ -1429,7 +1429,7 @@ namespace AccessLevelManagement
                     if ((Int32)row["AccessLevelCode"] == nAccessLevelCode)
                     {
                         Application.DoEvents();
-                        if ((Int32)row["IdentityCode"] == (Int32)row1["IdentityCode"])
+                        if ((Int32)row["IdentityCode"] == (Int32)drIdentity["IdentityCode"])
                         {
                             bMatch = true;
 
@@ -1438,8 +1438,8 @@ namespace AccessLevelManagement
                                 case EManualSelection.Update:
                                     if (_CurrentState != Task.AccessLevelAddAccess)
                                     {
-                                        row1[identityChildAccessLevel] = (Boolean)row[identityChildAccessLevel];
-                                        if ((Boolean)row[identityChildAccessLevel])
+                                        drIdentity[sRightColumn] = (Boolean)row[sRightColumn];
+                                        if ((Boolean)row[sRightColumn])
                                         {
                                             childNode.StateImageIndex = 0;
                                         }
@@ -1450,16 +1450,16 @@ namespace AccessLevelManagement
                                     }
                                     else
                                     {
-                                        row1[identityChildAccessLevel] = false;
+                                        drIdentity[sRightColumn] = false;
                                         childNode.StateImageIndex = 1;
                                     }
                                     break;
                                 case EManualSelection.SelectAll:
-                                    row1[identityChildAccessLevel] = true;
+                                    drIdentity[sRightColumn] = true;
                                     childNode.StateImageIndex = 0;
                                     break;
                                 case EManualSelection.DeselectAll:
-                                    row1[identityChildAccessLevel] = false;
+                                    drIdentity[sRightColumn] = false;
                                     childNode.StateImageIndex = 1;
                                     break;
                             }
@@ -1473,11 +1473,11 @@ namespace AccessLevelManagement
                     switch (enManualSelection)
                     {
                         case EManualSelection.SelectAll:
-                            row1[identityChildAccessLevel] = true;
+                            drIdentity[sRightColumn] = true;
                             childNode.StateImageIndex = 0;
                             break;
                         default:
-                            row1[identityChildAccessLevel] = false;
+                            drIdentity[sRightColumn] = false;
                             childNode.StateImageIndex = 1;
                             break;
                     }
@@ -1525,15 +1525,15 @@ namespace AccessLevelManagement
             }
         }
 
-        private void UpdateAccessLevelChildNode(TreeNode Node, Boolean bSelected)
+        private void UpdateAccessLevelChildNode(TreeNode nodRight, Boolean bSelected)
         {
-            String [] sIndex = Node.Tag.ToString().Trim().Split(',');
+            String [] arTag = nodRight.Tag.ToString().Trim().Split(',');
 
             foreach (DataRow row in dsAccessLevel.Tables["IdentityDataTable"].Rows)
             {
-                if (Int32.Parse(sIndex[0]) == (Int32)row["IdentityCode"])
+                if (Int32.Parse(arTag[0]) == (Int32)row["IdentityCode"])
                 {
-                    row[sIndex[1].Trim()] = bSelected;
+                    row[arTag[1].Trim()] = bSelected;
                     break;
                 }
             }

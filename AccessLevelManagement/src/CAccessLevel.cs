@@ -865,14 +865,14 @@ namespace AccessLevelManagement
                         Int16 nSoftwareCode;
                         nSoftwareCode = CGeneral.GetSoftwareTypeCode(dsAccessLevel);
 
-                        SqlParameter[] parameters1 = new SqlParameter[2];
-                        parameters1[0] = new SqlParameter("@SoftwareCode", SqlDbType.SmallInt);
-                        parameters1[0].Value = nSoftwareCode;
-                        parameters1[1] = new SqlParameter("@UserName", SqlDbType.NChar, 60);
-                        parameters1[1].Value = sEditModeUserName;
+                        SqlParameter[] parametersDelete = new SqlParameter[2];
+                        parametersDelete[0] = new SqlParameter("@SoftwareCode", SqlDbType.SmallInt);
+                        parametersDelete[0].Value = nSoftwareCode;
+                        parametersDelete[1] = new SqlParameter("@UserName", SqlDbType.NChar, 60);
+                        parametersDelete[1].Value = sEditModeUserName;
 
                         Application.DoEvents();
-                        SqlHelper.ExecuteNonQuery(sConnectionString, CommandType.StoredProcedure, "sp_deleteSecurityData;1", parameters1);
+                        SqlHelper.ExecuteNonQuery(sConnectionString, CommandType.StoredProcedure, "sp_deleteSecurityData;1", parametersDelete);
                         Application.DoEvents();
 
                         // Insert File
@@ -1753,7 +1753,7 @@ namespace AccessLevelManagement
             rm.IgnoreCase = false;
 
             Boolean bValidSave = true;
-            Int32 nNewIndex = 0;
+            Int32 nNewCode = 0;
             Int16 nSoftwareCode = CGeneral.GetSoftwareTypeCode(dsAccessLevel);
             Boolean bMatchValue = false;
 
@@ -1764,7 +1764,7 @@ namespace AccessLevelManagement
                     // level in the table too.
                     try
                     {
-                        nNewIndex = int.Parse(mtxAccessLevelCode.Text.Trim());
+                        nNewCode = int.Parse(mtxAccessLevelCode.Text.Trim());
                     }
                     catch
                     {
@@ -1781,7 +1781,7 @@ namespace AccessLevelManagement
                         }
                         try
                         {
-                            if ((Int32)row["AccessLevelCode"] == nNewIndex)
+                            if ((Int32)row["AccessLevelCode"] == nNewCode)
                             {
                                 MessageBox.Show(rm.GetObject("message_exist_access_level_code").ToString(), rm.GetObject("message_add_access_level").ToString(), MessageBoxButtons.OK, MessageBoxIcon.Error);
                                 bValidSave = false;
@@ -1808,7 +1808,7 @@ namespace AccessLevelManagement
                         parameters[0] = new SqlParameter("@SoftwareCode", SqlDbType.SmallInt);
                         parameters[0].Value = nSoftwareCode;
                         parameters[1] = new SqlParameter("@AccessLevelCode", SqlDbType.Int);
-                        parameters[1].Value = nNewIndex;
+                        parameters[1].Value = nNewCode;
                         parameters[2] = new SqlParameter("@AccessLevelName", SqlDbType.NChar, 50);
                         parameters[2].Value = txtAccessLevelName.Text.Trim();
                         parameters[3] = new SqlParameter("@AccessLevelDescription", SqlDbType.NChar, 50);
@@ -1977,8 +1977,8 @@ namespace AccessLevelManagement
                         Application.DoEvents();
                         try
                         {
-                            nNewIndex = int.Parse(mtxAccessLevelCode.Text.Trim());
-                            if ((Int32)row["AccessLevelCode"] == nNewIndex && (Int32)row["AccessLevelCode"] != nEditModeAccessLevelCode)
+                            nNewCode = int.Parse(mtxAccessLevelCode.Text.Trim());
+                            if ((Int32)row["AccessLevelCode"] == nNewCode && (Int32)row["AccessLevelCode"] != nEditModeAccessLevelCode)
                             {
                                 MessageBox.Show(rm.GetObject("message_exist_access_level_code").ToString(), rm.GetObject("message_edit_access_level").ToString(), MessageBoxButtons.OK, MessageBoxIcon.Error);
                                 bValidSave = false;
@@ -2002,7 +2002,7 @@ namespace AccessLevelManagement
                     {
                         foreach (DataRow row in dsAccessLevel.Tables["SecurityDataTable_Management"].Rows)
                         {
-                            if ((Int32)row["AccessLevelCode"] == nEditModeAccessLevelCode && (Int32)row["AccessLevelCode"] != nNewIndex)
+                            if ((Int32)row["AccessLevelCode"] == nEditModeAccessLevelCode && (Int32)row["AccessLevelCode"] != nNewCode)
                             {
                                 MessageBox.Show(rm.GetObject("message_access_level_code_assigned_to_user").ToString(), rm.GetObject("message_edit_access_level").ToString(), MessageBoxButtons.OK, MessageBoxIcon.Error);
                                 bValidSave = false;
@@ -2027,7 +2027,7 @@ namespace AccessLevelManagement
                         parameters[0] = new SqlParameter("@SoftwareCode", SqlDbType.SmallInt);
                         parameters[0].Value = nSoftwareCode;
                         parameters[1] = new SqlParameter("@AccessLevelCode", SqlDbType.Int);
-                        parameters[1].Value = nNewIndex;
+                        parameters[1].Value = nNewCode;
                         parameters[2] = new SqlParameter("@AccessLevelName", SqlDbType.NChar, 50);
                         parameters[2].Value = txtAccessLevelName.Text.Trim();
                         parameters[3] = new SqlParameter("@AccessLevelDescription", SqlDbType.NChar, 50);
@@ -2668,7 +2668,7 @@ namespace AccessLevelManagement
             rm.IgnoreCase = false;
 
             Boolean bValidSave = true;
-            Int32 nNewIndex = 0;
+            Int32 nNewCode = 0;
             Int32 nParentIdentityCode = 0;
 
             // Cross identity sequential code for different identity file code
@@ -2681,11 +2681,11 @@ namespace AccessLevelManagement
                     // item in the table too.
                     try
                     {
-                        nNewIndex = int.Parse(mtxIdentityCode.Text.Trim());
+                        nNewCode = int.Parse(mtxIdentityCode.Text.Trim());
 
                         // Cross identity sequential code for different identity file code; a code
                         // past Int32 is refused as invalid.
-                        nNewIndex = checked(nNewIndex + (nSoftwareCode * 100000000));
+                        nNewCode = checked(nNewCode + (nSoftwareCode * 100000000));
                     }
                     catch
                     {
@@ -2702,7 +2702,7 @@ namespace AccessLevelManagement
                         }
                         try
                         {
-                            if ((Int32)row["IdentityCode"] == nNewIndex)
+                            if ((Int32)row["IdentityCode"] == nNewCode)
                             {
                                 MessageBox.Show(rm.GetObject("message_exist_identity_code").ToString(), rm.GetObject("message_add_identity").ToString(), MessageBoxButtons.OK, MessageBoxIcon.Error);
                                 bValidSave = false;
@@ -2729,7 +2729,7 @@ namespace AccessLevelManagement
                         parameters[0] = new SqlParameter("@SoftwareCode", SqlDbType.SmallInt);
                         parameters[0].Value = nSoftwareCode;
                         parameters[1] = new SqlParameter("@IdentityCode", SqlDbType.Int);
-                        parameters[1].Value = nNewIndex;
+                        parameters[1].Value = nNewCode;
                         parameters[2] = new SqlParameter("@IdentityName", SqlDbType.NChar, 50);
                         parameters[2].Value = txtIdentityName.Text.Trim();
                         parameters[3] = new SqlParameter("@IdentityDescription", SqlDbType.NChar, 50);
@@ -2786,13 +2786,13 @@ namespace AccessLevelManagement
                         Application.DoEvents();
                         try
                         {
-                            nNewIndex = int.Parse(mtxIdentityCode.Text.Trim());
+                            nNewCode = int.Parse(mtxIdentityCode.Text.Trim());
 
                             // Cross identity sequential code for different identity file code; a
                             // code past Int32 is refused as invalid.
-                            nNewIndex = checked(nNewIndex + (nSoftwareCode * 100000000));
+                            nNewCode = checked(nNewCode + (nSoftwareCode * 100000000));
 
-                            if ((Int32)row["IdentityCode"] == nNewIndex && (Int32)row["IdentityCode"] != nEditModeIdentityCode)
+                            if ((Int32)row["IdentityCode"] == nNewCode && (Int32)row["IdentityCode"] != nEditModeIdentityCode)
                             {
                                 MessageBox.Show(rm.GetObject("message_exist_identity_code").ToString(), rm.GetObject("message_edit_identity").ToString(), MessageBoxButtons.OK, MessageBoxIcon.Error);
                                 bValidSave = false;
@@ -2816,7 +2816,7 @@ namespace AccessLevelManagement
                     {
                         foreach (DataRow row in dsAccessLevel.Tables["AccessLevelTable_Management"].Rows)
                         {
-                            if ((Int32)row["IdentityCode"] == nEditModeIdentityCode && (Int32)row["IdentityCode"] != nNewIndex)
+                            if ((Int32)row["IdentityCode"] == nEditModeIdentityCode && (Int32)row["IdentityCode"] != nNewCode)
                             {
                                 MessageBox.Show(rm.GetObject("message_identity_code_assigned_to_access_level").ToString(), rm.GetObject("message_edit_identity").ToString(), MessageBoxButtons.OK, MessageBoxIcon.Error);
                                 bValidSave = false;
@@ -2835,7 +2835,7 @@ namespace AccessLevelManagement
                         parameters[2] = new SqlParameter("@IdentityNameOld", SqlDbType.NChar, 50);
                         parameters[2].Value = sEditModeIdentityName;
                         parameters[3] = new SqlParameter("@IdentityCode", SqlDbType.Int);
-                        parameters[3].Value = nNewIndex;
+                        parameters[3].Value = nNewCode;
                         parameters[4] = new SqlParameter("@IdentityName", SqlDbType.NChar, 50);
                         parameters[4].Value = txtIdentityName.Text.Trim();
                         parameters[5] = new SqlParameter("@IdentityDescription", SqlDbType.NChar, 50);
@@ -2899,9 +2899,9 @@ namespace AccessLevelManagement
         {
         }
 
-        private void EnableControls(Task _Task)
+        private void EnableControls(Task enTask)
         {
-            switch (_Task)
+            switch (enTask)
             {
                 case Task.UsersAddUser:
                     grpUsersFields.Enabled = true;

@@ -1519,7 +1519,7 @@ namespace AccessLevelManagement
 
         private void treAccessLevelIdentityItems_KeyPress(Object sender, KeyPressEventArgs e)
         {
-            if (e.KeyChar == 32)
+            if (e.KeyChar == ' ')
             {
                 treAccessLevelIdentityItems_DoubleClick(sender, e);
             }
@@ -1925,7 +1925,7 @@ namespace AccessLevelManagement
                         if (nAccessLevelCount == 0)
                         {
                             parameters[4] = new SqlParameter("@IdentityCode", SqlDbType.Int);
-                            parameters[4].Value = (Int32)(-1);
+                            parameters[4].Value = -1;
 
                             parameters[5] = new SqlParameter("@CanSelect", SqlDbType.Bit);
                             parameters[5].Value = false;
@@ -2144,7 +2144,7 @@ namespace AccessLevelManagement
                         if (nAccessLevelCount == 0)
                         {
                             parameters[4] = new SqlParameter("@IdentityCode", SqlDbType.Int);
-                            parameters[4].Value = (Int32)(-1);
+                            parameters[4].Value = -1;
 
                             parameters[5] = new SqlParameter("@CanSelect", SqlDbType.Bit);
                             parameters[5].Value = false;

@@ -170,7 +170,7 @@ namespace Security.Tests
         }
         #endregion
 
-        #region A1 Start
+        #region Start
         [Fact]
         public void Start_ShowsTheLoginAndCancelCloses()
         {
@@ -198,7 +198,7 @@ namespace Security.Tests
         }
         #endregion
 
-        #region A2 Log in
+        #region Log in
         [Fact]
         public void Login_Administrator_FillsThePanelsFromTheDatabase()
         {
@@ -297,7 +297,7 @@ namespace Security.Tests
         }
         #endregion
 
-        #region A3 Users
+        #region Users
         [Fact]
         public void Users_AddedUserLogsInInTheNextSession()
         {
@@ -416,7 +416,7 @@ namespace Security.Tests
         }
         #endregion
 
-        #region A4 Access levels and rights
+        #region Access levels and rights
         [Fact]
         public void AccessLevels_RightsGivenInTheTree_DecideTheButtonsOfTheNextSession()
         {
@@ -504,7 +504,7 @@ namespace Security.Tests
         }
         #endregion
 
-        #region A5 Identity items
+        #region Identity items
         private static List<string> AddIdentityItem(frmMain frmProgram, int nCode, string sName, bool bIsParent, string sParent)
         {
             Click(frmProgram, "btnIdentityAdd");
@@ -582,7 +582,7 @@ namespace Security.Tests
         }
         #endregion
 
-        #region A6 Product dependencies
+        #region Product dependencies
         [Fact]
         public void AddProductDependency_AddsTheNamedProductsIdentityItemsToTheTree()
         {
@@ -601,7 +601,7 @@ namespace Security.Tests
         }
         #endregion
 
-        #region A7 CProductProperty
+        #region CProductProperty
         [Fact]
         public void ProductProperty_RoundTripsThroughBinaryFormatter()
         {

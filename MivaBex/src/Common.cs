@@ -271,7 +271,7 @@ namespace MivaBex
             usServiceStatusMonitoringPort = 33445;
             sTag = "Data Center";//default value
             nReconnectingTimeout = 3;//default value
-            bResolveConnectionMigraine = false;//default value
+            bResolveConnectionProblem = false;//default value
         }
         #endregion
         #region Fields
@@ -280,7 +280,7 @@ namespace MivaBex
         public ushort usServiceStatusMonitoringPort;//uint16
         public String sTag;//instrument descriptor 
         public int nReconnectingTimeout;//reconnecting timeout
-        public bool bResolveConnectionMigraine;//resolve Connection Problem 
+        public bool bResolveConnectionProblem;//resolve Connection Problem 
         #endregion
     }
     //----------------------///////////////////------------------------\\\\\\\\\\\\\\\\\\\\\
